@@ -763,7 +763,7 @@ public class BookInfoScreen : MonoBehaviour {
 								
 								AppManager.instance.NetworkManager().AddLike(
 									int.Parse( currentReviewId ), guestName, bIsGuest,
-									OnAddLike, OnAddLikeFail
+									new ResponseCallback(OnAddLike), new ResponseCallback(OnAddLikeFail)
 								);
 								
 								if( bIsGuest ) {
@@ -829,8 +829,8 @@ public class BookInfoScreen : MonoBehaviour {
 					isGetReviewInfo = true;
 					AppManager.instance.NetworkManager().GetReviewInfo(
 						int.Parse(currentReviewId),
-						OnGetReviewInfo,
-						OnGetReviewInfoFail
+						new ResponseCallback(OnGetReviewInfo),
+						new ResponseCallback(OnGetReviewInfoFail)
 					);
 				}
 			}
@@ -948,7 +948,7 @@ public class BookInfoScreen : MonoBehaviour {
 				AppManager.instance.NetworkManager().AddUserBook( 
 					BookId, 
 					selectionPickMenu.GetSelectedSelection(), false,
-					OnPickBook, OnPickBookFail,
+					new ResponseCallback(OnPickBook), new ResponseCallback(OnPickBookFail),
 					gameObject
 				);
 				
@@ -987,7 +987,7 @@ public class BookInfoScreen : MonoBehaviour {
 		bInReferenceRequest = true;
 		referenceRequestResult = 0;
 		
-		AppManager.instance.NetworkManager().ReferenceReview( currentReviewId, OnReferenceReview, OnReferenceReviewFail );
+		AppManager.instance.NetworkManager().ReferenceReview( currentReviewId, new ResponseCallback(OnReferenceReview), new ResponseCallback(OnReferenceReviewFail) );
 	}
 	
 	public virtual void PickCurrentBook() {
@@ -1222,8 +1222,8 @@ public class BookInfoScreen : MonoBehaviour {
 				
 				AppManager.instance.NetworkManager().GetReviewComment(
 					mainReviewId,
-					OnGetReviewComments,
-					OnGetReviewCommentsFail
+					new ResponseCallback(OnGetReviewComments),
+					new ResponseCallback(OnGetReviewCommentsFail)
 				);
 			}
 			
@@ -1332,12 +1332,12 @@ public class BookInfoScreen : MonoBehaviour {
 					AppManager.instance.NetworkManager().EditReview(
 						int.Parse(bookData["reviewID"].ToString()),
 						reviewTitle, reviewBody, Mathf.RoundToInt(float.Parse( rating )),
-						OnEditReview,OnEditReviewFail
+						new ResponseCallback(OnEditReview),new ResponseCallback(OnEditReviewFail)
 					);
 				} else {
 					AppManager.instance.NetworkManager().ComposeReview( 
 						BookId, reviewTitle, reviewBody, Mathf.RoundToInt(float.Parse( rating )), 
-						OnComposeReview,OnComposeReviewFail 
+						new ResponseCallback(OnComposeReview),new ResponseCallback(OnComposeReviewFail) 
 					);
 				}
 			} 
@@ -1389,7 +1389,7 @@ public class BookInfoScreen : MonoBehaviour {
 	}   
 
 	public virtual void updateReview( string bookID ) {
-		AppManager.instance.NetworkManager().GetBookInfo( int.Parse(bookID), OnGetBookInfo, OnGetBookInfoFail, gameObject );
+		AppManager.instance.NetworkManager().GetBookInfo( int.Parse(bookID), new ResponseCallback(OnGetBookInfo), new ResponseCallback(OnGetBookInfoFail), gameObject );
 	}
 	
 	public virtual void OnReferenceReview( NetworkManager.APIResponse response ) {
@@ -1932,7 +1932,7 @@ public class BookInfoScreen : MonoBehaviour {
 							Hashtable parentComment = reviewComments[parentIndex] as Hashtable;
 							
 							AppManager.instance.NetworkManager().ReplyToReviewComment(
-								mainReviewId, replyString, null, int.Parse(parentComment["reviewMessageID"].ToString()),OnReplyReviewComment , OnAddReviewCommentFail
+								mainReviewId, replyString, null, int.Parse(parentComment["reviewMessageID"].ToString()),new ResponseCallback(OnReplyReviewComment) , new ResponseCallback(OnAddReviewCommentFail)
 							);
 							isSendComment = true;
 						}
@@ -2037,7 +2037,7 @@ public class BookInfoScreen : MonoBehaviour {
 			}
 			
 			AppManager.instance.NetworkManager().AddReviewComment(
-					mainReviewId, commentText, guestName, OnAddReviewComment,OnAddReviewCommentFail
+					mainReviewId, commentText, guestName, new ResponseCallback(OnAddReviewComment),new ResponseCallback(OnAddReviewCommentFail)
 			);
 			
 			isSendComment = true;
@@ -2045,7 +2045,7 @@ public class BookInfoScreen : MonoBehaviour {
 			Hashtable targetComment = reviewComments[iEditComment] as Hashtable;
 		
 			AppManager.instance.NetworkManager().EditReviewComment(
-				targetComment["reviewMessageID"].ToString(), commentText, OnEditReviewComment,OnEditReviewCommentFail
+				targetComment["reviewMessageID"].ToString(), commentText, new ResponseCallback(OnEditReviewComment),new ResponseCallback(OnEditReviewCommentFail)
 			);
 			isSendComment = true;
 		}
@@ -2075,7 +2075,7 @@ public class BookInfoScreen : MonoBehaviour {
 				Hashtable targetComment = reviewComments[iRemoveComment] as Hashtable;
 			
 				AppManager.instance.NetworkManager().DeleteReviewComment(
-					targetComment["reviewMessageID"].ToString(), OnDeleteReviewComment,OnDeleteReviewCommentFail
+					targetComment["reviewMessageID"].ToString(), new ResponseCallback(OnDeleteReviewComment),new ResponseCallback(OnDeleteReviewCommentFail)
 				);
 			} else if( result=="Cancel" ) {
 				isDeleteComment = false;
@@ -2198,7 +2198,7 @@ public class BookInfoScreen : MonoBehaviour {
 						exceptions.Add(int.Parse(refReview["reviewID"].ToString()));
 					}
 				}
-				AppManager.instance.NetworkManager().GetReviewsForBook(BookId, index, count, exceptions, OnGetAllUserReviews, OnGetAllUserReviewsFail, findReviewList.gameObject);
+				AppManager.instance.NetworkManager().GetReviewsForBook(BookId, index, count, exceptions, new ResponseCallback(OnGetAllUserReviews), new ResponseCallback(OnGetAllUserReviewsFail), findReviewList.gameObject);
 			}
 	}
 	
@@ -2233,7 +2233,7 @@ public class BookInfoScreen : MonoBehaviour {
 		}
 		
 		if(bookIds.length > 0)
-				AppManager.instance.NetworkManager().GetBasicBookInfo(bookIds, OnBasicBookInfoLoaded, OnBasicBookInfoLoadFail, gameObject);
+				AppManager.instance.NetworkManager().GetBasicBookInfo(bookIds, new ResponseCallback(OnBasicBookInfoLoaded), new ResponseCallback(OnBasicBookInfoLoadFail), gameObject);
 		}
 		findReviewList.OnListUpdated(updated);
 	}

@@ -156,7 +156,7 @@ public class BookProperty : MonoBehaviour {
 		if( tempBookData.ContainsKey("cover") ){
 			isUserCover = (bool)tempBookData["cover"];
 		}
-		AppManager.instance.DataManager().LazyLoadBookCover(newID, OnCoverLoaded, gameObject);
+		AppManager.instance.DataManager().LazyLoadBookCover(newID, new CallableAction<string>(OnCoverLoaded), gameObject);
 	}
 	
 	public virtual void SetSlot(int s) {

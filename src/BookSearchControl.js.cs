@@ -662,7 +662,7 @@ public class BookSearchControl
 
         topBar.SendMessage("SetTitle", "Book Editions > ISBN:" + isbn);
         topBar.SendMessage("SetPage", string.Empty);
-        AppManager.instance.NetworkManager().GetBookEditions(isbn, OnGetEditions, OnGetEditionsFail);
+        AppManager.instance.NetworkManager().GetBookEditions(isbn, new ResponseCallback(OnGetEditions), new ResponseCallback(OnGetEditionsFail));
         
         Bookshelves[0].SendMessage("OnShowBookInfo", false);
 
@@ -698,7 +698,7 @@ public class BookSearchControl
             // A null entry marks the page as requested, so a repeat call for the same page does
             // not send a second request before the first reply arrives.
             dataCache[key] =  null;
-            AppManager.instance.NetworkManager().BookSearch(searchEngine, _title, _author, _publisher, _isbn, nPage * 9 - 8, 9, OnBookSearch, OnBookSearchFail, gameObject);
+            AppManager.instance.NetworkManager().BookSearch(searchEngine, _title, _author, _publisher, _isbn, nPage * 9 - 8, 9, new ResponseCallback(OnBookSearch), new ResponseCallback(OnBookSearchFail), gameObject);
         }
         // Requesting the first page clears the "not found" state, so a new search does not keep
         // showing the old message.
@@ -970,14 +970,14 @@ public class BookSearchControl
         // The request must contain at least one ':' or indexing the second part fails. The first
         // part goes out as the import id.
         string[] requestArray = request.Split(':');
-        AppManager.instance.NetworkManager().SearchBookWithIsbn(requestArray[0], requestArray[1], searchEngine, OnGetBookWithIsbn, OnGetBookWithIsbnFail, gameObject);
+        AppManager.instance.NetworkManager().SearchBookWithIsbn(requestArray[0], requestArray[1], searchEngine, new ResponseCallback(OnGetBookWithIsbn), new ResponseCallback(OnGetBookWithIsbnFail), gameObject);
     }
 
     public virtual void AddBookToList(string bookID)
     {
         RenvirioBookData bookData = importTable[bookID] as RenvirioBookData;
         if (bookData != null)
-            AppManager.instance.NetworkManager().AddBookInstance(bookData, OnAddBookInstance, OnAddBookInstanceFail);
+            AppManager.instance.NetworkManager().AddBookInstance(bookData, new ResponseCallback(OnAddBookInstance), new ResponseCallback(OnAddBookInstanceFail));
     }
 
     public virtual void OnGetBookWithIsbn(NetworkManager.APIResponse response)

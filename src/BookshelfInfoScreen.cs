@@ -458,7 +458,7 @@ public class BookshelfInfoScreen : MonoBehaviour
 				// State 2 shows no popup; it waits until OnPickBook or OnPickBookFail sets 3, 4 or
 				// 5.
 				iPickBook = 2;
-				AppManager.instance.NetworkManager().AddUserBook(int.Parse(selectedSuggestion["bookID"].ToString()), selectedSuggestion["selectionID"].ToString(), true, OnPickBook, OnPickBookFail, this.gameObject);
+				AppManager.instance.NetworkManager().AddUserBook(int.Parse(selectedSuggestion["bookID"].ToString()), selectedSuggestion["selectionID"].ToString(), true, new ResponseCallback(OnPickBook), new ResponseCallback(OnPickBookFail), this.gameObject);
 			}
 			else if (buttonResult == "No")
 				iPickBook = 0;
@@ -492,7 +492,7 @@ public class BookshelfInfoScreen : MonoBehaviour
 			{
 				// The list is refreshed from the server in OnRemoveSuggestion, so it is not edited
 				// locally here.
-				AppManager.instance.NetworkManager().RemoveSuggestion(int.Parse(selectedSuggestion["selectionSuggestID"].ToString()), OnRemoveSuggestion, OnRemoveSuggestionFail, this.gameObject);
+				AppManager.instance.NetworkManager().RemoveSuggestion(int.Parse(selectedSuggestion["selectionSuggestID"].ToString()), new ResponseCallback(OnRemoveSuggestion), new ResponseCallback(OnRemoveSuggestionFail), this.gameObject);
 				iPickBook = 0;
 				selectedSuggestion = null;
 			}
@@ -512,7 +512,7 @@ public class BookshelfInfoScreen : MonoBehaviour
 			// Clearing the list makes DrawSuggestedList show the loading icon until the refetch
 			// answers.
 			suggestionList = null;
-			AppManager.instance.NetworkManager().GetListOfSuggestedBooks(selectionID, OnGetListOfSuggestedBooks, OnGetListOfSuggestedBooksFail, this.gameObject);
+			AppManager.instance.NetworkManager().GetListOfSuggestedBooks(selectionID, new ResponseCallback(OnGetListOfSuggestedBooks), new ResponseCallback(OnGetListOfSuggestedBooksFail), this.gameObject);
 		}
 		else
 			gameObject.SendMessage("ShowToastMessage", ST.Book_RemoveSuggestionFail, SendMessageOptions.DontRequireReceiver);
@@ -550,7 +550,7 @@ public class BookshelfInfoScreen : MonoBehaviour
 
 			// An accepted suggestion is also removed from the server list, so it cannot be
 			// accepted twice.
-			AppManager.instance.NetworkManager().RemoveSuggestion(int.Parse(selectedSuggestion["selectionSuggestID"].ToString()), OnRemoveSuggestion, OnRemoveSuggestionFail, this.gameObject);
+			AppManager.instance.NetworkManager().RemoveSuggestion(int.Parse(selectedSuggestion["selectionSuggestID"].ToString()), new ResponseCallback(OnRemoveSuggestion), new ResponseCallback(OnRemoveSuggestionFail), this.gameObject);
 			selectedSuggestion = null;
 		}
 		else
@@ -927,7 +927,7 @@ public class BookshelfInfoScreen : MonoBehaviour
 
 					if (AppManager.instance.GUIManager().Button(boast.GetRect(gui_offset[0], 0, 0, 0), boastEnable))
 					{
-						AppManager.instance.NetworkManager().LikeSelection(selectionID, OnLikeSelection, OnLikeSelectionFail, this.gameObject);
+						AppManager.instance.NetworkManager().LikeSelection(selectionID, new ResponseCallback(OnLikeSelection), new ResponseCallback(OnLikeSelectionFail), this.gameObject);
 						AppManager.instance.TouchManager().IgnoreTouchInThisFrame();
 						// likedByMe is set before the server answers, so the button turns to
 						// "Liked" at once. The like callbacks set it back to false on failure.
@@ -1068,7 +1068,7 @@ public class BookshelfInfoScreen : MonoBehaviour
 				bPostingBoast = true;
 
 				RenvirioObjectProperty targetZO = SceneManager.instance.selectedItem.GetComponent("RenvirioObjectProperty") as RenvirioObjectProperty;
-				AppManager.instance.NetworkManager().TriggerBoast(targetZO.objectId, AppManager.instance.DataManager().GetMyUserInfo()["screenname"] as string, boastText, OnBoastSuccess, OnBoastFail, SceneManager.instance.selectedItem);
+				AppManager.instance.NetworkManager().TriggerBoast(targetZO.objectId, AppManager.instance.DataManager().GetMyUserInfo()["screenname"] as string, boastText, new ResponseCallback(OnBoastSuccess), new ResponseCallback(OnBoastFail), SceneManager.instance.selectedItem);
 			}
 			GUI.enabled = true;
 		}
@@ -1284,7 +1284,7 @@ public class BookshelfInfoScreen : MonoBehaviour
 				gameObject.SendMessage("ShowToastMessage", ST.Bookshelf_AlreadySuggested);
 			else
 			{
-				AppManager.instance.NetworkManager().AddBookSuggestion(selectionID, mySuggestionBook, suggest_memo, OnAddBookSuggestion, OnAddBookSuggestionFail, this.gameObject);
+				AppManager.instance.NetworkManager().AddBookSuggestion(selectionID, mySuggestionBook, suggest_memo, new ResponseCallback(OnAddBookSuggestion), new ResponseCallback(OnAddBookSuggestionFail), this.gameObject);
 				// Set before the reply so the button cannot send twice. OnAddBookSuggestion and
 				// OnAddBookSuggestionFail clear it again if the request fails.
 				isBookSuggested = true;
@@ -1635,13 +1635,13 @@ public class BookshelfInfoScreen : MonoBehaviour
 		if (selectionData != null && !isMyStore)
 		{
 			isBookSuggested = false;
-			AppManager.instance.NetworkManager().GetMyBookSuggestion(selectionID, OnGetMyBookSuggestion, OnGetMyBookSuggestionFail, this.gameObject);
+			AppManager.instance.NetworkManager().GetMyBookSuggestion(selectionID, new ResponseCallback(OnGetMyBookSuggestion), new ResponseCallback(OnGetMyBookSuggestionFail), this.gameObject);
 		}
 		else if (isMyStore && selectionData != null)
 		{
 			suggestionList = null;
 			// send async message.
-			AppManager.instance.NetworkManager().GetListOfSuggestedBooks(selectionID, OnGetListOfSuggestedBooks, OnGetListOfSuggestedBooksFail, this.gameObject);
+			AppManager.instance.NetworkManager().GetListOfSuggestedBooks(selectionID, new ResponseCallback(OnGetListOfSuggestedBooks), new ResponseCallback(OnGetListOfSuggestedBooksFail), this.gameObject);
 		}
 	}
 
@@ -1827,7 +1827,7 @@ public class BookshelfInfoScreen : MonoBehaviour
 		string description = strDesc;
 		string tag = strTags;
 
-		AppManager.instance.NetworkManager().AddSelection(-1, string.Empty, title, description, tag, OnAddSelection, OnAddSelectionFail, this.gameObject);
+		AppManager.instance.NetworkManager().AddSelection(-1, string.Empty, title, description, tag, new ResponseCallback(OnAddSelection), new ResponseCallback(OnAddSelectionFail), this.gameObject);
 	}
 
 	public void OnAddSelection(NetworkManager.APIResponse response)

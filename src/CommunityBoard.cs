@@ -113,7 +113,7 @@ public class CommunityBoard : MonoBehaviour
         // cached session.
         if ( readingSessionData == null ) {
             isNoReadingSession  = false;
-            AppManager.instance.NetworkManager().GetReadingSessionInfo( storeID, OnReadingSessionInfo, OnReadingSessionInfoFail );
+            AppManager.instance.NetworkManager().GetReadingSessionInfo( storeID, new ResponseCallback(OnReadingSessionInfo), new ResponseCallback(OnReadingSessionInfoFail) );
         }
         else
             UpdateComments();
@@ -138,7 +138,7 @@ public class CommunityBoard : MonoBehaviour
         
         gameObject.SendMessage("ShowTopMenu", SendMessageOptions.DontRequireReceiver );
         
-        gameObject.SendMessage( "ToggleOpenScreen", ScreenList.Forum, SendMessageOptions.DontRequireReceiver );  // Hightlight Button
+        gameObject.SendMessage( "ToggleOpenScreen", (int)ScreenList.Forum, SendMessageOptions.DontRequireReceiver );  // Hightlight Button
     }
     
     public virtual void OnGUI()
@@ -279,7 +279,7 @@ public class CommunityBoard : MonoBehaviour
             
             if ( readingSessionComments != null )
             {
-                UnityScript.Lang.Array list = readingSessionComments["commentInfo"] as UnityScript.Lang.Array;
+                UnityScript.Lang.Array list = new UnityScript.Lang.Array(readingSessionComments["commentInfo"]);
                 if ( list != null )
                 {
                     // Drawn from the last entry to the first, so the newest comment appears on top
@@ -391,7 +391,7 @@ public class CommunityBoard : MonoBehaviour
             // An empty comment is never sent. The editor closes right away and the loading icon
             // shows until the refreshed list arrives.
             if ( AppManager.instance.GUIManager().Button(pos) && editComment != string.Empty ) {
-                AppManager.instance.NetworkManager().AddReadingSessionComments( readingSessionID, editComment, OnAddComment, OnAddCommentFail );
+                AppManager.instance.NetworkManager().AddReadingSessionComments( readingSessionID, editComment, new ResponseCallback(OnAddComment), new ResponseCallback(OnAddCommentFail) );
                 isUpdateCommentList = true;
                 isWriteComment      = false;
             }
@@ -401,7 +401,7 @@ public class CommunityBoard : MonoBehaviour
     
     public virtual void UpdateComments()
     {
-        AppManager.instance.NetworkManager().GetReadingSessionComments( readingSessionID, OnGetComments, OnGetCommentsFail );
+        AppManager.instance.NetworkManager().GetReadingSessionComments( readingSessionID, new ResponseCallback(OnGetComments), new ResponseCallback(OnGetCommentsFail) );
         isUpdateCommentList = true;
     }
     

@@ -58,7 +58,7 @@ public class ComposeMessageScreen : MonoBehaviour
         GUI.Label( button_send, "Send" );
         if ( AppManager.instance.GUIManager().Button( button_send ) ) {
             isSend = true;
-            AppManager.instance.NetworkManager().SendMessageToUser( SendToID, Title, Message, OnSendMessage, OnSendMessageFail );
+            AppManager.instance.NetworkManager().SendMessageToUser( SendToID, Title, Message, new ResponseCallback(OnSendMessage), new ResponseCallback(OnSendMessageFail) );
         }
                 
         GUI.Label( button_cancel, "Cancel" );

@@ -722,7 +722,7 @@ public class DataManager : MonoBehaviour
 			_loadProgress += 30 / _templateCount;
 
 		// 비록 lazy loading이지만 탬플릿을 불러오기때문에 바로 객체를 지워줌.
-		response.Finalize();
+		((Response) response.result).Finalize();
 		response = null;
 		
 		if( _requestCount == 0 )

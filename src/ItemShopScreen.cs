@@ -224,8 +224,8 @@ public class ItemShopScreen : MonoBehaviour {
 			AppManager.instance.NetworkManager().GetShopItems(tagIndex
 																						   , currentPage
 																						   , itemsPerPage
-																						   , OnShopItemsPage
-																						   , OnShopItemsPageFailed);
+																						   , new ResponseCallback(OnShopItemsPage)
+																						   , new ResponseCallback(OnShopItemsPageFailed));
 		}
 		
 		// Page n sits at x = n * width, so page 1 starts one width in and slot 0 stays empty. That
@@ -709,8 +709,8 @@ public class ItemShopScreen : MonoBehaviour {
 			// Pressing Buy without enough coins does nothing, and the popup stays open.
 			if(b == buttons[0] && !notEnoughMoney) {
 				AppManager.instance.NetworkManager().PurchaseItem(confirmPurchase
-											  , OnItemPurchase
-											  , OnItemPurchaseFail);
+											  , new ResponseCallback(OnItemPurchase)
+											  , new ResponseCallback(OnItemPurchaseFail));
 				isPurchaseItem = true;
 			}
 			else if(b == buttons[1]) {

@@ -11,7 +11,7 @@ public class LoadingViewController : MonoBehaviour {
 		System.GC.Collect();
 		
 		dataManager = AppManager.instance.DataManager();
-		dataManager.LoadStoreData(AppManager.instance.GetCurrentStoreID(),OnStoreDataLoaded);
+		dataManager.LoadStoreData(AppManager.instance.GetCurrentStoreID(),new CallableAction<string>(OnStoreDataLoaded));
 		
 		gui = new GameObject();
 		gui.name = "GUI";

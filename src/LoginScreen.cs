@@ -113,7 +113,7 @@ public class LoginScreen : MonoBehaviour {
 			enabled = false;
 			AppManager.instance.GoToStoreSelection();
 		}
-		AppManager.instance.NetworkManager().GetMinVersion(OnGetMinVersion,OnGetMinVersionFail);
+		AppManager.instance.NetworkManager().GetMinVersion(new ResponseCallback(OnGetMinVersion),new ResponseCallback(OnGetMinVersionFail));
 	}
 	
 	public virtual void OnGetMinVersion(NetworkManager.APIResponse response) {

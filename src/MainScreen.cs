@@ -3339,7 +3339,7 @@ public class MainScreen : MonoBehaviour
 				fileStream.Dispose();
 				if(AppManager.isDebugBuild) Debug.Log("Send Request : Size = " + photo.Length);
 				AppManager.instance.NetworkManager().PostScreenshot(message, photo,
-					OnUploadScreenshot, OnUploadScreenshotFail, this.gameObject);
+					new ResponseCallback(OnUploadScreenshot), new ResponseCallback(OnUploadScreenshotFail), this.gameObject);
 			}
 		}
 		else
@@ -3394,7 +3394,7 @@ public class MainScreen : MonoBehaviour
 				
 				parameters["description"] = "Come check out my BookAnd Store! It's filled with my top picks and favorite reviews of the book selections";
 				
-				AppManager.instance.NetworkManager().PostToFacebookWall(parameters, OnPostToFacebook, OnPostToFacebookFail, this.gameObject);
+				AppManager.instance.NetworkManager().PostToFacebookWall(parameters, new ResponseCallback(OnPostToFacebook), new ResponseCallback(OnPostToFacebookFail), this.gameObject);
 			}
 		}
 		

@@ -179,7 +179,7 @@ public class MessageScreen : MonoBehaviour
 				composeMessage.Message = string.Empty;
 			}else if(readMessage.IsDeletePressed){
 				readMessage.IsDeletePressed = false;
-				AppManager.instance.NetworkManager().DeleteMessage(readMessage.MessageID, OnMessageDelete, OnMessageDeleteFail);	
+				AppManager.instance.NetworkManager().DeleteMessage(readMessage.MessageID, new ResponseCallback(OnMessageDelete), new ResponseCallback(OnMessageDeleteFail));	
 				isDeleteMessage = true;		
 			}
 		}
@@ -342,7 +342,7 @@ public class MessageScreen : MonoBehaviour
 							// The message is marked read locally at once, without waiting for the
 							// server reply, so the row dims on the next frame.
 							if(!isRead){
-								AppManager.instance.NetworkManager().MarkAsReadMessage(id, OnMarkAsRead, OnMarkAsReadFail);
+								AppManager.instance.NetworkManager().MarkAsReadMessage(id, new ResponseCallback(OnMarkAsRead), new ResponseCallback(OnMarkAsReadFail));
 								each["isRead"]= true;
 							}
 							isReadMessage = true;
@@ -366,7 +366,7 @@ public class MessageScreen : MonoBehaviour
 			// it is never cleared, so paging stops for this session.
 			if(filterString == string.Empty && IsNextPage() && isGetNextPage == false && (mailScroll.y+mailRect.height)>=mailScrollViewHeight){
 				isGetNextPage=true;
-				AppManager.instance.NetworkManager().GetMessages(++page, 20, OnGetMessages, OnGetMessagesFail);
+				AppManager.instance.NetworkManager().GetMessages(++page, 20, new ResponseCallback(OnGetMessages), new ResponseCallback(OnGetMessagesFail));
 			}
 		}
 	}
@@ -392,7 +392,7 @@ public class MessageScreen : MonoBehaviour
 			
 			int index = 0;
 			
-			UnityScript.Lang.Array members = (UnityScript.Lang.Array)banList["members"];
+			UnityScript.Lang.Array members = new UnityScript.Lang.Array(banList["members"]);
 			foreach(Hashtable each in members){
 				
 				int userBarID		= int.Parse(each["userID"].ToString());
@@ -452,7 +452,7 @@ public class MessageScreen : MonoBehaviour
 		isGetNextPage = false;
 		filterString = string.Empty;
 		mailScroll.y = 0;
-		AppManager.instance.NetworkManager().GetMessages(page, 20, OnGetMessages, OnGetMessagesFail);
+		AppManager.instance.NetworkManager().GetMessages(page, 20, new ResponseCallback(OnGetMessages), new ResponseCallback(OnGetMessagesFail));
 		isReadMessage = false;
 		isComposeMessage = false;
 		
@@ -509,7 +509,7 @@ public class MessageScreen : MonoBehaviour
 		// Success is detected by a substring match on the result text, and the text checked here
 		// differs from the delete check. Any other result leaves the state untouched.
 		if(banList["result"].ToString().Contains("Sucess")){
-			UnityScript.Lang.Array messageData = (UnityScript.Lang.Array)banList["messageInfos"];
+			UnityScript.Lang.Array messageData = new UnityScript.Lang.Array(banList["messageInfos"]);
 			if(mailList == null)
 				mailList = new System.Collections.Generic.List<System.Collections.Hashtable>();
 			

@@ -997,14 +997,14 @@ public class NotificationScreen : MonoBehaviour
 						Array bookIDList = new Array();
 						bookIDList.Add(int.Parse(strValue));
 						AppManager.instance.NetworkManager().GetBasicBookInfo(bookIDList,
-						                                                      new NetworkManager.ResponseSuccessHandler(OnBasicBookInfoLoaded),
-						                                                      new NetworkManager.ResponseFailHandler(OnBasicBookInfoLoadFail), gameObject);
+						                                                      new ResponseCallback(OnBasicBookInfoLoaded),
+						                                                      new ResponseCallback(OnBasicBookInfoLoadFail), gameObject);
 					}
 					
 					isGetBookError = false;
 					AppManager.instance.NetworkManager().GetBookInfo(ro_HashCode,
-					                                                 new NetworkManager.ResponseSuccessHandler(OnGetBookInfo),
-					                                                 new NetworkManager.ResponseFailHandler(OnGetBookInfoFail), gameObject);
+					                                                 new ResponseCallback(OnGetBookInfo),
+					                                                 new ResponseCallback(OnGetBookInfoFail), gameObject);
 				}
 			}
 		}else if(type == "selection")
@@ -1154,8 +1154,8 @@ public class NotificationScreen : MonoBehaviour
 					// pending so it is not sent again on later frames.
 					if(reviewComments == null){
 						AppManager.instance.NetworkManager().GetReviewComment(bookData["reviewID"].ToString(), 
-						                                                      new NetworkManager.ResponseSuccessHandler(OnGetReviewComments),
-						                                                      new NetworkManager.ResponseFailHandler(OnGetReviewCommentsFail));
+						                                                      new ResponseCallback(OnGetReviewComments),
+						                                                      new ResponseCallback(OnGetReviewCommentsFail));
 						reviewComments = new Hashtable();
 						reviewMessageArray = null;
 					}

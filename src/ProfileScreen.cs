@@ -388,7 +388,7 @@ public class ProfileScreen : MonoBehaviour
 		if(userID == AppManager.instance.GetUserID())
 			SetStoreID(AppManager.instance.GetMyStoreID().ToString());
 		else
-	        AppManager.instance.NetworkManager().GetUserInfo(userID, this.OnGetUserInfoAndGetStoreInfo, this.OnGetUserInfoFail, this.gameObject);
+	        AppManager.instance.NetworkManager().GetUserInfo(userID, new ResponseCallback(this.OnGetUserInfoAndGetStoreInfo), new ResponseCallback(this.OnGetUserInfoFail), this.gameObject);
     }
 
     /// <summary>
@@ -411,7 +411,7 @@ public class ProfileScreen : MonoBehaviour
 		if(getStoreID != AppManager.instance.GetCurrentStoreID().ToString())
 		{
 			isFullProfile = false;
-			AppManager.instance.NetworkManager().GetStoreInfo(int.Parse(getStoreID), this.OnGetStoreInfo, this.OnGetStoreInfoFail);
+			AppManager.instance.NetworkManager().GetStoreInfo(int.Parse(getStoreID), new ResponseCallback(this.OnGetStoreInfo), new ResponseCallback(this.OnGetStoreInfoFail));
 		}
 		else
 		{
@@ -615,7 +615,7 @@ public class ProfileScreen : MonoBehaviour
                 if(storeInfo["storeID"] != null)
                     getStoreID = storeInfo["storeID"].ToString();
 
-                AppManager.instance.NetworkManager().GetUserInfo(userID, this.OnGetUserInfo, this.OnGetUserInfoFail, this.gameObject);
+                AppManager.instance.NetworkManager().GetUserInfo(userID, new ResponseCallback(this.OnGetUserInfo), new ResponseCallback(this.OnGetUserInfoFail), this.gameObject);
 
                 // Editing is possible only on the own store while it is the open one, because
                 // OnEditSave always saves to the current store ID.
@@ -638,7 +638,7 @@ public class ProfileScreen : MonoBehaviour
         // page.
         guestbookEntries = null;
         if (isFullProfile)
-            AppManager.instance.NetworkManager().GetGuestbookList(int.Parse(storeInfo["storeID"].ToString()), guest_page, 10, this.OnGetGuestbookList, this.OnGetGuestbookListFail, this.gameObject);
+            AppManager.instance.NetworkManager().GetGuestbookList(int.Parse(storeInfo["storeID"].ToString()), guest_page, 10, new ResponseCallback(this.OnGetGuestbookList), new ResponseCallback(this.OnGetGuestbookListFail), this.gameObject);
 
 
     }
@@ -1256,7 +1256,7 @@ public class ProfileScreen : MonoBehaviour
     public virtual void DeleteGuestbookEntry()
     {
         deleteStatus = 1;
-        AppManager.instance.NetworkManager().DeleteGuestbookItem(entryToDelete, this.OnDeleteSuccess, this.OnDeleteFail);
+        AppManager.instance.NetworkManager().DeleteGuestbookItem(entryToDelete, new ResponseCallback(this.OnDeleteSuccess), new ResponseCallback(this.OnDeleteFail));
     }
     
     /// <summary>
@@ -1579,7 +1579,7 @@ public class ProfileScreen : MonoBehaviour
                 if(entryToReplyParent != -1)
                     reply_id = entryToReplyParent;
                 
-                AppManager.instance.NetworkManager().ReplyGuestbook(int.Parse(storeInfo["storeID"].ToString()), replyString, reply_id, this.OnReplyGuestBook, this.OnWriteGuestBookFail, this.gameObject);
+                AppManager.instance.NetworkManager().ReplyGuestbook(int.Parse(storeInfo["storeID"].ToString()), replyString, reply_id, new ResponseCallback(this.OnReplyGuestBook), new ResponseCallback(this.OnWriteGuestBookFail), this.gameObject);
 				AppManager.instance.TouchManager().IgnoreTouchInThisFrame();
                 isPostingGuestBook = true;
             }
@@ -1778,7 +1778,7 @@ public class ProfileScreen : MonoBehaviour
             if (!noMoreNextPage && !isGetNextPage && listScroll.y + listRect.height >= listHeight)
             {
                 isGetNextPage = true;
-                AppManager.instance.NetworkManager().GetGuestbookList(int.Parse(storeInfo["storeID"].ToString()), ++guest_page, 10, this.OnGetGuestbookList, this.OnGetGuestbookListFail, this.gameObject);
+                AppManager.instance.NetworkManager().GetGuestbookList(int.Parse(storeInfo["storeID"].ToString()), ++guest_page, 10, new ResponseCallback(this.OnGetGuestbookList), new ResponseCallback(this.OnGetGuestbookListFail), this.gameObject);
             }
             
         }
@@ -1843,7 +1843,7 @@ public class ProfileScreen : MonoBehaviour
 					// Empty messages are not sent.
 					if (!string.IsNullOrEmpty(strPostMessage))
 					{
-	                    AppManager.instance.NetworkManager().WriteGuestbook(int.Parse(storeInfo["storeID"].ToString()), strPostMessage, this.OnWriteGuestBook, this.OnWriteGuestBookFail, this.gameObject);
+	                    AppManager.instance.NetworkManager().WriteGuestbook(int.Parse(storeInfo["storeID"].ToString()), strPostMessage, new ResponseCallback(this.OnWriteGuestBook), new ResponseCallback(this.OnWriteGuestBookFail), this.gameObject);
 	                    AppManager.instance.TouchManager().IgnoreTouchInThisFrame();
 	                    isPostingGuestBook = true;
 					}
@@ -2013,7 +2013,7 @@ public class ProfileScreen : MonoBehaviour
 			editDescription = editScreenName + ST.Profile_StoreDescPH;
 		
         // Always the current store ID. Edit mode is only entered for it, see SetStoreInfo.
-        AppManager.instance.NetworkManager().EditStoreProfile(AppManager.instance.GetCurrentStoreID(), editStoreName, editScreenName, editDescription, editInterests, editTags, editPrivate, this.OnEditStoreProfile, this.OnEditStoreProfileFail, this.gameObject);
+        AppManager.instance.NetworkManager().EditStoreProfile(AppManager.instance.GetCurrentStoreID(), editStoreName, editScreenName, editDescription, editInterests, editTags, editPrivate, new ResponseCallback(this.OnEditStoreProfile), new ResponseCallback(this.OnEditStoreProfileFail), this.gameObject);
 
         isEditMode = false;
     }
@@ -2126,7 +2126,7 @@ public class ProfileScreen : MonoBehaviour
         if (File.Exists(path))
         {
             uploadedImage = File.ReadAllBytes(path);
-            AppManager.instance.NetworkManager().UploadProfilePic(AppManager.instance.GetUserID().ToString(), uploadedImage, this.OnUploadImage, this.OnUploadImageFail, this.gameObject);
+            AppManager.instance.NetworkManager().UploadProfilePic(AppManager.instance.GetUserID().ToString(), uploadedImage, new ResponseCallback(this.OnUploadImage), new ResponseCallback(this.OnUploadImageFail), this.gameObject);
         }
         else
         {

@@ -439,8 +439,8 @@ public class QuestManager : MonoBehaviour
 		completedQuests.Clear();
 		finishedQuests.Clear();
 		
-		AppManager.instance.NetworkManager().GetMyQuestList(new CompilerGenerated.bp(this.OnGetMyQuestList), 
-			new CompilerGenerated.bp(this.OnGetMyQuestListFail));
+		AppManager.instance.NetworkManager().GetMyQuestList(new ResponseCallback(this.OnGetMyQuestList), 
+			new ResponseCallback(this.OnGetMyQuestListFail));
 	} 
 	
 	public virtual void OnGetMyQuestList(NetworkManager.APIResponse response)
@@ -547,7 +547,7 @@ public class QuestManager : MonoBehaviour
 		AppManager.instance.NetworkManager().UpdateMyQuest(data.ID, 
 		    	data.GetObjectiveStatus(),
 		    	data.Status, 
-			new CompilerGenerated.bp(this.OnQuestStatusUpdate), new CompilerGenerated.bp(this.OnQuestStatusUpdateFail));
+			new ResponseCallback(this.OnQuestStatusUpdate), new ResponseCallback(this.OnQuestStatusUpdateFail));
 	}
 	
 	public virtual void OnQuestStatusUpdate(NetworkManager.APIResponse response)

@@ -491,4 +491,39 @@ public class RenvirioObjectProperty : MonoBehaviour
 	public virtual void RemoveObjectFail()
 	{
 	}
+	
+	// Bookshelf members: BookshelfProperty overrides these; other objects keep the neutral defaults.
+	public virtual float GetDefaultHeight() { return 0; }
+	public virtual void LoadSlotData() { }
+	public virtual void DestroyAllItems() { }
+	public virtual void AttachSelection(string selectionID) { }
+	public virtual void LoadSelections(string selectionID) { }
+	public virtual void LoadSelections(string selectionID, bool isSort) { }
+	public virtual void EnterShelfEditMode() { }
+	public virtual void OnDestroy() { }
+	public virtual void ExitShelfEditMode() { }
+	public virtual void UpdateBookSelection(string bookSelection) { }
+	public virtual void OnAddSelection(NetworkManager.APIResponse response) { }
+	public virtual void OnUpdateSelection(object msg) { }
+	public virtual int GetAttachedSelection() { return -1; }
+	public virtual string GetBookSelectionString() { return string.Empty; }
+	public virtual string GetBookSelectionString(int slotID) { return string.Empty; }
+	public virtual void AdjustTextSize(TextMesh textMesh, Transform TitlePanel) { }
+	public virtual void UpdateTitle() { }
+	public virtual bool CanAddToSlot(int slot) { return false; }
+	public virtual void UpdateSlot(System.Collections.Hashtable items) { }
+	public virtual void LoadItems(System.Collections.Hashtable items) { }
+	public virtual void OnButtonPressed(string name) { }
+	public virtual void OnAddMultipleBooks(int slot, UnityScript.Lang.Array books) { }
+	public virtual void OnAddBook(int slot, string bookid) { }
+	public virtual void OnSwitchBook(int slot, string bookid) { }
+	public virtual void DestroyObjectInSlot(int slot) { }
+	public virtual void DestroyObjectInSlot(int slot, GameObject bookObject) { }
+	public virtual int GetNumItemsInSlot(int slot) { return 0; }
+	public virtual void OnUpdateSelectIndicator(SceneMode currentMode) { }
+	public virtual void ShowReviewIcon(bool bShow) { }
+	public virtual void OnBookshelfSelectionUpdated(string[] @params) { }
+	public virtual void OnBookshelfSelectionDeleted(string[] id) { }
+	public virtual void OnBookshelfNameUpdated(string[] @params) { }
+	public virtual void ShowBoastAnimation(bool bShow) { }
 } // end RenvirioObjectProperty

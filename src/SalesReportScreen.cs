@@ -160,7 +160,7 @@ public class SalesReportScreen : MonoBehaviour
 		listScroll.y=0;
 		// Bumping the id makes OnGetMySales ignore replies to earlier requests.
 		++requestID;
-		AppManager.instance.NetworkManager().GetMyStoreTransactions(requestID, (int)ts.TotalSeconds, OnGetMySales, OnGetMySalesFail, gameObject);
+		AppManager.instance.NetworkManager().GetMyStoreTransactions(requestID, (int)ts.TotalSeconds, new ResponseCallback(OnGetMySales), new ResponseCallback(OnGetMySalesFail), gameObject);
 	
 	}
 		

@@ -171,7 +171,7 @@ public class StoreEditScreen : MonoBehaviour
 						
 						// "size" packs the grid width into the low byte and the depth into the
 						// next byte. For example, 770 (0x0302) gives x = 2 and y = 3.
-						int size = UnityBuiltins.parseInt(hash["size"].ToString());
+						int size = UnityScript.Lang.UnityBuiltins.parseInt(hash["size"].ToString());
 						prop.sizeInGrid.x = size & 255;
 						prop.sizeInGrid.y = (size & 65280) >> 8;						
 						prop.SetObjectName(hash["name"].ToString());
@@ -518,8 +518,8 @@ public class StoreEditScreen : MonoBehaviour
 														(int)addObjectData["objectPosition"],
 														(int)addObjectData["objectAngle"],
 														(int)addObjectData["objectValue"],
-														this.OnAddObjectToStore,
-														this.OnAddObjectToStoreFail);
+														new ResponseCallback(this.OnAddObjectToStore),
+														new ResponseCallback(this.OnAddObjectToStoreFail));
 			}
 
 			if(isLoadComplete == true)
@@ -543,7 +543,7 @@ public class StoreEditScreen : MonoBehaviour
 	{
 		AppManager.instance.DataManager().ResetRequestCount();
 		AppManager.instance.DataManager().LoadObjectTemplate(templateID, 
-												this.OnAddObjectToStoreFail);
+												new ResponseCallback(this.OnAddObjectToStoreFail));
 		AppManager.instance.DataManager().DownloadSlotInfo(templateID);
 		
 		storeProperty = (StoreProperty) prop.transform.parent.GetComponent("StoreProperty");

@@ -644,27 +644,27 @@ public class StoreHubScreen : MonoBehaviour
 			if (page == 1)
 			{
 				randomFeaturedStores = null;
-				AppManager.instance.NetworkManager().GetRandomFeaturedStores(languageSettings, OnGetGetFeaturedStoreList, OnGetGetFeaturedStoreListFail, storeListGUI[0].gameObject);
+				AppManager.instance.NetworkManager().GetRandomFeaturedStores(languageSettings, new ResponseCallback(OnGetGetFeaturedStoreList), new ResponseCallback(OnGetGetFeaturedStoreListFail), storeListGUI[0].gameObject);
 			}
 			// Page 1 sends two requests that share one callback: the random featured set and the
 			// popular page. Either can arrive first, and OnGetGetFeaturedStoreList removes
 			// duplicates in both orders.
-			AppManager.instance.NetworkManager().GetPopularStoreListfunction(page, maxInPage, languageSettings, OnGetGetFeaturedStoreList, OnGetGetFeaturedStoreListFail, storeListGUI[0].gameObject);
+			AppManager.instance.NetworkManager().GetPopularStoreListfunction(page, maxInPage, languageSettings, new ResponseCallback(OnGetGetFeaturedStoreList), new ResponseCallback(OnGetGetFeaturedStoreListFail), storeListGUI[0].gameObject);
 		}
 		else if (type == 1)
 		{
-			AppManager.instance.NetworkManager().GetMostActiveStores(page, maxInPage, languageSettings, OnGetMostActive, OnGetMostActiveFail, storeListGUI[0].gameObject);
+			AppManager.instance.NetworkManager().GetMostActiveStores(page, maxInPage, languageSettings, new ResponseCallback(OnGetMostActive), new ResponseCallback(OnGetMostActiveFail), storeListGUI[0].gameObject);
 		}
 		else if (type == 2)
 		{
-			AppManager.instance.NetworkManager().GetRecentReviews(page, maxInPage, languageSettings, OnGetRecentReviews, OnGetRecentReviewsFail, storeListGUI[0].gameObject);
+			AppManager.instance.NetworkManager().GetRecentReviews(page, maxInPage, languageSettings, new ResponseCallback(OnGetRecentReviews), new ResponseCallback(OnGetRecentReviewsFail), storeListGUI[0].gameObject);
 		}
 		else if (type == 3)
 		{
 			// Category 0 (All) is sent as 0. Every other category is sent as a single bit: 1 gives
 			// 1, 2 gives 2, 3 gives 4, 4 gives 8 and 5 gives 16.
 			int category = ((searchCategory != 0) ? (1 << (searchCategory - 1)) : 0);
-			AppManager.instance.NetworkManager().SearchStore(searchWord, category, page, maxInPage, OnSearchStores, OnSearchStoresFail, storeListGUI[0].gameObject);
+			AppManager.instance.NetworkManager().SearchStore(searchWord, category, page, maxInPage, new ResponseCallback(OnSearchStores), new ResponseCallback(OnSearchStoresFail), storeListGUI[0].gameObject);
 		}
 	}
 
@@ -675,21 +675,21 @@ public class StoreHubScreen : MonoBehaviour
 			if (page == 1)
 			{
 				randomFeaturedStores = null;
-				AppManager.instance.NetworkManager().GetFeaturedStoreListfunction(languageSettings, OnGetGetFeaturedStoreListForGuest, OnGetGetFeaturedStoreListFail, storeListGUI[0].gameObject);
+				AppManager.instance.NetworkManager().GetFeaturedStoreListfunction(languageSettings, new ResponseCallback(OnGetGetFeaturedStoreListForGuest), new ResponseCallback(OnGetGetFeaturedStoreListFail), storeListGUI[0].gameObject);
 			}
 		}
 		else if (type == 1)
 		{
-			AppManager.instance.NetworkManager().GetPopularStoreListfunction(page, maxInPage, languageSettings, OnGetPopularStoreList, OnGetPopularStoreListFail, storeListGUI[0].gameObject);
+			AppManager.instance.NetworkManager().GetPopularStoreListfunction(page, maxInPage, languageSettings, new ResponseCallback(OnGetPopularStoreList), new ResponseCallback(OnGetPopularStoreListFail), storeListGUI[0].gameObject);
 		}
 		else if (type == 2)
 		{
-			AppManager.instance.NetworkManager().GetRecentReviews(page, maxInPage, languageSettings, OnGetRecentReviews, OnGetRecentReviewsFail, storeListGUI[0].gameObject);
+			AppManager.instance.NetworkManager().GetRecentReviews(page, maxInPage, languageSettings, new ResponseCallback(OnGetRecentReviews), new ResponseCallback(OnGetRecentReviewsFail), storeListGUI[0].gameObject);
 		}
 		else if (type == 3)
 		{
 			int category = ((searchCategory != 0) ? (1 << (searchCategory - 1)) : 0);
-			AppManager.instance.NetworkManager().SearchStore(searchWord, category, page, maxInPage, OnSearchStores, OnSearchStoresFail, storeListGUI[0].gameObject);
+			AppManager.instance.NetworkManager().SearchStore(searchWord, category, page, maxInPage, new ResponseCallback(OnSearchStores), new ResponseCallback(OnSearchStoresFail), storeListGUI[0].gameObject);
 		}
 	}
 
@@ -938,7 +938,7 @@ public class StoreHubScreen : MonoBehaviour
 			}
 			if (missingBooks.length > 0)
 			{
-				AppManager.instance.NetworkManager().GetBasicBookInfo(missingBooks, OnBasicBookInfoLoaded, OnBasicBookInfoLoadFail, base.gameObject);
+				AppManager.instance.NetworkManager().GetBasicBookInfo(missingBooks, new ResponseCallback(OnBasicBookInfoLoaded), new ResponseCallback(OnBasicBookInfoLoadFail), base.gameObject);
 			}
 		}
 		storeListGUI[2].OnListUpdated(updated);

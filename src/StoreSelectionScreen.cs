@@ -154,7 +154,7 @@ public class StoreSelectionScreen : MonoBehaviour
 			isCreateStore = true;
 					
 			if(!AppManager.instance.StoreSwitchMode)
-				AppManager.instance.NetworkManager().CreateStore(id, id, defaultBookshelf, defaultBookshelfName, OnCreateStore, OnCreateStoreFail);
+				AppManager.instance.NetworkManager().CreateStore(id, id, defaultBookshelf, defaultBookshelfName, new ResponseCallback(OnCreateStore), new ResponseCallback(OnCreateStoreFail));
 			else {
 				// The layout id sets the default bookshelf position: layouts 1 and 4 use their own
 				// values and 2 and 3 share the default. OnCreateStore uses the same mapping, so
@@ -163,7 +163,7 @@ public class StoreSelectionScreen : MonoBehaviour
 				if(id == 1) bookshelfPosition = 524301;
 				else if(id == 4) bookshelfPosition = 524302;
 				
-				AppManager.instance.NetworkManager().ResetStoreData(AppManager.instance.GetMyStoreID(), id, id, defaultBookshelfObjectID, bookshelfPosition, 0, OnResetStore, OnResetStoreFail);
+				AppManager.instance.NetworkManager().ResetStoreData(AppManager.instance.GetMyStoreID(), id, id, defaultBookshelfObjectID, bookshelfPosition, 0, new ResponseCallback(OnResetStore), new ResponseCallback(OnResetStoreFail));
 			}
 		}
 	
@@ -221,7 +221,7 @@ public class StoreSelectionScreen : MonoBehaviour
 			// object; only its callbacks clear isCreateStore.
 			_requestCount = 0;
 			string defaultBookshelfName = AppManager.instance.DataManager().GetDefaultSelectionName();
-			AppManager.instance.NetworkManager().UpdateObject(parameters, OnInitStore, OnInitStoreFail);
+			AppManager.instance.NetworkManager().UpdateObject(parameters, new ResponseCallback(OnInitStore), new ResponseCallback(OnInitStoreFail));
 			
 			AppManager.instance.EventManager().TriggerEvent(EventId.CreateStore_Success);
 		}

@@ -1,0 +1,281 @@
+// Stand-in for the Unity engine's immediate-mode GUI (UnityEngine.GUI, GUIStyle, GUISkin, GUIContent): every draw
+// of a frame is recorded with its screen rect, text and texture name; buttons and text fields answer the pointer
+// and the typed text that the host feeds in.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+	public enum ImagePosition { ImageLeft, ImageAbove, ImageOnly, TextOnly }
+	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+	public enum TextClipping { Overflow, Clip }
+	public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
+
+	public class Font : Object { public int fontSize = 14; }
+
+	public class GUIContent
+	{
+		public string text = "", tooltip = "";
+		public Texture image;
+		public GUIContent() { }
+		public GUIContent(string text) { this.text = text; }
+		public GUIContent(Texture image) { this.image = image; }
+		public GUIContent(string text, Texture image) { this.text = text; this.image = image; }
+		public GUIContent(string text, string tooltip) { this.text = text; this.tooltip = tooltip; }
+		public GUIContent(GUIContent src) { text = src.text; image = src.image; tooltip = src.tooltip; }
+		public static GUIContent none { get { return new GUIContent(); } }
+	}
+
+	public class GUIStyleState
+	{
+		public Texture2D background;
+		public Color textColor = Color.white;
+	}
+
+	public class GUIStyle
+	{
+		public string name = "";
+		public GUIStyleState normal = new GUIStyleState(), hover = new GUIStyleState(), active = new GUIStyleState(), focused = new GUIStyleState();
+		public GUIStyleState onNormal = new GUIStyleState(), onHover = new GUIStyleState(), onActive = new GUIStyleState(), onFocused = new GUIStyleState();
+		public RectOffset padding = new RectOffset(), margin = new RectOffset(), border = new RectOffset(), overflow = new RectOffset();
+		public TextAnchor alignment;
+		public ImagePosition imagePosition;
+		public TextClipping clipping;
+		public bool wordWrap, richText = true, stretchWidth = true, stretchHeight;
+		public Font font;
+		public int fontSize;
+		public FontStyle fontStyle;
+		public float fixedWidth, fixedHeight;
+		public Vector2 contentOffset;
+		public GUIStyle() { }
+		public GUIStyle(GUIStyle o)
+		{
+			if (o == null) return;
+			name = o.name; alignment = o.alignment; imagePosition = o.imagePosition; clipping = o.clipping; wordWrap = o.wordWrap;
+			richText = o.richText; font = o.font; fontSize = o.fontSize; fontStyle = o.fontStyle; fixedWidth = o.fixedWidth; fixedHeight = o.fixedHeight;
+			normal = Copy(o.normal); hover = Copy(o.hover); active = Copy(o.active); focused = Copy(o.focused); onNormal = Copy(o.onNormal);
+			padding = new RectOffset(o.padding.left, o.padding.right, o.padding.top, o.padding.bottom);
+			margin = new RectOffset(o.margin.left, o.margin.right, o.margin.top, o.margin.bottom);
+			border = new RectOffset(o.border.left, o.border.right, o.border.top, o.border.bottom);
+		}
+		static GUIStyleState Copy(GUIStyleState s) { return new GUIStyleState { background = s.background, textColor = s.textColor }; }
+		public static GUIStyle none { get { return new GUIStyle(); } }
+		public float lineHeight { get { return CharHeight; } }
+		float CharWidth { get { return (fontSize > 0 ? fontSize : font != null ? font.fontSize : 14) * 0.6f; } }
+		float CharHeight { get { return (fontSize > 0 ? fontSize : font != null ? font.fontSize : 14) * 1.25f; } }
+		/// <summary>An approximate monospace measure.</summary>
+		public Vector2 CalcSize(GUIContent c)
+		{
+			string[] lines = (c.text ?? "").Split('\n');
+			float w = lines.Max(l => l.Length) * CharWidth + padding.horizontal, h = lines.Length * CharHeight + padding.vertical;
+			if (c.image != null) { w += c.image.width; h = Math.Max(h, c.image.height); }
+			return new Vector2(w, h);
+		}
+		public float CalcHeight(GUIContent c, float width)
+		{
+			if (!wordWrap) return CalcSize(c).y;
+			int perLine = Math.Max(1, (int)((width - padding.horizontal) / CharWidth));
+			int lines = (c.text ?? "").Split('\n').Sum(l => Math.Max(1, (l.Length + perLine - 1) / perLine));
+			return lines * CharHeight + padding.vertical;
+		}
+		public void CalcMinMaxWidth(GUIContent c, out float min, out float max) { min = max = CalcSize(c).x; }
+	}
+
+	public class GUISettings
+	{
+		public Color cursorColor = Color.white, selectionColor = Color.blue;
+		public bool doubleClickSelectsWord = true, tripleClickSelectsLine = true;
+		public float cursorFlashSpeed = 1;
+	}
+
+	public class GUISkin : Object
+	{
+		public Font font;
+		public GUIStyle box = new GUIStyle { name = "box" }, button = new GUIStyle { name = "button", alignment = TextAnchor.MiddleCenter }, label = new GUIStyle { name = "label", wordWrap = true };
+		public GUIStyle textField = new GUIStyle { name = "textfield" }, textArea = new GUIStyle { name = "textarea", wordWrap = true }, window = new GUIStyle { name = "window" };
+		public GUIStyle toggle = new GUIStyle { name = "toggle" }, scrollView = new GUIStyle { name = "scrollview" };
+		public GUIStyle verticalScrollbar = new GUIStyle(), horizontalScrollbar = new GUIStyle();
+		public GUIStyle[] customStyles = Enumerable.Range(0, 16).Select(i => new GUIStyle { name = "custom" + i }).ToArray();
+		public GUISettings settings = new GUISettings();
+		public GUIStyle GetStyle(string n) { return FindStyle(n) ?? new GUIStyle(); }
+		public GUIStyle FindStyle(string n)
+		{
+			return new[] { box, button, label, textField, textArea, window, toggle, scrollView }.Concat(customStyles).FirstOrDefault(s => s.name == n);
+		}
+	}
+
+	public static class GUIUtility
+	{
+		public static int hotControl, keyboardControl;
+		public static void RotateAroundPivot(float angle, Vector2 pivot)
+		{
+			GUI.matrix = Matrix4x4.TRS(pivot, Quaternion.identity, Vector3.one) * Matrix4x4.TRS(Vector3.zero, Quaternion.Euler(0, 0, angle), Vector3.one)
+				* Matrix4x4.TRS(-pivot, Quaternion.identity, Vector3.one) * GUI.matrix;
+		}
+		public static void ScaleAroundPivot(Vector2 scale, Vector2 pivot)
+		{
+			GUI.matrix = Matrix4x4.TRS(pivot, Quaternion.identity, new Vector3(scale.x, scale.y, 1)) * Matrix4x4.TRS(-pivot, Quaternion.identity, Vector3.one) * GUI.matrix;
+		}
+	}
+
+	/// <summary>One item drawn by OnGUI, in screen GUI space (y down).</summary>
+	public class DrawnItem
+	{
+		public string kind, text, texture;
+		public Rect rect;
+		public override string ToString()
+		{
+			return string.Format("{0,-8} {1},{2}  {3}x{4}  \"{5}\"{6}", kind, (int)rect.x, (int)rect.y, (int)rect.width, (int)rect.height,
+				(text ?? "").Replace("\n", "\\n"), texture == null ? "" : "  [" + texture + "]");
+		}
+	}
+
+	public delegate void WindowFunction(int id);
+
+	public static class GUI
+	{
+		public static Color color = Color.white, backgroundColor = Color.white, contentColor = Color.white;
+		public static bool enabled = true, changed;
+		public static int depth;
+		public static Matrix4x4 matrix = Matrix4x4.identity;
+		static GUISkin skin_, defaultSkin = new GUISkin();
+		public static GUISkin skin { get { return skin_ ?? defaultSkin; } set { skin_ = value; } }
+
+		/// <summary>The items of the frame being drawn, and of the last whole frame.</summary>
+		public static List<DrawnItem> Drawn = new List<DrawnItem>(), LastFrame = new List<DrawnItem>();
+		static readonly Stack<Vector2> offsets = new Stack<Vector2>();
+		static Vector2 offset;
+		static string focusKey, typed = "";
+		static int backspaces, controlIndex;
+
+		/// <summary>Text typed by the host: it goes to the focused field, or to an open device keyboard.</summary>
+		public static void Type(string s) { if (iPhoneKeyboard.visible) iPhoneKeyboard.Type(s); else typed += s; }
+		public static void Backspace() { if (iPhoneKeyboard.visible) { var k = iPhoneKeyboard.Current; if (k.text.Length > 0) k.text = k.text.Substring(0, k.text.Length - 1); } else backspaces++; }
+
+		internal static void Reset() { Drawn.Clear(); LastFrame.Clear(); focusKey = null; typed = ""; backspaces = 0; skin_ = null; color = Color.white; enabled = true; matrix = Matrix4x4.identity; iPhoneKeyboard.Current = null; }
+		internal static void BeginFrame() { Drawn = new List<DrawnItem>(); offsets.Clear(); offset = Vector2.zero; controlIndex = 0; }
+		internal static void EndFrame() { LastFrame = Drawn; matrix = Matrix4x4.identity; }
+
+		static Rect Screen(Rect r)
+		{
+			Rect g = new Rect(r.x + offset.x, r.y + offset.y, r.width, r.height);
+			Vector3 a = matrix.MultiplyPoint3x4(new Vector3(g.xMin, g.yMin, 0)), b = matrix.MultiplyPoint3x4(new Vector3(g.xMax, g.yMax, 0));
+			Vector3 c = matrix.MultiplyPoint3x4(new Vector3(g.xMin, g.yMax, 0)), d = matrix.MultiplyPoint3x4(new Vector3(g.xMax, g.yMin, 0));
+			float x0 = Math.Min(Math.Min(a.x, b.x), Math.Min(c.x, d.x)), y0 = Math.Min(Math.Min(a.y, b.y), Math.Min(c.y, d.y));
+			float x1 = Math.Max(Math.Max(a.x, b.x), Math.Max(c.x, d.x)), y1 = Math.Max(Math.Max(a.y, b.y), Math.Max(c.y, d.y));
+			return new Rect(x0, y0, x1 - x0, y1 - y0);
+		}
+
+		static Rect Record(string kind, Rect r, string text, Texture tex)
+		{
+			Rect s = Screen(r);
+			Drawn.Add(new DrawnItem { kind = kind, rect = s, text = text, texture = tex == null ? null : tex.name });
+			return s;
+		}
+
+		static Vector2 Pointer { get { return new Vector2(Input.pointerPosition.x, UnityEngine.Screen.height - Input.pointerPosition.y); } }
+		static bool Released(Rect s) { return enabled && Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Ended && s.Contains(Pointer); }
+		static bool Held(Rect s) { return enabled && Input.touchCount > 0 && s.Contains(Pointer); }
+
+		// ---- drawing ----
+		public static void Label(Rect r, string text) { Record("label", r, text, null); }
+		public static void Label(Rect r, string text, GUIStyle style) { Record("label", r, text, null); }
+		public static void Label(Rect r, Texture image) { Record("label", r, "", image); }
+		public static void Label(Rect r, Texture image, GUIStyle style) { Record("label", r, "", image); }
+		public static void Label(Rect r, GUIContent c) { Record("label", r, c.text, c.image); }
+		public static void Label(Rect r, GUIContent c, GUIStyle style) { Record("label", r, c.text, c.image); }
+		public static void Box(Rect r, string text) { Record("box", r, text, null); }
+		public static void Box(Rect r, string text, GUIStyle style) { Record("box", r, text, style == null || style.normal.background == null ? null : style.normal.background); }
+		public static void Box(Rect r, Texture image) { Record("box", r, "", image); }
+		public static void Box(Rect r, Texture image, GUIStyle style) { Record("box", r, "", image); }
+		public static void Box(Rect r, GUIContent c) { Record("box", r, c.text, c.image); }
+		public static void Box(Rect r, GUIContent c, GUIStyle style) { Record("box", r, c.text, c.image); }
+		public static void DrawTexture(Rect r, Texture image) { Record("texture", r, "", image); }
+		public static void DrawTexture(Rect r, Texture image, ScaleMode mode) { Record("texture", r, "", image); }
+		public static void DrawTexture(Rect r, Texture image, ScaleMode mode, bool alphaBlend) { Record("texture", r, "", image); }
+		public static void DrawTexture(Rect r, Texture image, ScaleMode mode, bool alphaBlend, float aspect) { Record("texture", r, "", image); }
+
+		// ---- buttons ----
+		public static bool Button(Rect r, string text) { return Released(Record("button", r, text, null)); }
+		public static bool Button(Rect r, string text, GUIStyle style) { return Released(Record("button", r, text, style == null ? null : style.normal.background)); }
+		public static bool Button(Rect r, Texture image) { return Released(Record("button", r, "", image)); }
+		public static bool Button(Rect r, Texture image, GUIStyle style) { return Released(Record("button", r, "", image)); }
+		public static bool Button(Rect r, GUIContent c) { return Released(Record("button", r, c.text, c.image)); }
+		public static bool Button(Rect r, GUIContent c, GUIStyle style) { return Released(Record("button", r, c.text, c.image)); }
+		public static bool RepeatButton(Rect r, string text) { return Held(Record("button", r, text, null)); }
+		public static bool RepeatButton(Rect r, string text, GUIStyle style) { return Held(Record("button", r, text, null)); }
+		public static bool RepeatButton(Rect r, Texture image) { return Held(Record("button", r, "", image)); }
+		public static bool RepeatButton(Rect r, Texture image, GUIStyle style) { return Held(Record("button", r, "", image)); }
+		public static bool RepeatButton(Rect r, GUIContent c) { return Held(Record("button", r, c.text, c.image)); }
+		public static bool RepeatButton(Rect r, GUIContent c, GUIStyle style) { return Held(Record("button", r, c.text, c.image)); }
+		public static bool Toggle(Rect r, bool value, string text) { return Released(Record("toggle", r, text, null)) ? !value : value; }
+
+		// ---- text fields ----
+		static string Edit(string kind, Rect r, string text, int maxLength, string shown)
+		{
+			text = text ?? "";
+			string key = kind + ":" + (controlIndex++);
+			Rect s = Screen(r);
+			if (enabled && Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Began) { if (s.Contains(Pointer)) focusKey = key; else if (focusKey == key) focusKey = null; }
+			if (focusKey == key && (typed.Length > 0 || backspaces > 0))
+			{
+				string before = text;
+				if (backspaces > 0) text = text.Substring(0, Math.Max(0, text.Length - backspaces));
+				text += typed;
+				if (maxLength > 0 && text.Length > maxLength) text = text.Substring(0, maxLength);
+				typed = ""; backspaces = 0;
+				if (text != before) changed = true;
+			}
+			Drawn.Add(new DrawnItem { kind = kind, rect = s, text = shown ?? text });
+			if (focusKey == key) Drawn[Drawn.Count - 1].kind += "*";
+			return text;
+		}
+		public static string TextField(Rect r, string text) { return Edit("field", r, text, -1, null); }
+		public static string TextField(Rect r, string text, int maxLength) { return Edit("field", r, text, maxLength, null); }
+		public static string TextField(Rect r, string text, GUIStyle style) { return Edit("field", r, text, -1, null); }
+		public static string TextField(Rect r, string text, int maxLength, GUIStyle style) { return Edit("field", r, text, maxLength, null); }
+		public static string TextArea(Rect r, string text) { return Edit("area", r, text, -1, null); }
+		public static string TextArea(Rect r, string text, int maxLength) { return Edit("area", r, text, maxLength, null); }
+		public static string TextArea(Rect r, string text, GUIStyle style) { return Edit("area", r, text, -1, null); }
+		public static string TextArea(Rect r, string text, int maxLength, GUIStyle style) { return Edit("area", r, text, maxLength, null); }
+		public static string PasswordField(Rect r, string password, char mask) { return PasswordField(r, password, mask, -1); }
+		public static string PasswordField(Rect r, string password, char mask, int maxLength)
+		{
+			int before = controlIndex;
+			string result = Edit("password", r, password, maxLength, null);
+			Drawn[Drawn.Count - 1].text = new string(mask, result.Length);
+			return result;
+		}
+		public static string PasswordField(Rect r, string password, char mask, GUIStyle style) { return PasswordField(r, password, mask, -1); }
+		public static string PasswordField(Rect r, string password, char mask, int maxLength, GUIStyle style) { return PasswordField(r, password, mask, maxLength); }
+
+		// ---- groups, scroll views, windows ----
+		public static void BeginGroup(Rect r) { Push(new Vector2(r.x, r.y)); }
+		public static void BeginGroup(Rect r, GUIStyle style) { BeginGroup(r); }
+		public static void BeginGroup(Rect r, string text) { Record("box", r, text, null); BeginGroup(r); }
+		public static void BeginGroup(Rect r, string text, GUIStyle style) { BeginGroup(r, text); }
+		public static void BeginGroup(Rect r, Texture image) { Record("box", r, "", image); BeginGroup(r); }
+		public static void EndGroup() { Pop(); }
+		public static Vector2 BeginScrollView(Rect position, Vector2 scroll, Rect view) { Push(new Vector2(position.x - scroll.x, position.y - scroll.y)); return scroll; }
+		public static Vector2 BeginScrollView(Rect position, Vector2 scroll, Rect view, bool h, bool v) { return BeginScrollView(position, scroll, view); }
+		public static Vector2 BeginScrollView(Rect position, Vector2 scroll, Rect view, GUIStyle hs, GUIStyle vs) { return BeginScrollView(position, scroll, view); }
+		public static void EndScrollView() { Pop(); }
+		public static void EndScrollView(bool handleScrollWheel) { Pop(); }
+		static void Push(Vector2 by) { offsets.Push(offset); offset += by; }
+		static void Pop() { if (offsets.Count > 0) offset = offsets.Pop(); }
+		public static Rect Window(int id, Rect r, WindowFunction func, string text)
+		{
+			Record("window", r, text, null);
+			BeginGroup(r);
+			try { func(id); } finally { EndGroup(); }
+			return r;
+		}
+		public static Rect Window(int id, Rect r, WindowFunction func, string text, GUIStyle style) { return Window(id, r, func, text); }
+		public static void DragWindow() { }
+		public static void FocusControl(string name) { }
+		public static void SetNextControlName(string name) { }
+		public static void BringWindowToFront(int id) { }
+	}
+}
