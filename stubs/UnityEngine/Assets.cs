@@ -192,9 +192,9 @@ namespace UnityEngine
 				if (g != null || type == typeof(GameObject)) return g;
 			}
 			string dir = Path.GetDirectoryName(Path.Combine(Folder(), path));
-			if (!Directory.Exists(dir)) return null;
-			string file = Directory.GetFiles(dir, Path.GetFileName(path) + ".*").OrderBy(f => f).FirstOrDefault(f => !f.EndsWith(".meta"));
-			if (file == null) return null;
+			string file = !Directory.Exists(dir) ? null : Directory.GetFiles(dir, Path.GetFileName(path) + ".*").OrderBy(f => f).FirstOrDefault();
+			// a skin is engine data: any skin asked for is the default skin
+			if (file == null) return type == typeof(GUISkin) || path.StartsWith("GUISkin/") ? new GUISkin { name = path } : null;
 			string ext = Path.GetExtension(file).ToLowerInvariant();
 			Object o = null;
 			if (ext == ".png" || ext == ".jpg" || ext == ".jpeg")
@@ -209,8 +209,7 @@ namespace UnityEngine
 				if (!type.IsAssignableFrom(typeof(TextAsset))) return null;
 				o = new TextAsset { bytes = File.ReadAllBytes(file) };
 			}
-			else if (ext == ".guiskin" && type.IsAssignableFrom(typeof(GUISkin))) o = new GUISkin();
-			if (o != null) o.name = Path.GetFileName(path);
+			if (o != null) o.name = path;
 			return o;
 		}
 		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }

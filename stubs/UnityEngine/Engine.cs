@@ -35,6 +35,7 @@ namespace UnityEngine
 		/// <summary>Forgets every object, scene and setting (between tests).</summary>
 		public static void Clear()
 		{
+			foreach (GameObject g in objects.ToList()) { g.destroyed = true; foreach (Component c in g.components) c.destroyed = true; }
 			objects.Clear(); kept.Clear(); toDestroy.Clear(); timedDestroy.Clear(); routines.Clear(); invokes.Clear();
 			scenes.Clear(); prefabs.Clear(); prefabAssets.Clear(); pendingScene = null; deferred = null; Errors.Clear();
 			Time.Reset(); Input.Reset(); GUI.Reset(); PlayerPrefs.DeleteAll(); Application.loadedLevelName = "";
@@ -314,9 +315,9 @@ namespace UnityEngine
 			if (g != null)
 			{
 				foreach (Transform c in g.transform.Children()) DestroyNow(c.gameObject);
-				foreach (Component c in g.components.ToList()) DestroyNow(c);
+				foreach (Component c in g.components.ToList()) if (!(c is Transform)) DestroyNow(c);
 				if (g.transform.parent != null) g.transform.parent.children.Remove(g.transform);
-				g.destroyed = true;
+				g.destroyed = g.transform.destroyed = true;
 				objects.Remove(g);
 				kept.Remove(g);
 				return;
