@@ -11,6 +11,8 @@ using UnityEngine;
 public class Session
 {
 	const int FrameCap = 900;
+	// 1.5 s of frames with no request: screens' short slide-ins and fades end within it
+	const int QuietFrames = 45;
 
 	public Session(string server)
 	{
@@ -98,16 +100,16 @@ public class Session
 
 	public void Frames(int n) { for (int i = 0; i < n; i++) Engine.Frame(); }
 
-	/// <summary>Runs frames until no request is pending or running and no scene load waits, or the frame cap.</summary>
+	/// <summary>Runs frames until no request is pending or running and no scene load waits, or the frame cap.
+	/// A request's worker thread shows in NetworkManager's counts only once it runs, so quiet frames take real time too.</summary>
 	public void RunUntilIdle()
 	{
 		int quiet = 0;
-		for (int i = 0; i < FrameCap && quiet < 20; i++)
+		for (int i = 0; i < FrameCap && quiet < QuietFrames; i++)
 		{
-			bool busy = Busy();
-			if (busy) Thread.Sleep(2);
+			Thread.Sleep(Busy() ? 2 : 1);
 			Engine.Frame();
-			quiet = busy || Busy() ? 0 : quiet + 1;
+			quiet = Busy() ? 0 : quiet + 1;
 		}
 	}
 

@@ -1,11 +1,129 @@
 // The start's scene and prefab tables: the root objects each Unity scene held and the prefabs the scripts load,
 // with the components, children, layers and inspector fields that the scripts read on them.
+using System;
 using UnityEngine;
 
 public static class Tables
 {
+	// Layers the scripts test: 8 store objects, 9 books and the buttons on shelves, 10 slots, 11 the floor.
+	const int Items = 8, Books = 9, Slots = 10, Floor = 11;
+
 	public static void Register()
 	{
 		Engine.RegisterScene("MainMenu", () => new GameObject("AppManager").AddComponent<AppManager>());
+		Engine.RegisterScene("LoadingView", () => new GameObject("LoadingViewController").AddComponent<LoadingViewController>());
+		Engine.RegisterScene("StoreView", StoreView);
+
+		Engine.RegisterPrefab("MainController", () => Obj("MainController", 0, typeof(Camera), typeof(CharacterController), typeof(CameraControl)));
+		Engine.RegisterPrefab("Environments/Env1", () => Obj("Env1", 0, typeof(MeshRenderer)));
+		Engine.RegisterPrefab("Stores/Template1", () =>
+		{
+			GameObject g = Obj("Template1", 0, typeof(StoreProperty));
+			StoreProperty store = g.GetComponent<StoreProperty>();
+			store.storeSize = new Vector2(20, 20);
+			store.invalidGrids = new Vector2[0];
+			return g;
+		});
+		Engine.RegisterPrefab("BSF003", () =>
+		{
+			GameObject g = Solid("BSF003", Items, new Vector3(1.6f, 2, 0.4f), typeof(BookshelfProperty));
+			g.GetComponent<BookshelfProperty>().sizeInGrid = new Vector2(4, 1);
+			Child(g, "TitlePlane", typeof(MeshRenderer)).transform.localScale = new Vector3(1, 1, 0.25f);
+			return g;
+		});
+		Engine.RegisterPrefab("FRM001", () =>
+		{
+			GameObject g = Solid("FRM001", Items, new Vector3(0.8f, 0.6f, 0.05f), typeof(RenvirioObjectProperty), typeof(WallObjectProperty));
+			g.GetComponent<RenvirioObjectProperty>().sizeInGrid = new Vector2(2, 1);
+			g.GetComponent<WallObjectProperty>().title = "Wall Frame";
+			return g;
+		});
+		Engine.RegisterPrefab("Items/Book", () =>
+		{
+			GameObject g = Solid("Book", Books, new Vector3(0.24f, 0.03f, 0.3f), typeof(BookProperty));
+			BookProperty book = g.GetComponent<BookProperty>();
+			book.frontObj = Child(g, "front", typeof(MeshRenderer), typeof(MeshFilter));
+			book.backObj = Child(g, "back", typeof(MeshRenderer), typeof(MeshFilter));
+			Child(g, "sparkles", typeof(ParticleEmitter));
+			return g;
+		});
+		Engine.RegisterPrefab("Items/BigBook", () => Solid("BigBook", 0, new Vector3(0.24f, 0.03f, 0.3f)));
+		Engine.RegisterPrefab("SlotBounds", () => Solid("SlotBounds", Slots, Vector3.one, typeof(SlotInterface)));
+		Engine.RegisterPrefab("EditButton", () => Solid("EditButton", Books, new Vector3(0.2f, 0.01f, 0.2f), typeof(ButtonOnObject)));
+		Engine.RegisterPrefab("DeleteButton", () => Solid("DeleteButton", Books, new Vector3(0.2f, 0.01f, 0.2f), typeof(ButtonOnObject)));
+		Engine.RegisterPrefab("ReviewIcon", () =>
+		{
+			GameObject g = Obj("ReviewIcon", 0, typeof(ReviewIcon));
+			GameObject[] icons = new GameObject[6];
+			for (int i = 0; i < icons.Length; i++) icons[i] = Child(g, i == 0 ? "Tag" : "Star" + i, typeof(MeshRenderer));
+			g.GetComponent<ReviewIcon>().reviewIcon = icons;
+			return g;
+		});
+		Engine.RegisterPrefab("PlaceHolder", () =>
+		{
+			GameObject g = Solid("PlaceHolder", Items, Vector3.one, typeof(RenvirioObjectProperty));
+			g.transform.localScale = new Vector3(0.4f, 0.4f, 1);
+			g.transform.localEulerAngles = new Vector3(90, 0, 0);
+			return g;
+		});
+		Engine.RegisterPrefab("GridPlane", () => Obj("GridPlane", 0, typeof(MeshRenderer)));
+		Engine.RegisterPrefab("boastParticle", () => Obj("boastParticle", 0, typeof(ParticleEmitter)));
+		Engine.RegisterPrefab("ebookIcon2", () => Obj("ebookIcon2", 0, typeof(MeshRenderer)));
+	}
+
+	/// <summary>The store scene: the scene manager with its inspector fields, the second camera and what the scripts Find.</summary>
+	static void StoreView()
+	{
+		GameObject cover = Obj("LargeCover", 0, typeof(MeshRenderer));
+		cover.renderer.sharedMaterial = new Material { name = "LargeCover (cutout)" };
+		cover.renderer.sharedMaterial.SetFloat("_Cutoff", 0.5f);
+
+		GameObject floor = Obj("floor", Floor, typeof(BoxCollider));
+		floor.transform.position = new Vector3(-4, 0, -4);
+		floor.GetComponent<BoxCollider>().size = new Vector3(8, 0.1f, 8);
+
+		GameObject roof = Obj("RoofStructure", 0);
+		roof.transform.position = new Vector3(-4, 3, -4);
+		Child(roof, "Roof", typeof(MeshRenderer));
+
+		SceneManager scene = Obj("SceneManager", 0, typeof(SceneManager)).GetComponent<SceneManager>();
+		scene.SecondCameraView = new RenderTexture(512, 512, 24) { name = "SecondCameraView" };
+		scene.secondCamera = Obj("SecondCamera", 0, typeof(Camera), typeof(SecondCameraControl)).camera;
+		scene.secondCamera.targetTexture = scene.SecondCameraView;
+		scene.ObjectSelected = new Material { name = "ObjectSelected" };
+		scene.ObjectOverlapped = new Material { name = "ObjectOverlapped" };
+		scene.addTexture = Art("slot_add");
+		scene.addOKTexture = Art("slot_add_ok");
+		scene.addNoTexture = Art("slot_add_no");
+		scene.addSwitchTexture = Art("slot_add_switch");
+	}
+
+	static GameObject Obj(string name, int layer, params Type[] components)
+	{
+		GameObject g = new GameObject(name, components);
+		g.layer = layer;
+		return g;
+	}
+
+	static GameObject Child(GameObject parent, string name, params Type[] components)
+	{
+		GameObject g = Obj(name, parent.layer, components);
+		g.transform.parent = parent.transform;
+		return g;
+	}
+
+	/// <summary>An object with a renderer and a box collider of the given size (plus the given components).</summary>
+	static GameObject Solid(string name, int layer, Vector3 size, params Type[] components)
+	{
+		GameObject g = Obj(name, layer, typeof(MeshRenderer), typeof(BoxCollider));
+		foreach (Type t in components) g.AddComponent(t);
+		g.GetComponent<BoxCollider>().size = size;
+		return g;
+	}
+
+	/// <summary>Placeholder art from src/Resources when it is there, else a blank texture of that name.</summary>
+	static Texture2D Art(string name)
+	{
+		return Resources.Load(name, typeof(Texture2D)) as Texture2D ?? new Texture2D(4, 4) { name = name };
 	}
 }

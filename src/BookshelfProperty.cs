@@ -799,7 +799,7 @@ public class BookshelfProperty : RenvirioObjectProperty {
 						}
 	               }
 	               
-	               itemObj.SendMessage("SetID",  key);
+	               itemObj.SendMessage("SetID",  oItem);
 	               
 	               data.Add("object", itemObj);
 	               itemList.Add(data);

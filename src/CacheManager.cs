@@ -164,7 +164,7 @@ public class CacheManager
 			cachedCover = null;
 			// The disk lookup matches any version suffix for this key and takes the first match.
 			// The loaded texture is then kept in memory for later calls.
-			string[] cachedFiles = Directory.GetFiles(GetTempPath() + "/covers/", key + "*");
+			string[] cachedFiles = Directory.GetFiles(GetTempPath() + "/covers/", key + ".*");
 			if(cachedFiles.Length > 0) {
 				cachedCover = LoadImageAt(cachedFiles[0]);
 				if( cachedCover != null )
@@ -311,9 +311,9 @@ public class CacheManager
 	public virtual string GetCachedTemplatePath(string templateID)
 	{
 		if(_templates.ContainsKey(templateID)) {
-			// The template must be in the table and a file named "templateID.<ext>" must exist.
+			// The template must be in the table and a file named "templateID[.<version>].bundle" must exist.
 			// Otherwise an empty string is returned.
-			string[] cachedFiles = Directory.GetFiles(GetPersistentPath() + "/", templateID + ".*");
+			string[] cachedFiles = Directory.GetFiles(GetPersistentPath() + "/", templateID + ".*bundle");
 			if(cachedFiles.Length > 0) {
 				return "file://" + cachedFiles[0];
 			}
@@ -473,7 +473,7 @@ public class CacheManager
 	public virtual void CacheCover(string bookID, CoverType which, int version, byte[] content)
 	{
 		// A cover file is named bookID + cover type + "." + version, for example "42Front.3".
-		// Lookups elsewhere match by the "bookID + type" prefix.
+		// Lookups elsewhere match "bookID + type" plus any version suffix.
 		string fullPath = GetTempPath() + "/covers/" + bookID + which + "." + version;
 		FileStream fileStream = null;
 
@@ -947,7 +947,7 @@ public class CacheManager
 	public virtual string GetBookThumbnailFilePath(string bookID)
 	{
 		string coverID = bookID + CoverType.Front.ToString();
-		string[] cachedFiles = Directory.GetFiles(GetTempPath() + "/covers/", coverID + "*");
+		string[] cachedFiles = Directory.GetFiles(GetTempPath() + "/covers/", coverID + ".*");
 		if(cachedFiles.Length > 0)
 			return cachedFiles[0];
 		return String.Empty;

@@ -1460,7 +1460,7 @@ public class DataManager : MonoBehaviour
 		else
 		{
 			// Do NOT request twice at the same time
-			if( downloadProfilePic.ContainsKey( userID ) == false && cacheManager.IsProfilePicCached( 
+			if( downloadProfilePic.ContainsKey( userID.ToString() ) == false && cacheManager.IsProfilePicCached( 
 					userID.ToString(), 
 					updatedTime ) == false )
 			{
@@ -1470,7 +1470,7 @@ public class DataManager : MonoBehaviour
 					new ResponseCallable( OnGetProfilePicSuccess ),
 					new ResponseCallable( OnGetProfilePicFail ) );
 				
-				downloadProfilePic.Add( userID, string.Empty );
+				downloadProfilePic.Add( userID.ToString(), string.Empty );
 			}
 			
 			profilePic = cacheManager.LoadProfilePic( userID );

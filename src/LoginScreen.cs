@@ -114,6 +114,94 @@ public class LoginScreen : MonoBehaviour {
 			AppManager.instance.GoToStoreSelection();
 		}
 		AppManager.instance.NetworkManager().GetMinVersion(new ResponseCallback(OnGetMinVersion),new ResponseCallback(OnGetMinVersionFail));
+		if (!enabled) return;
+		ShowButtons();
+		StartCoroutine(FadeInButton(tutorialButton));
+		isAutoLogin = (usernameToEdit!=string.Empty && passwordToEdit!=string.Empty);
+	}
+
+	public virtual void ShowButtons () {
+		for (int i=0; i<screen.Length; i++) StartCoroutine(ShowButton(i));
+	}
+
+	public virtual void OnGUI () {
+		var gui = AppManager.instance.GUIManager();
+		if (background!=null) GUI.DrawTexture(bgRect, background);
+		if (zalrotoLogo!=null) GUI.DrawTexture(logoRect, zalrotoLogo);
+
+		// A server that needs a newer app gets no login: only the way to quit.
+		if (!isVersionValid) {
+			if (gui.DrawPopupMessage(string.Format(ST.UpgradeRequired, minVerStr), new string[]{"Quit App"})=="Quit App") Application.Quit();
+			return;
+		}
+
+		gui.DrawGUIObjects(screen);
+		gui.DrawGUIObject(tutorialButton, 0, 0);
+		if (Application.platform==RuntimePlatform.Android || Application.platform==RuntimePlatform.IPhonePlayer) HandleMobileInput();
+		else HandleEditorInput();
+
+		if (isLoginRequest) {
+			gui.DrawLoadingIcon(Screen.width*0.5f, Screen.height*0.5f);
+			return;
+		}
+
+		string error = null;
+		if (iLoginError==1) error = ST.Login_IDPWError;
+		else if (iLoginError==1024) error = ST.Login_UnknownError;
+		else if (iLoginError!=0) error = ST.Login_NetworkUnavailable;
+		else if (isVerfiedFail) error = ST.Login_VerifyEmail;
+		if (error!=null) {
+			if (gui.DrawPopupMessage(error, new string[]{"OK"})=="OK") {
+				iLoginError = 0;
+				isVerfiedFail = false;
+				ShowButtons();
+			}
+			return;
+		}
+
+		if (iForgotPassword>-1) {
+			DrawForgotPassword(gui);
+			return;
+		}
+
+		if (GUI.Button(okButton.GetRect(), string.Empty) || (isAutoLogin && timelapse>=3)) {
+			isAutoLogin = false;
+			RequestLogin();
+		} else if (GUI.Button(forgotButton.GetRect(), string.Empty)) {
+			forgotUsername = usernameToEdit;
+			iForgotPassword = 0;
+		} else if (GUI.Button(guestButton.GetRect(), string.Empty)) {
+			enabled = false;
+			AppManager.instance.GoToStoreVisitMenu();
+		}
+	}
+
+	public virtual void RequestLogin () {
+		if (usernameToEdit==string.Empty || passwordToEdit==string.Empty) return;
+
+		isLoginRequest = true;
+		for (int i=0; i<screen.Length; i++) StartCoroutine(HideButton(i));
+		AppManager.instance.NetworkManager().Login(usernameToEdit, passwordToEdit, new ResponseCallback(OnLogin), new ResponseCallback(OnLoginFail));
+	}
+
+	// iForgotPassword: 0 asks for the email, 1 waits for the server, 2 sent, 3 failed.
+	public virtual void DrawForgotPassword (GUIManager gui) {
+		string msg = ST.Forgot_Password;
+		string[] buttons = new string[]{"OK","Cancel"};
+		if (iForgotPassword==1) buttons = null;
+		else if (iForgotPassword==2) { msg = ST.Reset_Password; buttons = new string[]{"OK"}; }
+		else if (iForgotPassword==3) { msg = ST.Reset_Password_Fail; buttons = new string[]{"OK"}; }
+
+		string pressed = gui.DrawPopupMessage(msg, TextAnchor.UpperLeft, buttons, 300);
+		if (iForgotPassword==0 && Application.platform!=RuntimePlatform.Android && Application.platform!=RuntimePlatform.IPhonePlayer)
+			forgotUsername = GUI.TextField(resetRect, forgotUsername, 64);
+		if (iForgotPassword==1) gui.DrawLoadingIcon(resetRect.center.x, resetRect.center.y);
+
+		if (pressed=="Cancel" || (pressed=="OK" && iForgotPassword>1)) iForgotPassword = -1;
+		else if (pressed=="OK" && forgotUsername!=string.Empty) {
+			iForgotPassword = 1;
+			AppManager.instance.NetworkManager().ForgotPassword(forgotUsername, new ResponseCallback(OnForgotPW), new ResponseCallback(OnForgotPWFail));
+		}
 	}
 	
 	public virtual void OnGetMinVersion(NetworkManager.APIResponse response) {
@@ -280,6 +368,8 @@ public class LoginScreen : MonoBehaviour {
 	}
 	
 	public virtual void OnLogin(NetworkManager.APIResponse response) {
+		PlayerPrefs.SetString("LastUser", usernameToEdit);
+		PlayerPrefs.SetString("LastPW", passwordToEdit);
 		this.StartCoroutine(OnLoginSucceed(response));
 	}
 	
@@ -318,7 +408,9 @@ public class LoginScreen : MonoBehaviour {
 					break;
 			}
 		} else {
-			iLoginError = 1024;
+			// NetworkManager's own texts when no server answered: "Server Unavailable..", "Network Error..".
+			string reason = response.result.ToString();
+			iLoginError = (reason.EndsWith("Unavailable..") || reason=="Network Error..") ? 2 : 1024;
 		}
 	}
 	

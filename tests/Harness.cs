@@ -13,9 +13,13 @@ public sealed class Harness : IDisposable
 	public readonly Session App;
 	public readonly string FirstScreen;
 
-	public Harness()
+	public Harness() : this(null) { }
+
+	/// <summary>The server's state may be changed before the app starts.</summary>
+	public Harness(Action<ServerState> before)
 	{
 		Server = GameServer.Build(new[] { "--urls", "http://127.0.0.1:0" });
+		if (before != null) before(GameServer.State);
 		Server.StartAsync().Wait();
 		Url = Server.Urls.First();
 		App = new Session(Url);
@@ -23,6 +27,9 @@ public sealed class Harness : IDisposable
 	}
 
 	public ServerState State { get { return GameServer.State; } }
+
+	/// <summary>A text as the screen print shows it (line breaks written as \n).</summary>
+	public static string Shown(string text) { return text.Replace("\n", "\\n"); }
 
 	public string Do(params string[] commands)
 	{

@@ -73,6 +73,7 @@ namespace UnityEngine
 			pendingScene = null;
 			foreach (GameObject g in objects.Where(o => o.transform.parent == null && !kept.Contains(o)).ToList()) DestroyNow(g);
 			Application.loadedLevelName = name;
+			Time.LevelLoaded();
 			Action build;
 			if (!scenes.TryGetValue(name, out build)) { Debug.LogError("Level '" + name + "' is not in the scene table"); return; }
 			Defer(build);

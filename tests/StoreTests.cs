@@ -1,0 +1,89 @@
+using System.Diagnostics;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The path after login: the loading scene, then the store view (or the store selection).</summary>
+public class StoreTests
+{
+	static void LogIn(Harness h, string user)
+	{
+		h.Do("click login_email", "type " + user, "click login_password", "type secret", "click login_login");
+	}
+
+	static void FramesUntil(Harness h, string level)
+	{
+		for (Stopwatch w = Stopwatch.StartNew(); Application.loadedLevelName != level && w.Elapsed.TotalSeconds < 30; ) { Thread.Sleep(1); h.App.Frames(1); }
+		Assert.Equal(level, Application.loadedLevelName);
+	}
+
+	static int BooksOn(string scene, string shelf)
+	{
+		return Regex.Matches(scene, "^Template1\\(Clone\\)/" + Regex.Escape(shelf) + "/Book\\(Clone\\)  ", RegexOptions.Multiline).Count;
+	}
+
+	[Fact]
+	public void TheOwnStoreLoadsWithItsShelvesOfBooksAndTheTopMenu()
+	{
+		using (Harness h = new Harness())
+		{
+			LogIn(h, "reader@example.com");
+			FramesUntil(h, "StoreView");
+			h.App.Frames(1);
+			MainScreen main = GameObject.Find("GUI").GetComponent<MainScreen>();
+			Assert.False(main.enabled);	// until the intro turn ends
+
+			h.App.Frames(150);
+			h.App.RunUntilIdle();
+			Assert.True(main.enabled);
+			string scene = h.App.SceneText();
+			Assert.Equal(3, BooksOn(scene, "My All-Time Bests"));
+			Assert.Equal(2, BooksOn(scene, "Summer Reading"));
+			Assert.Contains("Template1(Clone)/Wall Frame  layer 8", scene);
+			string screen = h.App.Screen();
+			Assert.Contains("\"Reader's Corner\"", screen);
+			// the daily login reward's popup shows the money before and after (100 -> 110)
+			Assert.Equal(110, h.State.Users[1].Money);
+			Assert.Contains("\"110\"", screen);
+			// no script threw on the way (a book given its slot number as its id would)
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	[Fact]
+	public void AFailedStoreLoadShowsTheErrorAndReturnsToTheMainMenu()
+	{
+		using (Harness h = new Harness())
+		{
+			h.Do("click login_email", "type reader@example.com", "click login_password", "type secret");
+			h.App.Press(new Vector2(944, 450), 0);	// the login button, without waiting for the load to end
+			FramesUntil(h, "LoadingView");
+			h.Server.StopAsync().Wait();
+			h.App.RunUntilIdle();
+
+			Assert.Contains(Harness.Shown(ST.Login_UnknownError), h.App.Screen());
+			h.Do("click OK");
+			FramesUntil(h, "MainMenu");
+			Assert.Contains("GUI  layer 0  [LoginScreen", h.App.SceneText());
+		}
+	}
+
+	[Fact]
+	public void AUserWithoutAStorePicksALayoutAndArrivesInTheNewStore()
+	{
+		using (Harness h = new Harness())
+		{
+			LogIn(h, "newbie@example.com");
+			Assert.True(GameObject.Find("GUI").GetComponent<StoreSelectionScreen>().enabled);
+			Assert.Contains(ST.StoreSel_Template1Title, h.App.Screen());
+
+			h.Do("click 190 415");
+			FramesUntil(h, "StoreView");
+			h.App.RunUntilIdle();
+			Assert.Equal(1, h.State.Stores.Values.Count(s => s.UserID == 3 && s.StoreTmpID == 1));
+			Assert.Contains("Template1(Clone)/My All-Time Bests  layer 8", h.App.SceneText());
+		}
+	}
+}
