@@ -265,7 +265,7 @@ public class NetworkManager : MonoBehaviour  {
 		}
 
 		if(_responseQueue.Count > 0) {
-			APIResponse 	response = _responseQueue.Dequeue();
+			APIResponse 	response; lock(_responseQueue) response = _responseQueue.Dequeue();
 			bool 				response_success = (response.checkAlive == DEQUEUE) && response.callbackObject != null || !response.checkAlive;
 			if(response_success && response.callback != null){ 	// Success
 				response.callback.Call(new object[]{response});
@@ -388,7 +388,7 @@ public class NetworkManager : MonoBehaviour  {
 
 		response.checkAlive			= request.checkAlive;
 		response.callbackObject 	= request.callbackObject;
-		_responseQueue.Enqueue(response);
+		lock(_responseQueue) _responseQueue.Enqueue(response);	// worker threads finish at the same time
 		_nConnections--;
 	}
 #region APIs
