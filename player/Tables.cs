@@ -15,15 +15,22 @@ public static class Tables
 		Engine.RegisterScene("StoreView", StoreView);
 
 		Engine.RegisterPrefab("MainController", () => Obj("MainController", 0, typeof(Camera), typeof(CharacterController), typeof(CameraControl)));
-		Engine.RegisterPrefab("Environments/Env1", () => Obj("Env1", 0, typeof(MeshRenderer)));
-		Engine.RegisterPrefab("Stores/Template1", () =>
+		// the four store layouts of the store selection, with the sizes it gives them
+		Vector2[] sizes = { new Vector2(20, 14), new Vector2(15, 10), new Vector2(15, 10), new Vector2(20, 15) };
+		for (int i = 1; i <= 4; i++)
 		{
-			GameObject g = Obj("Template1", 0, typeof(StoreProperty));
-			StoreProperty store = g.GetComponent<StoreProperty>();
-			store.storeSize = new Vector2(20, 20);
-			store.invalidGrids = new Vector2[0];
-			return g;
-		});
+			string env = "Env" + i, template = "Template" + i;
+			Vector2 size = sizes[i - 1];
+			Engine.RegisterPrefab("Environments/" + env, () => Obj(env, 0, typeof(MeshRenderer)));
+			Engine.RegisterPrefab("Stores/" + template, () =>
+			{
+				GameObject g = Obj(template, 0, typeof(StoreProperty));
+				StoreProperty store = g.GetComponent<StoreProperty>();
+				store.storeSize = size;
+				store.invalidGrids = new Vector2[0];
+				return g;
+			});
+		}
 		Engine.RegisterPrefab("BSF003", () =>
 		{
 			GameObject g = Solid("BSF003", Items, new Vector3(1.6f, 2, 0.4f), typeof(BookshelfProperty));

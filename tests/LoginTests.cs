@@ -63,6 +63,20 @@ public class LoginTests
 	}
 
 	[Fact]
+	public void BackOnTheMainMenuTheRememberedUserIsLoggedInAgainByItself()
+	{
+		using (Harness h = new Harness())
+		{
+			SignIn(h, "reader@example.com", "secret");
+			AppManager.instance.LoadScene(Scenes.MainMenu);
+			h.Do("wait 60");
+			h.App.RunUntilIdle();
+			Assert.Equal(3, h.State.Sessions.Count);	// the guest's, then two logins
+			Assert.NotEqual("MainMenu", UnityEngine.Application.loadedLevelName);
+		}
+	}
+
+	[Fact]
 	public void AServerMinimumVersionAboveTheAppsStopsLogin()
 	{
 		using (Harness h = new Harness(s => s.MinVersion = "1.9"))

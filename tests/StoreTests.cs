@@ -86,4 +86,27 @@ public class StoreTests
 			Assert.Contains("Template1(Clone)/My All-Time Bests  layer 8", h.App.SceneText());
 		}
 	}
+
+	[Fact]
+	public void ChangeStoreResetsTheStoreToTheChosenLayoutAndCloseGoesBack()
+	{
+		using (Harness h = new Harness())
+		{
+			LogIn(h, "reader@example.com");
+			FramesUntil(h, "StoreView");
+			// the daily coins and the what's-new popups, then settings
+			h.Do("wait 150", "click OK", "click Got It!", "wait 60", "click 984 25", "click Change Store");
+			Assert.Contains(ST.StoreSel_Template2Title, h.App.Screen());
+			h.Do("click 405 415", "click OK");
+			FramesUntil(h, "StoreView");
+			h.App.RunUntilIdle();
+			Assert.Equal(2, h.State.Stores[1].StoreTmpID);
+			Assert.Contains("Template2(Clone)/Summer Reading  layer 8", h.App.SceneText());
+
+			h.Do("wait 150", "click 984 25", "click Change Store", "click 914 130");
+			FramesUntil(h, "StoreView");
+			h.App.RunUntilIdle();
+			Assert.Contains("Template2(Clone)/Summer Reading  layer 8", h.App.SceneText());
+		}
+	}
 }
