@@ -10,32 +10,24 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-	public class Shader : Object
-	{
-		public static Shader Find(string name) { return new Shader { name = name }; }
-	}
-
 	public class Material : Object
 	{
 		public Color color = Color.white;
-		public Shader shader;
 		readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
 		readonly Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
 		readonly Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>();
 		readonly Dictionary<string, float> floats = new Dictionary<string, float>();
 		public Material() { }
 		public Material(Material source) { CopyFrom(source); }
-		public Material(Shader shader) { this.shader = shader; }
 		void CopyFrom(Material s)
 		{
-			name = s.name; color = s.color; shader = s.shader;
+			name = s.name; color = s.color;
 			foreach (var p in s.textures) textures[p.Key] = p.Value;
 			foreach (var p in s.offsets) offsets[p.Key] = p.Value;
 			foreach (var p in s.scales) scales[p.Key] = p.Value;
 			foreach (var p in s.floats) floats[p.Key] = p.Value;
 		}
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
 		public Vector2 mainTextureScale { get { Vector2 v; return scales.TryGetValue("_MainTex", out v) ? v : Vector2.one; } set { scales["_MainTex"] = value; } }
 		public Texture GetTexture(string n) { Texture t; return textures.TryGetValue(n, out t) ? t : null; }
 		public void SetTexture(string n, Texture t) { textures[n] = t; }
@@ -43,7 +35,6 @@ namespace UnityEngine
 		public void SetTextureOffset(string n, Vector2 v) { offsets[n] = v; }
 		public float GetFloat(string n) { float f; return floats.TryGetValue(n, out f) ? f : 0; }
 		public void SetFloat(string n, float f) { floats[n] = f; }
-		public void SetColor(string n, Color c) { if (n == "_Color") color = c; }
 	}
 
 	public class Renderer : Component
@@ -62,7 +53,6 @@ namespace UnityEngine
 			set { sharedMaterial = value; ownMaterial = true; }
 		}
 		public Material[] materials { get { return new[] { material }; } set { if (value.Length > 0) material = value[0]; } }
-		public Material[] sharedMaterials { get { return new[] { sharedMaterial }; } set { if (value.Length > 0) sharedMaterial = value[0]; } }
 		public Bounds bounds { get { return new Bounds(transform.TransformPoint(localBounds.center), Vector3.Scale(transform.lossyScale, localBounds.size)); } }
 	}
 	public class MeshRenderer : Renderer { }
@@ -72,7 +62,7 @@ namespace UnityEngine
 	public class MeshFilter : Component { public Mesh sharedMesh, mesh; }
 
 	/// <summary>The legacy particle emitter: its settings only, as nothing is drawn.</summary>
-	public class ParticleEmitter : Component { public bool emit = true, enabled = true; public float minEmission, maxEmission, minSize, maxSize; }
+	public class ParticleEmitter : Component { public bool emit = true; public float maxEmission; }
 
 	public class TextMesh : Component
 	{
@@ -84,20 +74,16 @@ namespace UnityEngine
 	public class Collider : Component
 	{
 		public bool enabled = true;
-		public bool isTrigger;
 		public Vector3 center;
 		public Vector3 size = Vector3.one;
 		public Bounds bounds { get { return new Bounds(transform.TransformPoint(center), Vector3.Scale(transform.lossyScale, size)); } }
 	}
 	public class BoxCollider : Collider { }
-	public class MeshCollider : Collider { }
 
 	public class CharacterController : Collider
 	{
-		public float radius = 0.5f, height = 2;
-		public CollisionFlags Move(Vector3 motion) { transform.position += motion; return CollisionFlags.None; }
+				public void Move(Vector3 motion) { transform.position += motion; }
 	}
-	[Flags] public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
 
 	public class Camera : Behaviour
 	{
@@ -122,38 +108,21 @@ namespace UnityEngine
 			if (Math.Abs(l.z) < 1e-6f) return new Vector3(Width / 2, Height / 2, 0);
 			return new Vector3((l.x / l.z / (t * Width / Height) + 1) / 2 * Width, (l.y / l.z / t + 1) / 2 * Height, l.z);
 		}
-		public Vector3 ScreenToWorldPoint(Vector3 p)
-		{
-			Ray r = ScreenPointToRay(p);
-			return r.GetPoint(p.z);
-		}
-		public void Render() { }
 	}
 
-	public class Light : Behaviour { public float intensity = 1; public Color color = Color.white; }
-	public class AudioSource : Behaviour { public void Play() { } public void Stop() { } }
-	public class ParticleSystem : Component { public void Play() { } public void Stop() { } }
 
 	public class Texture : Object
 	{
 		public virtual int width { get; set; }
 		public virtual int height { get; set; }
 		public int anisoLevel;
-		public FilterMode filterMode;
-		public TextureWrapMode wrapMode;
 	}
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureWrapMode { Repeat, Clamp }
 	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12 }
-	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, Default = 7 }
 
 	public class RenderTexture : Texture
 	{
 		public static RenderTexture active;
 		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
-		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { }
-		public bool Create() { return true; }
-		public void Release() { }
 	}
 
 	public class TextAsset : Object
@@ -233,7 +202,6 @@ namespace UnityEngine
 			});
 		}
 		public bool isDone { get { return task.IsCompleted; } }
-		public float progress { get { return isDone ? 1 : 0; } }
 		public string error { get { return task.IsFaulted ? task.Exception.InnerException.Message : null; } }
 		public byte[] bytes { get { return task.IsCompleted && !task.IsFaulted ? task.Result : null; } }
 		public string text { get { return bytes == null ? "" : System.Text.Encoding.UTF8.GetString(bytes); } }

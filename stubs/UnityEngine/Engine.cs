@@ -30,7 +30,6 @@ namespace UnityEngine
 		public static void RegisterScene(string name, Action build) { scenes[name] = build; }
 		public static void RegisterPrefab(string name, Func<GameObject> build) { prefabs[name] = build; }
 		public static bool IsLoadPending { get { return pendingScene != null; } }
-		public static bool HasRoutines { get { return routines.Any(r => !r.done && r.waitUntil > Time.time); } }
 
 		/// <summary>Forgets every object, scene and setting (between tests).</summary>
 		public static void Clear()
@@ -422,7 +421,7 @@ namespace UnityEngine
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					bool engineType = t.Namespace == "UnityEngine";
-					if (!engineType && !(f.IsPublic || f.IsDefined(typeof(SerializeField), false))) continue;
+					if (!engineType && !f.IsPublic) continue;
 					if (!engineType && !Serialized(f.FieldType)) continue;
 					f.SetValue(to, Remap(f.GetValue(from), map));
 				}

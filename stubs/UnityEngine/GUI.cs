@@ -9,23 +9,17 @@ namespace UnityEngine
 {
 	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 	public enum ImagePosition { ImageLeft, ImageAbove, ImageOnly, TextOnly }
-	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-	public enum TextClipping { Overflow, Clip }
-	public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
 
 	public class Font : Object { public int fontSize = 14; }
 
 	public class GUIContent
 	{
-		public string text = "", tooltip = "";
+		public string text = "";
 		public Texture image;
 		public GUIContent() { }
 		public GUIContent(string text) { this.text = text; }
 		public GUIContent(Texture image) { this.image = image; }
 		public GUIContent(string text, Texture image) { this.text = text; this.image = image; }
-		public GUIContent(string text, string tooltip) { this.text = text; this.tooltip = tooltip; }
-		public GUIContent(GUIContent src) { text = src.text; image = src.image; tooltip = src.tooltip; }
-		public static GUIContent none { get { return new GUIContent(); } }
 	}
 
 	public class GUIStyleState
@@ -36,35 +30,22 @@ namespace UnityEngine
 
 	public class GUIStyle
 	{
-		public string name = "";
-		public GUIStyleState normal = new GUIStyleState(), hover = new GUIStyleState(), active = new GUIStyleState(), focused = new GUIStyleState();
-		public GUIStyleState onNormal = new GUIStyleState(), onHover = new GUIStyleState(), onActive = new GUIStyleState(), onFocused = new GUIStyleState();
-		public RectOffset padding = new RectOffset(), margin = new RectOffset(), border = new RectOffset(), overflow = new RectOffset();
+		public GUIStyleState normal = new GUIStyleState(), active = new GUIStyleState();
+		public RectOffset padding = new RectOffset();
 		public TextAnchor alignment;
 		public ImagePosition imagePosition;
-		public TextClipping clipping;
-		public bool wordWrap, richText = true, stretchWidth = true, stretchHeight;
+		public bool wordWrap;
 		public Font font;
-		public int fontSize;
-		public FontStyle fontStyle;
-		public float fixedWidth, fixedHeight;
-		public Vector2 contentOffset;
 		public GUIStyle() { }
 		public GUIStyle(GUIStyle o)
 		{
-			if (o == null) return;
-			name = o.name; alignment = o.alignment; imagePosition = o.imagePosition; clipping = o.clipping; wordWrap = o.wordWrap;
-			richText = o.richText; font = o.font; fontSize = o.fontSize; fontStyle = o.fontStyle; fixedWidth = o.fixedWidth; fixedHeight = o.fixedHeight;
-			normal = Copy(o.normal); hover = Copy(o.hover); active = Copy(o.active); focused = Copy(o.focused); onNormal = Copy(o.onNormal);
+			alignment = o.alignment; imagePosition = o.imagePosition; wordWrap = o.wordWrap; font = o.font;
+			normal = new GUIStyleState { background = o.normal.background, textColor = o.normal.textColor };
+			active = new GUIStyleState { background = o.active.background, textColor = o.active.textColor };
 			padding = new RectOffset(o.padding.left, o.padding.right, o.padding.top, o.padding.bottom);
-			margin = new RectOffset(o.margin.left, o.margin.right, o.margin.top, o.margin.bottom);
-			border = new RectOffset(o.border.left, o.border.right, o.border.top, o.border.bottom);
 		}
-		static GUIStyleState Copy(GUIStyleState s) { return new GUIStyleState { background = s.background, textColor = s.textColor }; }
-		public static GUIStyle none { get { return new GUIStyle(); } }
-		public float lineHeight { get { return CharHeight; } }
-		float CharWidth { get { return (fontSize > 0 ? fontSize : font != null ? font.fontSize : 14) * 0.6f; } }
-		float CharHeight { get { return (fontSize > 0 ? fontSize : font != null ? font.fontSize : 14) * 1.25f; } }
+		float CharWidth { get { return (font != null ? font.fontSize : 14) * 0.6f; } }
+		float CharHeight { get { return (font != null ? font.fontSize : 14) * 1.25f; } }
 		/// <summary>An approximate monospace measure.</summary>
 		public Vector2 CalcSize(GUIContent c)
 		{
@@ -80,43 +61,28 @@ namespace UnityEngine
 			int lines = (c.text ?? "").Split('\n').Sum(l => Math.Max(1, (l.Length + perLine - 1) / perLine));
 			return lines * CharHeight + padding.vertical;
 		}
-		public void CalcMinMaxWidth(GUIContent c, out float min, out float max) { min = max = CalcSize(c).x; }
 	}
 
 	public class GUISettings
 	{
-		public Color cursorColor = Color.white, selectionColor = Color.blue;
-		public bool doubleClickSelectsWord = true, tripleClickSelectsLine = true;
-		public float cursorFlashSpeed = 1;
+		public Color cursorColor = Color.white;
 	}
 
 	public class GUISkin : Object
 	{
 		public Font font;
-		public GUIStyle box = new GUIStyle { name = "box" }, button = new GUIStyle { name = "button", alignment = TextAnchor.MiddleCenter }, label = new GUIStyle { name = "label", wordWrap = true };
-		public GUIStyle textField = new GUIStyle { name = "textfield" }, textArea = new GUIStyle { name = "textarea", wordWrap = true }, window = new GUIStyle { name = "window" };
-		public GUIStyle toggle = new GUIStyle { name = "toggle" }, scrollView = new GUIStyle { name = "scrollview" };
-		public GUIStyle verticalScrollbar = new GUIStyle(), horizontalScrollbar = new GUIStyle();
-		public GUIStyle[] customStyles = Enumerable.Range(0, 16).Select(i => new GUIStyle { name = "custom" + i }).ToArray();
+		public GUIStyle box = new GUIStyle(), button = new GUIStyle { alignment = TextAnchor.MiddleCenter }, label = new GUIStyle { wordWrap = true };
+		public GUIStyle textField = new GUIStyle(), textArea = new GUIStyle { wordWrap = true };
+		public GUIStyle[] customStyles = Enumerable.Range(0, 16).Select(i => new GUIStyle()).ToArray();
 		public GUISettings settings = new GUISettings();
-		public GUIStyle GetStyle(string n) { return FindStyle(n) ?? new GUIStyle(); }
-		public GUIStyle FindStyle(string n)
-		{
-			return new[] { box, button, label, textField, textArea, window, toggle, scrollView }.Concat(customStyles).FirstOrDefault(s => s.name == n);
-		}
 	}
 
 	public static class GUIUtility
 	{
-		public static int hotControl, keyboardControl;
 		public static void RotateAroundPivot(float angle, Vector2 pivot)
 		{
 			GUI.matrix = Matrix4x4.TRS(pivot, Quaternion.identity, Vector3.one) * Matrix4x4.TRS(Vector3.zero, Quaternion.Euler(0, 0, angle), Vector3.one)
 				* Matrix4x4.TRS(-pivot, Quaternion.identity, Vector3.one) * GUI.matrix;
-		}
-		public static void ScaleAroundPivot(Vector2 scale, Vector2 pivot)
-		{
-			GUI.matrix = Matrix4x4.TRS(pivot, Quaternion.identity, new Vector3(scale.x, scale.y, 1)) * Matrix4x4.TRS(-pivot, Quaternion.identity, Vector3.one) * GUI.matrix;
 		}
 	}
 
@@ -136,7 +102,7 @@ namespace UnityEngine
 
 	public static class GUI
 	{
-		public static Color color = Color.white, backgroundColor = Color.white, contentColor = Color.white;
+		public static Color color = Color.white;
 		public static bool enabled = true, changed;
 		public static int depth;
 		public static Matrix4x4 matrix = Matrix4x4.identity;
@@ -193,9 +159,6 @@ namespace UnityEngine
 		public static void Box(Rect r, GUIContent c) { Record("box", r, c.text, c.image); }
 		public static void Box(Rect r, GUIContent c, GUIStyle style) { Record("box", r, c.text, c.image); }
 		public static void DrawTexture(Rect r, Texture image) { Record("texture", r, "", image); }
-		public static void DrawTexture(Rect r, Texture image, ScaleMode mode) { Record("texture", r, "", image); }
-		public static void DrawTexture(Rect r, Texture image, ScaleMode mode, bool alphaBlend) { Record("texture", r, "", image); }
-		public static void DrawTexture(Rect r, Texture image, ScaleMode mode, bool alphaBlend, float aspect) { Record("texture", r, "", image); }
 
 		// ---- buttons ----
 		public static bool Button(Rect r, string text) { return Released(Record("button", r, text, null)); }
@@ -210,7 +173,6 @@ namespace UnityEngine
 		public static bool RepeatButton(Rect r, Texture image, GUIStyle style) { return Held(Record("button", r, "", image)); }
 		public static bool RepeatButton(Rect r, GUIContent c) { return Held(Record("button", r, c.text, c.image)); }
 		public static bool RepeatButton(Rect r, GUIContent c, GUIStyle style) { return Held(Record("button", r, c.text, c.image)); }
-		public static bool Toggle(Rect r, bool value, string text) { return Released(Record("toggle", r, text, null)) ? !value : value; }
 
 		// ---- text fields ----
 		static string Edit(string kind, Rect r, string text, int maxLength, string shown)
@@ -273,9 +235,5 @@ namespace UnityEngine
 			return r;
 		}
 		public static Rect Window(int id, Rect r, WindowFunction func, string text, GUIStyle style) { return Window(id, r, func, text); }
-		public static void DragWindow() { }
-		public static void FocusControl(string name) { }
-		public static void SetNextControlName(string name) { }
-		public static void BringWindowToFront(int id) { }
 	}
 }

@@ -19,7 +19,6 @@ namespace UnityEngine
 		public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
 		public static string loadedLevelName = "";
 		public static string persistentDataPath = Path.Combine(Path.GetTempPath(), "unity-player-data");
-		public static bool isPlaying = true;
 		public static bool quitRequested;
 		public static readonly List<string> OpenedURLs = new List<string>();
 		public static void LoadLevel(string name) { Engine.pendingScene = name; }
@@ -45,11 +44,9 @@ namespace UnityEngine
 		public const float Step = 1f / 30f;
 		public static float time { get; private set; }
 		public static float deltaTime { get { return Step; } }
-		public static float realtimeSinceStartup { get { return time; } }
 		public static int frameCount { get; private set; }
 		static float levelStart;
 		public static float timeSinceLevelLoad { get { return time - levelStart; } }
-		public static float timeScale = 1;
 		internal static void Advance() { frameCount++; time = frameCount * Step; }
 		internal static void LevelLoaded() { levelStart = time; }
 		internal static void Reset() { frameCount = 0; time = 0; levelStart = 0; }
@@ -60,7 +57,6 @@ namespace UnityEngine
 		public int fingerId;
 		public Vector2 position, deltaPosition;
 		public float deltaTime;
-		public int tapCount;
 		public TouchPhase phase;
 	}
 
@@ -89,7 +85,6 @@ namespace UnityEngine
 				touch.deltaPosition = wasDown ? pointerPosition - lastPosition : Vector2.zero;
 				touch.position = pointerPosition;
 				touch.deltaTime = Time.deltaTime;
-				touch.tapCount = 1;
 				touch.phase = !wasDown ? TouchPhase.Began : !pointerDown ? TouchPhase.Ended : touch.deltaPosition.sqrMagnitude > 0 ? TouchPhase.Moved : TouchPhase.Stationary;
 			}
 			keysDown.Clear(); keysUp.Clear();
@@ -106,9 +101,6 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int b) { return b == 0 && hasTouch && touch.phase == TouchPhase.Began; }
 		public static bool GetMouseButtonUp(int b) { return b == 0 && hasTouch && touch.phase == TouchPhase.Ended; }
 		public static bool GetKeyUp(KeyCode k) { return keysUp.Contains(k); }
-		public static bool GetKeyDown(KeyCode k) { return keysDown.Contains(k); }
-		public static bool GetKey(KeyCode k) { return keysDown.Contains(k); }
-		public static bool anyKeyDown { get { return keysDown.Count > 0; } }
 	}
 
 	public static class Debug
@@ -121,10 +113,7 @@ namespace UnityEngine
 		public static void Log(object message, Object context) { Log(message); }
 		public static void LogWarning(object message) { if (Verbose) Output("[warning] " + message); }
 		public static void LogError(object message) { Output("[error] " + message); }
-		public static void LogException(Exception e) { Engine.Report(e); }
 		public static void Break() { }
-		public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
-		public static void DrawRay(Vector3 a, Vector3 d, Color c) { }
 	}
 
 	public static class PlayerPrefs
@@ -151,9 +140,7 @@ namespace UnityEngine
 		public float distance;
 		public Collider collider;
 		public Transform transform { get { return collider == null ? null : collider.transform; } }
-		public Rigidbody rigidbody { get { return null; } }
 	}
-	public class Rigidbody : Component { }
 
 	/// <summary>No geometry here: the host names the object under the pointer, and rays hit its collider.</summary>
 	public static class Physics
@@ -201,7 +188,7 @@ namespace UnityEngine
 	public class iPhoneKeyboard
 	{
 		public string text;
-		public bool active, done, wasCanceled;
+		public bool active, done;
 		public static iPhoneKeyboard Current;
 		public static iPhoneKeyboard Open(string text, iPhoneKeyboardType type) { return Open(text, type, true, false, false); }
 		public static iPhoneKeyboard Open(string text, iPhoneKeyboardType type, bool autocorrection, bool multiline, bool secure)

@@ -18,7 +18,6 @@ namespace UnityEngine
 		public override int height { get; set; }
 
 		public bool Resize(int w, int h) { width = w; height = h; pixels = new Color32[w * h]; return true; }
-		public bool Resize(int w, int h, TextureFormat f, bool mip) { format = f; return Resize(w, h); }
 
 		/// <summary>Decodes PNG or JPEG bytes; rows are stored bottom-up as in Unity.</summary>
 		public bool LoadImage(byte[] data)
@@ -69,7 +68,6 @@ namespace UnityEngine
 		{
 			for (int j = 0; j < h; j++) for (int i = 0; i < w; i++) SetPixel(x + i, y + j, c[j * w + i]);
 		}
-		public void SetPixels32(Color32[] c) { Array.Copy(c, pixels, Math.Min(c.Length, pixels.Length)); }
 		/// <summary>Reads from the screen or the active RenderTexture: blank, as there is no renderer.</summary>
 		public void ReadPixels(Rect source, int destX, int destY)
 		{
@@ -78,6 +76,5 @@ namespace UnityEngine
 		public void Apply() { }
 		public void Apply(bool updateMipmaps) { }
 		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-		public void Compress(bool highQuality) { }
 	}
 }
