@@ -378,7 +378,7 @@ namespace UnityEngine
 			if (ReferenceEquals(original, null)) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject src = original as GameObject ?? ((Component)original).gameObject;
 			Dictionary<object, object> map = new Dictionary<object, object>();
-			List<GameObject> made = new List<GameObject>();
+			List<GameObject> made;
 			List<GameObject> outer = deferred;
 			deferred = new List<GameObject>();
 			bool was = buildingAsset;

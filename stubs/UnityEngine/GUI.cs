@@ -205,7 +205,6 @@ namespace UnityEngine
 		public static string PasswordField(Rect r, string password, char mask) { return PasswordField(r, password, mask, -1); }
 		public static string PasswordField(Rect r, string password, char mask, int maxLength)
 		{
-			int before = controlIndex;
 			string result = Edit("password", r, password, maxLength, null);
 			Drawn[Drawn.Count - 1].text = new string(mask, result.Length);
 			return result;
