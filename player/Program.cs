@@ -12,10 +12,10 @@ public static class Program
 		string line;
 		while ((line = Console.ReadLine()) != null)
 		{
-			if (line.Trim() == "quit") break;
 			if (line.Trim().Length == 0 || line.TrimStart().StartsWith("#")) continue;
 			Console.WriteLine("> " + line);
 			Console.Write(session.Execute(line));
+			if (line.Trim() == "quit") break;
 		}
 		return 0;
 	}

@@ -30,8 +30,14 @@ public class Session
 		return Screen();
 	}
 
-	/// <summary>Runs one command and answers what the screen then shows.</summary>
+	/// <summary>Runs one command and answers what the screen then shows, or why it can't be carried out.</summary>
 	public string Execute(string line)
+	{
+		try { return Run(line); }
+		catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException || e is InvalidCastException) { return "can't: " + e.Message + "\n"; }
+	}
+
+	string Run(string line)
 	{
 		string[] w = line.Trim().Split(new[] { ' ' }, 2);
 		string cmd = w[0], arg = w.Length > 1 ? w[1] : "";
@@ -42,9 +48,21 @@ public class Session
 			case "click": Press(Target(arg), 0); break;
 			case "hold": Press(Target(arg), 30); break;
 			case "drag":
-				float[] p = arg.Split(' ').Select(float.Parse).ToArray();
-				Drag(new Vector2(p[0], p[1]), new Vector2(p[2], p[3]));
+				string[] d = arg.Split(' ');
+				float[] p = d.Take(4).Select(float.Parse).ToArray();
+				Drag(new Vector2(p[0], p[1]), new Vector2(p[2], p[3]), d.Length > 4 && d[4] == "hold");
 				break;
+			case "pinch":
+				float[] q = arg.Split(' ').Select(float.Parse).ToArray();
+				Pinch(new Vector2(q[0], q[1]), q[2], q[3]);
+				break;
+			case "static":
+				string[] f = arg.Split(new[] { ' ' }, 3);
+				AndroidJavaObject.Statics[f[0] + "." + f[1]] = f[2];
+				return "";
+			case "pause": Engine.Notify("OnApplicationPause", true); break;
+			case "resume": Engine.Notify("OnApplicationPause", false); break;
+			case "quit": Engine.Notify("OnApplicationQuit"); return Screen();
 			case "type": GUI.Type(arg); Frames(1); break;
 			case "key":
 				if (arg == "Backspace") GUI.Backspace();
@@ -56,7 +74,7 @@ public class Session
 			case "send":
 				string[] s = arg.Split(new[] { ' ' }, 3);
 				GameObject target = GameObject.Find(s[0]);
-				if (target == null) return "no object " + s[0] + "\n";
+				if (target == null) throw new ArgumentException("no object " + s[0]);
 				if (s.Length > 2) target.SendMessage(s[1], s[2]); else target.SendMessage(s[1]);
 				break;
 			case "wait": Frames(int.Parse(arg)); return Screen();
@@ -88,13 +106,29 @@ public class Session
 		Frames(1);
 	}
 
-	public void Drag(Vector2 from, Vector2 to)
+	/// <summary>Press, move over a few frames, release; a hold-drag first stays still about 1 s.</summary>
+	public void Drag(Vector2 from, Vector2 to, bool hold = false)
 	{
 		Input.pointerPosition = ScreenPoint(from);
 		Input.pointerDown = true;
-		Frames(1);
+		Frames(hold ? 31 : 1);
 		for (int i = 1; i <= 5; i++) { Input.pointerPosition = ScreenPoint(from + (to - from) * (i / 5f)); Frames(1); }
 		Input.pointerDown = false;
+		Frames(1);
+	}
+
+	/// <summary>Two fingers about the point, side by side, move from one distance apart to another, then lift.</summary>
+	public void Pinch(Vector2 at, float from, float to)
+	{
+		Input.pointerDown = Input.secondDown = true;
+		for (int i = 0; i <= 5; i++)
+		{
+			float half = (from + (to - from) * (i / 5f)) / 2;
+			Input.pointerPosition = ScreenPoint(at - new Vector2(half, 0));
+			Input.secondPosition = ScreenPoint(at + new Vector2(half, 0));
+			Frames(1);
+		}
+		Input.pointerDown = Input.secondDown = false;
 		Frames(1);
 	}
 

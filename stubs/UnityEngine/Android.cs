@@ -10,6 +10,8 @@ namespace UnityEngine
 	{
 		/// <summary>Every call made on the device since the host last cleared the list.</summary>
 		public static readonly List<string> Calls = new List<string>();
+		/// <summary>What a device activity left in its static fields ("CLASS.FIELD"), as the host sets it.</summary>
+		public static readonly Dictionary<string, string> Statics = new Dictionary<string, string>();
 		protected string className;
 		public AndroidJavaObject(string className, params object[] args) { this.className = className; Record("new", args); }
 		protected void Record(string method, object[] args)
@@ -28,7 +30,12 @@ namespace UnityEngine
 		public void CallStatic(string method, params object[] args) { Record(method, args); }
 		public T CallStatic<T>(string method, params object[] args) { Record(method, args); return default(T); }
 		public T Get<T>(string field) { Record("get " + field, null); return default(T); }
-		public T GetStatic<T>(string field) { Record("get " + field, null); return default(T); }
+		public T GetStatic<T>(string field)
+		{
+			Record("get " + field, null);
+			string value;
+			return Statics.TryGetValue(className + "." + field, out value) ? (T)Convert.ChangeType(value, typeof(T), System.Globalization.CultureInfo.InvariantCulture) : default(T);
+		}
 		public void Dispose() { }
 	}
 

@@ -38,7 +38,7 @@ namespace UnityEngine
 			objects.Clear(); kept.Clear(); toDestroy.Clear(); timedDestroy.Clear(); routines.Clear(); invokes.Clear();
 			scenes.Clear(); prefabs.Clear(); prefabAssets.Clear(); pendingScene = null; deferred = null; Errors.Clear();
 			Time.Reset(); Input.Reset(); GUI.Reset(); PlayerPrefs.DeleteAll(); Application.loadedLevelName = "";
-			AndroidJavaObject.Calls.Clear();
+			AndroidJavaObject.Calls.Clear(); AndroidJavaObject.Statics.Clear();
 		}
 
 		public static void LoadScene(string name) { pendingScene = name; LoadPending(); }
@@ -63,6 +63,16 @@ namespace UnityEngine
 			toDestroy.Clear();
 			LoadPending();
 			Input.EndFrame();
+		}
+
+		/// <summary>Calls a message such as OnApplicationPause on every behaviour, as the player does on the app's events.</summary>
+		public static void Notify(string name, params object[] args)
+		{
+			foreach (Behaviour b in Live())
+			{
+				MethodInfo m = FindMethod(b.GetType(), name, args.Length);
+				if (m != null) Invoke(b, m, args);
+			}
 		}
 
 		static void LoadPending()

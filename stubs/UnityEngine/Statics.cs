@@ -62,44 +62,53 @@ namespace UnityEngine
 
 	public static class Input
 	{
-		/// <summary>The pointer as the host sets it: down or up, at a screen position (y up).</summary>
-		public static bool pointerDown;
-		public static Vector2 pointerPosition;
-		static bool wasDown;
-		static Vector2 lastPosition;
-		static Touch touch;
-		static bool hasTouch;
+		/// <summary>The pointer as the host sets it: down or up, at a screen position (y up). A pinch adds a second finger.</summary>
+		public static bool pointerDown, secondDown;
+		public static Vector2 pointerPosition, secondPosition;
+		static readonly Finger[] fingers = { new Finger(), new Finger() };
 		static readonly HashSet<KeyCode> keysUp = new HashSet<KeyCode>(), keysDown = new HashSet<KeyCode>(), queued = new HashSet<KeyCode>();
 		public static DeviceOrientation deviceOrientation = DeviceOrientation.LandscapeLeft;
 
+		class Finger
+		{
+			public bool wasDown, has;
+			public Vector2 last;
+			public Touch touch;
+			public void Begin(int id, bool down, Vector2 at)
+			{
+				has = down || wasDown;
+				if (!has) return;
+				touch.fingerId = id;
+				touch.deltaPosition = wasDown ? at - last : Vector2.zero;
+				touch.position = at;
+				touch.deltaTime = Time.deltaTime;
+				touch.phase = !wasDown ? TouchPhase.Began : !down ? TouchPhase.Ended : touch.deltaPosition.sqrMagnitude > 0 ? TouchPhase.Moved : TouchPhase.Stationary;
+			}
+			public void End(bool down, Vector2 at) { wasDown = down; last = at; }
+		}
+
 		/// <summary>A key pressed and released during the next frame.</summary>
 		public static void PressKey(KeyCode k) { queued.Add(k); }
-		internal static void Reset() { pointerDown = wasDown = hasTouch = false; keysUp.Clear(); keysDown.Clear(); queued.Clear(); }
+		internal static void Reset() { pointerDown = secondDown = false; foreach (Finger f in fingers) f.wasDown = f.has = false; keysUp.Clear(); keysDown.Clear(); queued.Clear(); }
 
 		internal static void BeginFrame()
 		{
-			hasTouch = pointerDown || wasDown;
-			if (hasTouch)
-			{
-				touch.fingerId = 0;
-				touch.deltaPosition = wasDown ? pointerPosition - lastPosition : Vector2.zero;
-				touch.position = pointerPosition;
-				touch.deltaTime = Time.deltaTime;
-				touch.phase = !wasDown ? TouchPhase.Began : !pointerDown ? TouchPhase.Ended : touch.deltaPosition.sqrMagnitude > 0 ? TouchPhase.Moved : TouchPhase.Stationary;
-			}
+			fingers[0].Begin(0, pointerDown, pointerPosition);
+			fingers[1].Begin(1, secondDown, secondPosition);
 			keysDown.Clear(); keysUp.Clear();
 			foreach (KeyCode k in queued) { keysDown.Add(k); keysUp.Add(k); }
 			queued.Clear();
 		}
-		internal static void EndFrame() { wasDown = pointerDown; lastPosition = pointerPosition; }
+		internal static void EndFrame() { fingers[0].End(pointerDown, pointerPosition); fingers[1].End(secondDown, secondPosition); }
 
-		public static int touchCount { get { return hasTouch ? 1 : 0; } }
-		public static Touch GetTouch(int i) { if (!hasTouch || i != 0) throw new ArgumentException("Index out of bounds."); return touch; }
-		public static Touch[] touches { get { return hasTouch ? new[] { touch } : new Touch[0]; } }
+		static Touch[] Current() { return fingers.Where(f => f.has).Select(f => f.touch).ToArray(); }
+		public static int touchCount { get { return Current().Length; } }
+		public static Touch GetTouch(int i) { Touch[] t = Current(); if (i < 0 || i >= t.Length) throw new ArgumentException("Index out of bounds."); return t[i]; }
+		public static Touch[] touches { get { return Current(); } }
 		public static Vector3 mousePosition { get { return pointerPosition; } }
 		public static bool GetMouseButton(int b) { return b == 0 && pointerDown; }
-		public static bool GetMouseButtonDown(int b) { return b == 0 && hasTouch && touch.phase == TouchPhase.Began; }
-		public static bool GetMouseButtonUp(int b) { return b == 0 && hasTouch && touch.phase == TouchPhase.Ended; }
+		public static bool GetMouseButtonDown(int b) { return b == 0 && fingers[0].has && fingers[0].touch.phase == TouchPhase.Began; }
+		public static bool GetMouseButtonUp(int b) { return b == 0 && fingers[0].has && fingers[0].touch.phase == TouchPhase.Ended; }
 		public static bool GetKeyUp(KeyCode k) { return keysUp.Contains(k); }
 	}
 
