@@ -1,5 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.Linq;
+using System.Threading;
+using UnityEngine;
+using Xunit;
 using Microsoft.AspNetCore.Builder;
 using Server;
 
@@ -36,6 +40,26 @@ public sealed class Harness : IDisposable
 		string screen = "";
 		foreach (string c in commands) screen = App.Execute(c);
 		return screen;
+	}
+
+	public void LogIn(string user)
+	{
+		Do("click login_email", "type " + user, "click login_password", "type secret", "click login_login");
+	}
+
+	/// <summary>Runs frames until the scene is loaded (30 s at most).</summary>
+	public void FramesUntil(string level)
+	{
+		for (Stopwatch w = Stopwatch.StartNew(); Application.loadedLevelName != level && w.Elapsed.TotalSeconds < 30; ) { Thread.Sleep(1); App.Frames(1); }
+		Assert.Equal(level, Application.loadedLevelName);
+	}
+
+	/// <summary>Logs in a user who owns a store and waits in it until the intro, the coins and what's-new popups are past.</summary>
+	public string EnterStore(string user)
+	{
+		LogIn(user);
+		FramesUntil("StoreView");
+		return Do("wait 150", "click OK", "click Got It!", "wait 60");
 	}
 
 	public void Dispose()

@@ -8,17 +8,6 @@ using Xunit;
 /// <summary>The path after login: the loading scene, then the store view (or the store selection).</summary>
 public class StoreTests
 {
-	static void LogIn(Harness h, string user)
-	{
-		h.Do("click login_email", "type " + user, "click login_password", "type secret", "click login_login");
-	}
-
-	static void FramesUntil(Harness h, string level)
-	{
-		for (Stopwatch w = Stopwatch.StartNew(); Application.loadedLevelName != level && w.Elapsed.TotalSeconds < 30; ) { Thread.Sleep(1); h.App.Frames(1); }
-		Assert.Equal(level, Application.loadedLevelName);
-	}
-
 	static int BooksOn(string scene, string shelf)
 	{
 		return Regex.Matches(scene, "^Template1\\(Clone\\)/" + Regex.Escape(shelf) + "/Book\\(Clone\\)  ", RegexOptions.Multiline).Count;
@@ -29,8 +18,8 @@ public class StoreTests
 	{
 		using (Harness h = new Harness())
 		{
-			LogIn(h, "reader@example.com");
-			FramesUntil(h, "StoreView");
+			h.LogIn("reader@example.com");
+			h.FramesUntil("StoreView");
 			h.App.Frames(1);
 			MainScreen main = GameObject.Find("GUI").GetComponent<MainScreen>();
 			Assert.False(main.enabled);	// until the intro turn ends
@@ -59,13 +48,13 @@ public class StoreTests
 		{
 			h.Do("click login_email", "type reader@example.com", "click login_password", "type secret");
 			h.App.Press(new Vector2(944, 450), 0);	// the login button, without waiting for the load to end
-			FramesUntil(h, "LoadingView");
+			h.FramesUntil("LoadingView");
 			h.Server.StopAsync().Wait();
 			h.App.RunUntilIdle();
 
 			Assert.Contains(Harness.Shown(ST.Login_UnknownError), h.App.Screen());
 			h.Do("click OK");
-			FramesUntil(h, "MainMenu");
+			h.FramesUntil("MainMenu");
 			Assert.Contains("GUI  layer 0  [LoginScreen", h.App.SceneText());
 		}
 	}
@@ -75,12 +64,12 @@ public class StoreTests
 	{
 		using (Harness h = new Harness())
 		{
-			LogIn(h, "newbie@example.com");
+			h.LogIn("newbie@example.com");
 			Assert.True(GameObject.Find("GUI").GetComponent<StoreSelectionScreen>().enabled);
 			Assert.Contains(ST.StoreSel_Template1Title, h.App.Screen());
 
 			h.Do("click 190 415");
-			FramesUntil(h, "StoreView");
+			h.FramesUntil("StoreView");
 			h.App.RunUntilIdle();
 			Assert.Equal(1, h.State.Stores.Values.Count(s => s.UserID == 3 && s.StoreTmpID == 1));
 			Assert.Contains("Template1(Clone)/My All-Time Bests  layer 8", h.App.SceneText());
@@ -92,19 +81,19 @@ public class StoreTests
 	{
 		using (Harness h = new Harness())
 		{
-			LogIn(h, "reader@example.com");
-			FramesUntil(h, "StoreView");
+			h.LogIn("reader@example.com");
+			h.FramesUntil("StoreView");
 			// the daily coins and the what's-new popups, then settings
 			h.Do("wait 150", "click OK", "click Got It!", "wait 60", "click 984 25", "click Change Store");
 			Assert.Contains(ST.StoreSel_Template2Title, h.App.Screen());
 			h.Do("click 405 415", "click OK");
-			FramesUntil(h, "StoreView");
+			h.FramesUntil("StoreView");
 			h.App.RunUntilIdle();
 			Assert.Equal(2, h.State.Stores[1].StoreTmpID);
 			Assert.Contains("Template2(Clone)/Summer Reading  layer 8", h.App.SceneText());
 
 			h.Do("wait 150", "click 984 25", "click Change Store", "click 914 130");
-			FramesUntil(h, "StoreView");
+			h.FramesUntil("StoreView");
 			h.App.RunUntilIdle();
 			Assert.Contains("Template2(Clone)/Summer Reading  layer 8", h.App.SceneText());
 		}

@@ -3,7 +3,7 @@ using static Server.GameServer;
 
 namespace Server;
 
-public static class Endpoints
+public static partial class Endpoints
 {
 	// The one place endpoints are added. Paths are NetworkManager's constants (serverIP + path).
 	public static void Map(WebApplication app, ServerState s)

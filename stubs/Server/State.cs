@@ -72,7 +72,7 @@ public class Boast
 	public string Message;
 }
 
-public class ServerState
+public partial class ServerState
 {
 	public const string GuestSessionKey = "GUEST_SESSION_KEY_PLACEHOLDER";
 	public string MinVersion = "1.8";
