@@ -28,6 +28,10 @@ public static class Tables
 				StoreProperty store = g.GetComponent<StoreProperty>();
 				store.storeSize = size;
 				store.invalidGrids = new Vector2[0];
+				// the reading-session board on the wall
+				GameObject board = Child(g, "ReadingBoard", typeof(BoxCollider), typeof(CommunityBoardObject));
+				board.layer = Items;
+				board.transform.position = new Vector3(-size.x * 0.2f, 1.5f, 0);
 				return g;
 			});
 		}

@@ -331,10 +331,13 @@ public class CacheManager
 	{
 		bool cached = _profilePicsUpdateTime.ContainsKey(userID);
 		if(cached == true) {
-			// Both stored and given times are parsed as ints. The picture counts as cached only if
-			// the stored time is not older than the given one. A value that is not a number makes
-			// int.Parse throw.
-			cached = (int.Parse(_profilePicsUpdateTime[userID].ToString()) >= int.Parse(updateTime));
+			// Both stored and given times are parsed as ints; an empty one counts as 0, so an empty
+			// given time is never newer. The picture counts as cached only if the stored time is not
+			// older than the given one.
+			int storedTime, givenTime;
+			int.TryParse(_profilePicsUpdateTime[userID].ToString(), out storedTime);
+			int.TryParse(updateTime, out givenTime);
+			cached = (storedTime >= givenTime);
 		}
 		return cached;
 	}

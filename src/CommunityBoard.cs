@@ -298,10 +298,10 @@ public class CommunityBoard : MonoBehaviour
                         // parsing runs once per comment, not on every frame.
                         if ( !data.ContainsKey("PostedOn") ){
                             char[] seps = new char[]{ '-', ' ', ':' };
-                            // Splitting on '-', ' ' and ':' must give exactly 7 tokens, otherwise
+                            // Splitting on '-', ' ' and ':' must give exactly 6 tokens, otherwise
                             // PostedOn stays empty and parsing is tried again next frame.
                             string[] tokens = time.Split(seps);
-                            if ( tokens.Length == 7 ) {
+                            if ( tokens.Length == 6 ) {
                                 DateTime t = new DateTime( int.Parse(tokens[0]), int.Parse(tokens[1]), int.Parse(tokens[2]), 
                                                            int.Parse(tokens[3]), int.Parse(tokens[4]), int.Parse(tokens[5]) );
                                 

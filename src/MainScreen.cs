@@ -464,6 +464,7 @@ public class MainScreen : MonoBehaviour
 			notificationScreen = gameObject.AddComponent("NotificationScreen") as NotificationScreen;
 			bookInfoScreen = gameObject.AddComponent("BookInfoScreen") as BookInfoScreen;
 			shelfInfoScreen = gameObject.AddComponent("BookshelfInfoScreen") as BookshelfInfoScreen;
+			communityBoard = gameObject.AddComponent("CommunityBoard") as CommunityBoard;
 			
 			GameObject slotEditWindow = new GameObject();
 			slotEditWindow.name = "BookShelf";

@@ -1,0 +1,61 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The reading-session board: a tap on the store's board opens it over the store.</summary>
+public class ReadingBoardTests
+{
+	static string OpenBoard(Harness h, string user)
+	{
+		h.EnterStore(user);
+		return h.Do("pick Template1(Clone)/ReadingBoard", "click 500 400", "wait 60");
+	}
+
+	[Fact]
+	public void TheBoardShowsTheSessionsBookDescriptionAndCommentsWithTheirPictures()
+	{
+		using (Harness h = new Harness())
+		{
+			string screen = OpenBoard(h, "reader@example.com");
+			Assert.Contains("\"The Lighthouse Keeper\"", screen);
+			Assert.Contains("\"One chapter a week, talk about it here.\"", screen);
+			Assert.Contains("\"Chapter one was a slow start.\"", screen);
+			Assert.Contains("\"It picks up in chapter two.\"", screen);
+			Assert.Contains("\"Shopkeeper\"", screen);
+			Assert.Contains(" on ", screen);	// the comment's time
+			Assert.DoesNotContain("\"Reader's Corner\"", screen);	// the top menu is hidden
+			// the writers' pictures were fetched, cached and drawn again with an empty update time
+			Assert.Empty(Engine.Errors);
+			Assert.Contains("texture  265,290  80x80", h.Do("wait 5"));
+		}
+	}
+
+	[Fact]
+	public void AWrittenCommentIsPostedAndListedAndAnEmptyOneIsNotSent()
+	{
+		using (Harness h = new Harness())
+		{
+			OpenBoard(h, "reader@example.com");
+			h.Do("click communityboard_write_comment", "click Post");
+			Assert.Equal(2, h.State.ReadingSessions[0].Comments.Count);
+
+			string screen = h.Do("click Leave a Comment", "type Great pick this month!", "click Post");
+			Assert.Equal("Great pick this month!", h.State.ReadingSessions[0].Comments.Last().Comment);
+			Assert.Contains("box      360,290  200x30  \"Reader\"", screen);
+			Assert.Contains("box      410,325  514x45  \"Great pick this month!\"", screen);
+
+			Assert.Contains("\"Reader's Corner\"", h.Do("click communityboard_close"));
+			Assert.False(GameObject.Find("GUI").GetComponent<CommunityBoard>().enabled);
+		}
+	}
+
+	[Fact]
+	public void AStoreWithoutASessionSaysSo()
+	{
+		using (Harness h = new Harness())
+		{
+			string screen = OpenBoard(h, "shopkeeper@example.com");
+			Assert.Contains("There is no reading session for this store.", screen);
+		}
+	}
+}
