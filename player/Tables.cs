@@ -89,6 +89,14 @@ public static class Tables
 		floor.transform.position = new Vector3(-4, 0, -4);
 		floor.GetComponent<BoxCollider>().size = new Vector3(8, 0.1f, 8);
 
+		// the store's walls about the floor, which the camera's CharacterController stops at
+		foreach (Vector3 at in new[] { new Vector3(-4, 5, -8.1f), new Vector3(-4, 5, 0.1f), new Vector3(-8.1f, 5, -4), new Vector3(0.1f, 5, -4) })
+		{
+			GameObject wall = Obj("wall", 0, typeof(BoxCollider));
+			wall.transform.position = at;
+			wall.GetComponent<BoxCollider>().size = at.x == -4 ? new Vector3(8, 10, 0.2f) : new Vector3(0.2f, 10, 8);
+		}
+
 		GameObject roof = Obj("RoofStructure", 0);
 		roof.transform.position = new Vector3(-4, 3, -4);
 		Child(roof, "Roof", typeof(MeshRenderer));

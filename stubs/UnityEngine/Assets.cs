@@ -82,7 +82,20 @@ namespace UnityEngine
 
 	public class CharacterController : Collider
 	{
-				public void Move(Vector3 motion) { transform.position += motion; }
+		public float radius = 0.5f;
+		/// <summary>Stops short, with no slide, of any other collider the move would enter: the code tests whether it moved.</summary>
+		public void Move(Vector3 motion)
+		{
+			Vector3 to = transform.position + motion;
+			foreach (Collider c in FindObjectsOfType(typeof(Collider)))
+				if (c != this && c.enabled && Holds(c.bounds, to) && !Holds(c.bounds, transform.position)) return;
+			transform.position = to;
+		}
+		bool Holds(Bounds b, Vector3 p)
+		{
+			Vector3 d = p - b.center, e = b.extents;
+			return Math.Abs(d.x) < e.x + radius && Math.Abs(d.y) < e.y + radius && Math.Abs(d.z) < e.z + radius;
+		}
 	}
 
 	public class Camera : Behaviour
