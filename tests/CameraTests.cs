@@ -108,6 +108,7 @@ public class CameraTests
 			Assert.True(Facing("Template1(Clone)/Summer Reading", out after) > 0.99f);
 			screen = h.Do("drag 600 400 300 400", "wait 60");
 			Assert.Contains("\"My All-Time Bests\"", screen);
+			Assert.Empty(Engine.Errors);
 		}
 	}
 
