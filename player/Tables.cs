@@ -45,6 +45,15 @@ public static class Tables
 			g.GetComponent<WallObjectProperty>().title = "Wall Frame";
 			return g;
 		});
+		// the shop's other items: objects of a grid footprint (width x depth cells of 0.4)
+		foreach (string[] item in new[] { new[] { "CHR001", "1" }, new[] { "SOF001", "2" } })
+			Engine.RegisterPrefab(item[0], () =>
+			{
+				int width = int.Parse(item[1]);
+				GameObject g = Solid(item[0], Items, new Vector3(0.4f * width, 0.8f, 0.4f), typeof(RenvirioObjectProperty));
+				g.GetComponent<RenvirioObjectProperty>().sizeInGrid = new Vector2(width, 1);
+				return g;
+			});
 		Engine.RegisterPrefab("Items/Book", () =>
 		{
 			GameObject g = Solid("Book", Books, new Vector3(0.24f, 0.03f, 0.3f), typeof(BookProperty));

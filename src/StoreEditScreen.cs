@@ -557,6 +557,7 @@ public class StoreEditScreen : MonoBehaviour
 		
 		addObjectData = new Hashtable();
 		addObjectData["objectTmpID"] = templateID;
+		addObjectData["objectTmpName"] = AppManager.instance.DataManager().GetItemInfo(templateID)["name"];
 		addObjectData["objectPosition"] = objectPosition;
 		addObjectData["objectAngle"] = objectAngle;
 		addObjectData["objectValue"] = objectValue;

@@ -52,7 +52,12 @@ namespace UnityEngine
 			}
 			set { sharedMaterial = value; ownMaterial = true; }
 		}
-		public Material[] materials { get { return new[] { material }; } set { if (value.Length > 0) material = value[0]; } }
+		Material[] others = new Material[0];	// the materials after the first
+		public Material[] materials
+		{
+			get { Material[] all = new Material[1 + others.Length]; all[0] = material; others.CopyTo(all, 1); return all; }
+			set { if (value.Length > 0) material = value[0]; others = value.Skip(1).ToArray(); }
+		}
 		public Bounds bounds { get { return new Bounds(transform.TransformPoint(localBounds.center), Vector3.Scale(transform.lossyScale, localBounds.size)); } }
 	}
 	public class MeshRenderer : Renderer { }

@@ -55,7 +55,8 @@ namespace UnityEngine
 			ResumeRoutines(false);
 			foreach (Behaviour b in Live()) if (b.isActiveAndEnabled) Call(b, "LateUpdate");
 			GUI.BeginFrame();
-			foreach (Behaviour b in Live()) if (b.isActiveAndEnabled) Call(b, "OnGUI");
+			// Start comes before a behaviour's first OnGUI too (one enabled by an earlier OnGUI of this frame).
+			foreach (Behaviour b in Live()) if (b.isActiveAndEnabled) { if (!b.started) { b.started = true; Call(b, "Start"); } Call(b, "OnGUI"); }
 			GUI.EndFrame();
 			ResumeRoutines(true);
 			foreach (KeyValuePair<float, Object> d in timedDestroy.ToList()) if (d.Key <= Time.time) { timedDestroy.Remove(d); Destroy(d.Value); }

@@ -162,7 +162,23 @@ namespace UnityEngine
 			Collider c = picked.GetComponent<Collider>();
 			return c != null && c.enabled && (mask & (1 << picked.layer)) != 0 ? c : null;
 		}
-		static RaycastHit Make(Ray ray, Collider c) { return new RaycastHit { collider = c, point = c.transform.position, distance = Vector3.Distance(ray.origin, c.transform.position), normal = -ray.direction }; }
+		static RaycastHit Make(Ray ray, Collider c) { Vector3 p = Entry(ray, c); return new RaycastHit { collider = c, point = p, distance = Vector3.Distance(ray.origin, p), normal = -ray.direction }; }
+		// Where the ray enters the collider's box (so a point on the floor follows the pointer); its position if the ray passes beside it.
+		static Vector3 Entry(Ray ray, Collider c)
+		{
+			Bounds b = c.bounds;
+			float[] o = { ray.origin.x, ray.origin.y, ray.origin.z }, d = { ray.direction.x, ray.direction.y, ray.direction.z };
+			float[] lo = { b.min.x, b.min.y, b.min.z }, hi = { b.max.x, b.max.y, b.max.z };
+			float near = float.NegativeInfinity, far = float.PositiveInfinity;
+			for (int i = 0; i < 3; i++)
+			{
+				if (Math.Abs(d[i]) < 1e-7f) { if (o[i] < lo[i] || o[i] > hi[i]) return c.transform.position; continue; }
+				float t1 = (lo[i] - o[i]) / d[i], t2 = (hi[i] - o[i]) / d[i];
+				near = Math.Max(near, Math.Min(t1, t2));
+				far = Math.Min(far, Math.Max(t1, t2));
+			}
+			return near <= far && far >= 0 ? ray.origin + ray.direction * Math.Max(near, 0) : c.transform.position;
+		}
 		public static bool Raycast(Ray ray, out RaycastHit hit) { return Raycast(ray, out hit, Mathf.Infinity, DefaultRaycastLayers); }
 		public static bool Raycast(Ray ray, out RaycastHit hit, float distance) { return Raycast(ray, out hit, distance, DefaultRaycastLayers); }
 		public static bool Raycast(Ray ray, out RaycastHit hit, float distance, int mask)
