@@ -20,20 +20,26 @@ public class StoreEditTests
 
 	static string Shop(Harness h, int tab) { return h.Do("click storeedit_itemshop", "click 55 " + (172 + 95 * (tab - 1)), "wait 10"); }
 
+	static int Count(string text, string part) { return text.Split(part).Length - 1; }
+
 	[Fact]
-	public void EditModeShowsTheGridAndTheOwnedItemsTrayWithItsCategories()
+	public void EditModeShowsTheGridAndTheOwnedItemsTrayWithItsCategoriesAndScrolling()
 	{
-		using (Harness h = InEditMode())
+		// besides the chair: a bookshelf, a sofa and a second wall frame
+		using (Harness h = InEditMode(s => { s.Owned(1)["BSF003"] = 1; s.Owned(1)["SOF001"] = 1; s.Owned(1)["FRM001"] = 2; }))
 		{
 			Assert.Contains("GridPlane(Clone)  layer 0", h.App.SceneText());
 			Assert.Equal(SceneMode.Edit, SceneManager.instance.GetCurrentMode());
-			// the chair not yet placed; the placed wall frame is not counted
+			// one of each left to place: the placed wall frame is taken off its count
 			string screen = h.App.Screen();
-			Assert.Contains("\"x1\"", screen);
-			Assert.DoesNotContain("\"x0\"", screen);
-			screen = h.Do("click All", "click Bookshelf");
-			Assert.DoesNotContain("\"x1\"", screen);
-			Assert.Contains("\"x1\"", h.Do("click Bookshelf", "click Furniture"));
+			Assert.Equal(4, Count(screen, "\"x1\""));
+			Assert.DoesNotContain("storeedit_up_arrow", screen);
+			// a drag up the tray scrolls it to its end
+			screen = h.Do("drag 919 500 919 300", "wait 40");
+			Assert.Contains("storeedit_up_arrow", screen);
+			Assert.DoesNotContain("storeedit_down_arrow", screen);
+			Assert.Equal(1, Count(h.Do("click All", "click Bookshelf"), "\"x1\""));
+			Assert.Equal(3, Count(h.Do("click Bookshelf", "click Furniture"), "\"x1\""));
 			// leaving Edit mode goes back to the birds-eye view
 			h.Do("click topmenu_edit", "wait 90");
 			Assert.Equal(SceneMode.BirdsEye, SceneManager.instance.GetCurrentMode());
@@ -128,8 +134,13 @@ public class StoreEditTests
 		{
 			string screen = h.Do("pick Template1(Clone)/Wall Frame", "click 430 570");
 			Assert.Contains("ObjectEdit/edit_new_confirm", screen);
-			h.Do("pick floor", "drag 430 570 300 500", "click edit_new_rotate", "click edit_new_confirm", "wait 10");
+			// onto the first bookshelf: tinted as overlapped, and Done saves nothing
+			h.Do("pick floor", "drag 430 570 500 298");
+			Assert.Equal("ObjectOverlapped", GameObject.Find("Template1(Clone)/Wall Frame").renderer.materials[1].name);
+			h.Do("click edit_new_confirm", "wait 10");
 			StoreObject frame = h.State.Objects[3];
+			Assert.Equal((6 << 16) + 2, frame.Position);
+			h.Do("drag 500 298 300 500", "click edit_new_rotate", "click edit_new_confirm", "wait 10");
 			Assert.Equal(90, frame.Angle);
 			Assert.NotEqual((6 << 16) + 2, frame.Position);
 			Assert.DoesNotContain("edit_new_confirm", h.App.Screen());
