@@ -77,6 +77,27 @@ public class StoreEditTests
 	}
 
 	[Fact]
+	public void TheShopShowsEightItemsAPageAndASwipeTurnsThePage()
+	{
+		using (Harness h = InEditMode(s =>
+		{
+			for (int i = 1; i <= 8; i++)
+			{
+				s.Templates["BSF9" + i] = new Template { TmpID = "BSF9" + i, Name = "Shelf No. " + i, ObjectType = 1 };
+				s.Shop.Add(new ShopItem { TmpID = "BSF9" + i, Category = 1, Size = 257, Price = 10 });
+			}
+		}))
+		{
+			string screen = Shop(h, 1);
+			Assert.Contains("\"Shelf No. 7\"", screen);
+			Assert.DoesNotContain("\"Shelf No. 8\"", screen);
+			Assert.Contains("itemshop_emptydot", screen);
+			screen = h.Do("drag 600 400 300 400", "wait 30");
+			Assert.Contains("\"Shelf No. 8\"", screen);
+		}
+	}
+
+	[Fact]
 	public void TheDearestItemIsRefusedAndMoreCoinsTellsHowToEarnThem()
 	{
 		using (Harness h = InEditMode())
