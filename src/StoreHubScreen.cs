@@ -794,7 +794,11 @@ public class StoreHubScreen : MonoBehaviour
 				}
 			}
 		}
-		storeListGUI[0].OnListUpdated(updated);
+		// Only the popular pages count: the featured set is no page of its own.
+		if (response.id != "Featured")
+		{
+			storeListGUI[0].OnListUpdated(updated);
+		}
 	}
 
 	public virtual void OnGetGetFeaturedStoreListForGuest(NetworkManager.APIResponse response)

@@ -15,7 +15,9 @@ public class Store
 {
 	public int StoreID, UserID, EnvTmpID, StoreTmpID, NumVisitors;
 	public string StoreName, Description = "", Interests = "", Tag = "";
-	public bool IsPrivate;
+	public bool IsPrivate, Featured;
+	public int Language = 1;	// 1 English, 2 Korean
+	public long LastActive;		// unix seconds of the last change (most active first)
 }
 
 public class StoreObject
@@ -147,6 +149,7 @@ public partial class ServerState
 
 		s.Quests.Add(new QuestStatus { UserID = 1, QuestID = 1, Status = 1, ObjectiveStatus = 1 });
 		s.Quests.Add(new QuestStatus { UserID = 3, QuestID = 1, Status = 0 });
+		SeedStoreHub(s, now);
 		return s;
 	}
 }

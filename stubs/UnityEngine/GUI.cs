@@ -219,7 +219,13 @@ namespace UnityEngine
 		public static void BeginGroup(Rect r, string text, GUIStyle style) { BeginGroup(r, text); }
 		public static void BeginGroup(Rect r, Texture image) { Record("box", r, "", image); BeginGroup(r); }
 		public static void EndGroup() { Pop(); }
-		public static Vector2 BeginScrollView(Rect position, Vector2 scroll, Rect view) { Push(new Vector2(position.x - scroll.x, position.y - scroll.y)); return scroll; }
+		// As Unity, the position is clamped to the content (the lists scroll by adding to it).
+		public static Vector2 BeginScrollView(Rect position, Vector2 scroll, Rect view)
+		{
+			scroll = new Vector2(Mathf.Clamp(scroll.x, 0, Mathf.Max(view.width - position.width, 0)), Mathf.Clamp(scroll.y, 0, Mathf.Max(view.height - position.height, 0)));
+			Push(new Vector2(position.x - scroll.x, position.y - scroll.y));
+			return scroll;
+		}
 		public static Vector2 BeginScrollView(Rect position, Vector2 scroll, Rect view, bool h, bool v) { return BeginScrollView(position, scroll, view); }
 		public static Vector2 BeginScrollView(Rect position, Vector2 scroll, Rect view, GUIStyle hs, GUIStyle vs) { return BeginScrollView(position, scroll, view); }
 		public static void EndScrollView() { Pop(); }
