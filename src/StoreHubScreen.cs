@@ -1050,6 +1050,13 @@ public class StoreHubScreen : MonoBehaviour
 		}
 	}
 
+	// A guestbook writer's picture in the profile (ProfileScreen.DrawGuestBubble) opens their store's profile here.
+	public virtual void OpenStoreProfileWithStoreID(string storeID)
+	{
+		profileScreen.SetStoreID(storeID);
+		profileScreen.enabled = true;
+	}
+
 	public virtual void OnOpenBookSummary(string bookID)
 	{
 		if (!(bookScreen == null))

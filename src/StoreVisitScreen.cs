@@ -793,10 +793,8 @@ public class StoreVisitScreen : MonoBehaviour
 		// store[0] must be a numeric store id; int.Parse throws otherwise.
 		if(store==null || store.Length<2) return;
 		profileScreen.enabled = false;
-		enabled = false;
-		// Reuses the last name typed in the screen-name popup, which may be empty.
-		AppManager.instance.SetGuestScreenname(strName);
-		AppManager.instance.OnGuestLogin(int.Parse(store[0]));
+		// The screen-name popup (OnScreennameWindow) then logs the guest in to this store.
+		iVisitStore = int.Parse(store[0]);
 	}
 	
 	public void HandleToastMessage()
