@@ -225,7 +225,8 @@ public class StoreHubTests
 
 			// the hub as a guest inside a store
 			string screen = h.Do("click topmenu_star");
-			Assert.Contains("\"Featured Stores\"", screen);
+			Assert.Equal(new[] { "Ben's Book Barn", "Elif's Garden Books", "Hana's Haiku House" }, Names(screen, 86).OrderBy(n => n));
+			Assert.Equal("Ava's Attic", Names(screen, 406)[0]);
 			Assert.Contains("\"Popular Stores\"", screen);
 
 			h.Do("click 960 725", "click topmenu_go_home", "click OK");
