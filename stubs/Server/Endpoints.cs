@@ -15,6 +15,7 @@ public static partial class Endpoints
 		MapNotificationsAndQuests(app, s);
 		MapReading(app, s);
 		MapStoreEdit(app, s);
+		MapStoreHub(app, s);
 	}
 
 	static void MapLogin(WebApplication app, ServerState s)

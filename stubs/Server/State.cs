@@ -15,7 +15,9 @@ public class Store
 {
 	public int StoreID, UserID, EnvTmpID, StoreTmpID, NumVisitors;
 	public string StoreName, Description = "", Interests = "", Tag = "";
-	public bool IsPrivate;
+	public bool IsPrivate, Featured;
+	public int Language = 1;	// 1 English, 2 Korean
+	public long LastActive;		// unix seconds of the last change (most active first)
 }
 
 public class StoreObject
@@ -149,6 +151,7 @@ public partial class ServerState
 		s.Quests.Add(new QuestStatus { UserID = 3, QuestID = 1, Status = 0 });
 		SeedReading(s, now);
 		SeedStoreEdit(s, now);
+		SeedStoreHub(s, now);
 		return s;
 	}
 }
