@@ -18,6 +18,7 @@ public class Session
 	{
 		Engine.Clear();
 		NetworkManager.serverIP = server.TrimEnd('/');
+		NetworkManager.facebookPostURL = NetworkManager.serverIP + "/me/feed";
 		Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "bookstore-player-" + Guid.NewGuid().ToString("N"));
 		System.IO.Directory.CreateDirectory(Application.persistentDataPath);
 		Tables.Register();

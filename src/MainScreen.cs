@@ -288,6 +288,8 @@ public class MainScreen : MonoBehaviour
 			isMyStore = false;
 		}
 		if(AppManager.instance.IsGuestUser()) topMenu[3].color.a = 0;
+		// A store created in this install (AppManager.OnCreateStore) starts the welcome flow once.
+		isWelcome = isMyStore && PlayerPrefs.HasKey("NewStore_" + AppManager.instance.GetCurrentStoreID());
 		
 		// resize the topMenu to make full screen
 		topMenu[0].width = Screen.width;

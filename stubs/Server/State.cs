@@ -89,6 +89,8 @@ public partial class ServerState
 	public List<Notification> Notifications = new();
 	public List<QuestStatus> Quests = new();
 	public List<Boast> Boasts = new();
+	public Dictionary<string, byte[]> Screenshots = new();
+	public List<Dictionary<string, string>> FeedPosts = new();
 
 	public int NewID() => NextID++;
 
