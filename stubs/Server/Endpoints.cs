@@ -16,6 +16,7 @@ public static partial class Endpoints
 		MapReading(app, s);
 		MapStoreEdit(app, s);
 		MapStoreHub(app, s);
+		MapShare(app, s);
 	}
 
 	static void MapLogin(WebApplication app, ServerState s)
