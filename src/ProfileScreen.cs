@@ -630,6 +630,7 @@ public class ProfileScreen : MonoBehaviour
         isGetNextPage = false;
         guest_page = 1;
         isEndList = false;
+        noMoreNextPage = false;
 
         listScroll.y = 0;
 
@@ -733,8 +734,7 @@ public class ProfileScreen : MonoBehaviour
 			if(storeInfo["screenname"] != null)
 	            editScreenName = storeInfo["screenname"].ToString();
 			
-			// This checks the GameObject's name, not the store name.
-			if(this.name == string.Empty)
+			if(editScreenName == string.Empty)
 				editStoreName = "Untitled Store";
 			else
                 editStoreName = editScreenName + "'s Store";

@@ -322,7 +322,7 @@ public class SalesReportScreen : MonoBehaviour
 					{
 						// When the target changes, the animation restarts from the bar's current
 						// height so it does not jump.
-						stat.currentGraphHeight 		 = obj.height;
+						stat.currentGraphHeight 		 = -obj.height;
 						stat.targetGraphHeight 			 = nNewHeight;
 						stat.graphTimer					= 0;
 					}

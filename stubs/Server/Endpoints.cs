@@ -13,6 +13,7 @@ public static partial class Endpoints
 		MapBooks(app, s);
 		MapUsers(app, s);
 		MapNotificationsAndQuests(app, s);
+		MapProfile(app, s);
 	}
 
 	static void MapLogin(WebApplication app, ServerState s)
@@ -156,7 +157,7 @@ public static partial class Endpoints
 			s.Users.TryGetValue(Int(b, "userID"), out User u) ? Ok(UserJson(s, u)) : Fail("User Id Not Found"));
 
 		PostUser(app, s, "/renvirio/users/getpicture", (b, me, ctx) =>
-			s.Users.ContainsKey(Int(b, "userID")) ? Binary(Art.Png, "image/png") : Fail("User Id Not Found"));
+			s.Users.ContainsKey(Int(b, "userID")) ? Binary(s.Pictures.GetValueOrDefault(Int(b, "userID")) ?? Art.Png, "image/png") : Fail("User Id Not Found"));
 
 		// moneyUpdateType: 1 daily login (once a day), 2 favourite added, 4 facebook, 8 twitter, 16 quest reward (once per quest).
 		PostUser(app, s, "/renvirio/users/updatemoney", (b, me, ctx) =>

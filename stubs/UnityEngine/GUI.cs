@@ -121,7 +121,7 @@ namespace UnityEngine
 		public static void Backspace() { if (iPhoneKeyboard.visible) { var k = iPhoneKeyboard.Current; if (k.text.Length > 0) k.text = k.text.Substring(0, k.text.Length - 1); } else backspaces++; }
 
 		internal static void Reset() { Drawn.Clear(); LastFrame.Clear(); focusKey = null; typed = ""; backspaces = 0; skin_ = null; color = Color.white; enabled = true; matrix = Matrix4x4.identity; iPhoneKeyboard.Current = null; }
-		internal static void BeginFrame() { Drawn = new List<DrawnItem>(); offsets.Clear(); offset = Vector2.zero; controlIndex = 0; }
+		internal static void BeginFrame() { Drawn = new List<DrawnItem>(); offsets.Clear(); offset = Vector2.zero; controlIndex = 0; used = false; }
 		internal static void EndFrame() { LastFrame = Drawn; matrix = Matrix4x4.identity; }
 
 		static Rect Screen(Rect r)
@@ -142,7 +142,9 @@ namespace UnityEngine
 		}
 
 		static Vector2 Pointer { get { return new Vector2(Input.pointerPosition.x, UnityEngine.Screen.height - Input.pointerPosition.y); } }
-		static bool Released(Rect s) { return enabled && Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Ended && s.Contains(Pointer); }
+		// A button that answers uses the release (Unity's Event.Use): no control drawn after it in the frame answers it too.
+		static bool used;
+		static bool Released(Rect s) { return !used && (used = enabled && Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Ended && s.Contains(Pointer)); }
 		static bool Held(Rect s) { return enabled && Input.touchCount > 0 && s.Contains(Pointer); }
 
 		// ---- drawing ----
