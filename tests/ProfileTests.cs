@@ -87,9 +87,10 @@ public class ProfileTests
 		{
 			h.EnterStore("reader@example.com");
 			OpenOwnProfile(h);
-			h.Do("click 300 165", "type  Annex", "click 400 490", "type , Maps", "click Close", "wait 30");
+			h.Do("click 300 165", "type  Annex", "click 400 490", "type , Maps", "click 225 250", "click Close", "wait 30");
 			Assert.Equal("Reader's Corner Annex", h.State.Stores[1].StoreName);
 			Assert.Equal("Fiction, Travel, Maps", h.State.Stores[1].Interests);
+			Assert.True(h.State.Stores[1].IsPrivate);	// "allow visits" unchecked
 			Assert.Equal("Reader's Corner Annex", AppManager.instance.DataManager().GetCurrentStore()["storeName"]);
 			Assert.Contains("300x45  \"Reader's Corner Annex\"", h.App.Screen());	// the top bar's title
 			Assert.Contains("field    215,150  280x30  \"Reader's Corner Annex\"", OpenOwnProfile(h));
