@@ -154,6 +154,7 @@ public partial class ServerState
 		SeedReading(s, now);
 		SeedStoreEdit(s, now);
 		SeedStoreHub(s, now);
+		SeedProfile(s, now);
 		return s;
 	}
 }
