@@ -38,6 +38,16 @@ public static class Tables
 			Child(g, "TitlePlane", typeof(MeshRenderer)).transform.localScale = new Vector3(1, 1, 0.25f);
 			return g;
 		});
+		// a bookshelf whose slots hold several books
+		Engine.RegisterPrefab("BSF012", () =>
+		{
+			GameObject g = Solid("BSF012", Items, new Vector3(1.6f, 2, 0.4f), typeof(BookshelfProperty));
+			BookshelfProperty shelf = g.GetComponent<BookshelfProperty>();
+			shelf.sizeInGrid = new Vector2(4, 1);
+			shelf.bAllowMultipleBooks = true;
+			Child(g, "TitlePlane", typeof(MeshRenderer)).transform.localScale = new Vector3(1, 1, 0.25f);
+			return g;
+		});
 		Engine.RegisterPrefab("FRM001", () =>
 		{
 			GameObject g = Solid("FRM001", Items, new Vector3(0.8f, 0.6f, 0.05f), typeof(RenvirioObjectProperty), typeof(WallObjectProperty));

@@ -2481,15 +2481,14 @@ public class DataManager : MonoBehaviour
 					
 				}
 			}
-
-
-			if( bookData.ContainsKey( response.id ))
-				bookData.Remove( response.id );
-			
-			GameObject GUI = GameObject.Find("GUI");
-			if( GUI )
-				GUI.SendMessage( "OnSelectionUpdated", string.Empty, SendMessageOptions.DontRequireReceiver );
 		}
+
+		if( bookData.ContainsKey( response.id ))
+			bookData.Remove( response.id );
+		
+		GameObject GUI = GameObject.Find("GUI");
+		if( GUI )
+			GUI.SendMessage( "OnSelectionUpdated", string.Empty, SendMessageOptions.DontRequireReceiver );
 	}
 	
 	public virtual void OnRemoveMyBookFail( NetworkManager.APIResponse response )

@@ -3090,7 +3090,7 @@ public class MainScreen : MonoBehaviour
 			if(selections != null) selTable = (Hashtable)selections[selectionId.ToString()];
 			
 			// You cannot delete default shelf
-			if((selTable != null && !selTable.ContainsKey("isDefault")) || object.Equals(selTable["isDefault"], false))
+			if(selTable != null && (!selTable.ContainsKey("isDefault") || object.Equals(selTable["isDefault"], false)))
 			{
 				myBooksSelectionConfigMenu[8].color.a = 1f;
 				if(EventManager.Button(EventId.MyBooks_DeleteSelection, myBooksSelectionConfigMenu[8].GetRect(0, addHeight, 0, 0), ""))

@@ -202,6 +202,8 @@ public class SlotEditScreen : MonoBehaviour
             // Removal happens only if the last drag frame ended low on the screen.
             if(isDeleteBook)
                 BookArray.RemoveAt(iSelectedBook);
+            isDeleteBook = false;
+            dragBookTexture = null;
             isDragBook = false;
             iSelectedBook = -1;
         }

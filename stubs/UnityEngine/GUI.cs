@@ -121,7 +121,7 @@ namespace UnityEngine
 		public static void Backspace() { if (iPhoneKeyboard.visible) { var k = iPhoneKeyboard.Current; if (k.text.Length > 0) k.text = k.text.Substring(0, k.text.Length - 1); } else backspaces++; }
 
 		internal static void Reset() { Drawn.Clear(); LastFrame.Clear(); focusKey = null; typed = ""; backspaces = 0; skin_ = null; color = Color.white; enabled = true; matrix = Matrix4x4.identity; iPhoneKeyboard.Current = null; }
-		internal static void BeginFrame() { Drawn = new List<DrawnItem>(); offsets.Clear(); offset = Vector2.zero; controlIndex = 0; }
+		internal static void BeginFrame() { Drawn = new List<DrawnItem>(); offsets.Clear(); offset = Vector2.zero; controlIndex = 0; releaseUsed = false; }
 		internal static void EndFrame() { LastFrame = Drawn; matrix = Matrix4x4.identity; }
 
 		static Rect Screen(Rect r)
@@ -142,8 +142,15 @@ namespace UnityEngine
 		}
 
 		static Vector2 Pointer { get { return new Vector2(Input.pointerPosition.x, UnityEngine.Screen.height - Input.pointerPosition.y); } }
-		static bool Released(Rect s) { return enabled && Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Ended && s.Contains(Pointer); }
-		static bool Held(Rect s) { return enabled && Input.touchCount > 0 && s.Contains(Pointer); }
+		static Vector2 PressStart { get { return new Vector2(Input.pressStart.x, UnityEngine.Screen.height - Input.pressStart.y); } }
+		// As in Unity, a button fires for a press that began on it, and the release is used up by the first one (in drawing order).
+		static bool releaseUsed;
+		static bool Released(Rect s)
+		{
+			if (releaseUsed || !enabled || Input.touchCount == 0 || Input.GetTouch(0).phase != TouchPhase.Ended || !s.Contains(Pointer) || !s.Contains(PressStart)) return false;
+			return releaseUsed = true;
+		}
+		static bool Held(Rect s) { return enabled && Input.touchCount > 0 && s.Contains(Pointer) && s.Contains(PressStart); }
 
 		// ---- drawing ----
 		public static void Label(Rect r, string text) { Record("label", r, text, null); }
@@ -219,7 +226,13 @@ namespace UnityEngine
 		public static void BeginGroup(Rect r, string text, GUIStyle style) { BeginGroup(r, text); }
 		public static void BeginGroup(Rect r, Texture image) { Record("box", r, "", image); BeginGroup(r); }
 		public static void EndGroup() { Pop(); }
-		public static Vector2 BeginScrollView(Rect position, Vector2 scroll, Rect view) { Push(new Vector2(position.x - scroll.x, position.y - scroll.y)); return scroll; }
+		// As in Unity, the scroll position is kept within the content (view) that overhangs the visible rect.
+		public static Vector2 BeginScrollView(Rect position, Vector2 scroll, Rect view)
+		{
+			scroll = new Vector2(Mathf.Clamp(scroll.x, 0, Mathf.Max(view.width - position.width, 0)), Mathf.Clamp(scroll.y, 0, Mathf.Max(view.height - position.height, 0)));
+			Push(new Vector2(position.x - scroll.x, position.y - scroll.y));
+			return scroll;
+		}
 		public static Vector2 BeginScrollView(Rect position, Vector2 scroll, Rect view, bool h, bool v) { return BeginScrollView(position, scroll, view); }
 		public static Vector2 BeginScrollView(Rect position, Vector2 scroll, Rect view, GUIStyle hs, GUIStyle vs) { return BeginScrollView(position, scroll, view); }
 		public static void EndScrollView() { Pop(); }

@@ -72,7 +72,7 @@ namespace UnityEngine
 		class Finger
 		{
 			public bool wasDown, has;
-			public Vector2 last;
+			public Vector2 last, start;
 			public Touch touch;
 			public void Begin(int id, bool down, Vector2 at)
 			{
@@ -81,6 +81,7 @@ namespace UnityEngine
 				touch.fingerId = id;
 				touch.deltaPosition = wasDown ? at - last : Vector2.zero;
 				touch.position = at;
+				if (!wasDown) start = at;
 				touch.deltaTime = Time.deltaTime;
 				touch.phase = !wasDown ? TouchPhase.Began : !down ? TouchPhase.Ended : touch.deltaPosition.sqrMagnitude > 0 ? TouchPhase.Moved : TouchPhase.Stationary;
 			}
@@ -101,6 +102,8 @@ namespace UnityEngine
 		}
 		internal static void EndFrame() { fingers[0].End(pointerDown, pointerPosition); fingers[1].End(secondDown, secondPosition); }
 
+		/// <summary>Where the pointer went down (screen space): a GUI button fires only for a press that began on it, as in Unity.</summary>
+		internal static Vector2 pressStart { get { return fingers[0].start; } }
 		static Touch[] Current() { return fingers.Where(f => f.has).Select(f => f.touch).ToArray(); }
 		public static int touchCount { get { return Current().Length; } }
 		public static Touch GetTouch(int i) { Touch[] t = Current(); if (i < 0 || i >= t.Length) throw new ArgumentException("Index out of bounds."); return t[i]; }
