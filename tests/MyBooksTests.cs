@@ -2,6 +2,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
+using Server;
 
 /// <summary>The My Books tray of reader's own store, shelf edit and the slot editor.</summary>
 public class MyBooksTests
@@ -177,6 +178,62 @@ public class MyBooksTests
 			Assert.False(h.State.Selections.ContainsKey(2));
 			Assert.Equal(-1, h.State.Objects[2].Value);
 			Assert.DoesNotContain("Summer Reading", h.App.SceneText());
+		}
+	}
+
+	[Fact]
+	public void ATapOnABookInTheTrayOpensItsBookInfo()
+	{
+		using (Harness h = new Harness())
+		{
+			h.EnterStore("reader@example.com");
+			h.Do(Tray, "click " + Book(1));
+			BookInfoScreen info = GameObject.Find("GUI").GetComponent<BookInfoScreen>();
+			Assert.True(info.enabled);
+			Assert.Equal(8, info.BookId);
+		}
+	}
+
+	[Fact]
+	public void TheConfigMenuAddsAndEditsThroughShelfInfo()
+	{
+		using (Harness h = new Harness())
+		{
+			h.EnterStore("reader@example.com");
+			BookshelfInfoScreen info = GameObject.Find("GUI").GetComponent<BookshelfInfoScreen>();
+			h.Do(Tray, "click 355 550", "click 430 409");
+			Assert.True(info.enabled);
+			info.enabled = false;
+			// edit is for a collection only
+			h.Do(Dropdown, "click Summer Reading", "click 355 550", "click 430 451");
+			Assert.True(info.enabled);
+		}
+	}
+
+	[Fact]
+	public void ACollectionLabelDroppedOnTheSelectedShelfReplacesItsBooks()
+	{
+		using (Harness h = new Harness())
+		{
+			h.EnterStore("reader@example.com");
+			OpenShelf(h, "My All-Time Bests");
+			h.Do(Tray, Dropdown, "pick Template1(Clone)/My All-Time Bests", "drag 200 420 500 300 hold", "pick");
+			Assert.Equal(1200, h.State.Objects[1].Value);
+			Assert.Contains("\"Poetry Pile\"", h.App.Screen());
+			Assert.DoesNotContain("Template1(Clone)/My All-Time Bests  ", h.App.SceneText());
+		}
+	}
+
+	[Fact]
+	public void ABookHeldOnTheShelfInShelfEditIsLiftedAndDiscarded()
+	{
+		using (Harness h = new Harness())
+		{
+			h.EnterStore("reader@example.com");
+			OpenShelf(h, "Summer Reading");
+			h.Do(Tray, "pick Template1(Clone)/Summer Reading/Book(Clone)", "drag 500 300 500 150 hold", "pick", CloseTray);
+			Assert.Equal(1, ServerState.BookCount(Books(h, 2)));
+			Assert.Empty(Engine.Errors);
 		}
 	}
 }
