@@ -177,7 +177,10 @@ public class MyBooksTests
 			h.Do("click OK");
 			Assert.False(h.State.Selections.ContainsKey(2));
 			Assert.Equal(-1, h.State.Objects[2].Value);
-			Assert.DoesNotContain("Summer Reading", h.App.SceneText());
+			string scene = h.App.SceneText();
+			Assert.DoesNotContain("Summer Reading", scene);
+			Assert.Contains("Template1(Clone)/" + ST.Store_SelectionTitleEmpty + "  layer 8", scene);
+			Assert.DoesNotContain("Template1(Clone)/" + ST.Store_SelectionTitleEmpty + "/Book(Clone)", scene);
 		}
 	}
 
