@@ -18,6 +18,7 @@ public static partial class Endpoints
 		MapStoreHub(app, s);
 		MapShare(app, s);
 		MapProfile(app, s);
+		MapMyBooks(app, s);
 	}
 
 	static void MapLogin(WebApplication app, ServerState s)

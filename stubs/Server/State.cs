@@ -155,6 +155,7 @@ public partial class ServerState
 		SeedStoreEdit(s, now);
 		SeedStoreHub(s, now);
 		SeedProfile(s, now);
+		SeedMyBooks(s, now);
 		return s;
 	}
 }
