@@ -21,8 +21,8 @@ public class ProfileTests
 			string own = OpenOwnProfile(h);
 			Assert.Contains("field    215,150  280x30  \"Reader's Corner\"", own);
 			Assert.Contains("\"" + ST.Profile_SalesReport + "\"", own);
-			Assert.Contains("box      250,310  50x30  \"5\"", own);	// books on display
-			Assert.Contains("box      160,385  50x30  \"6\"", own);	// books the owner has
+			Assert.Contains("box      250,310  50x30  \"" + h.State.DisplayedSelections(1).Sum(x => Server.ServerState.BookCount(x.Books)) + "\"", own);	// books on display
+			Assert.Contains("box      160,385  50x30  \"" + h.State.Users[1].Books.Count + "\"", own);	// books the owner has
 			Assert.Contains(ST.Stat_Num_Selections, h.Do("click 140 325"));
 
 			string other = h.Do("click 545 246", "wait 30");

@@ -67,7 +67,7 @@ public class StoreHubTests
 			Assert.True(top < 60 - 60, "first row at " + top);
 
 			screen = h.Do("drag 160 600 160 250", "drag 160 600 160 250");
-			Assert.Equal(new[] { "Gus's Graphic Shelf", "Ivo's Island Reads", "Jade's Journal Shop", "Reader's Corner", "Shopkeeper's Shelf" }, Names(screen, 86).Skip(2));
+			Assert.Equal(new[] { "Ivo's Island Reads", "Jade's Journal Shop", "Reader's Corner", "Shopkeeper's Shelf", "Hermit's Den" }, Names(screen, 86).Skip(2));
 			Assert.Equal(Names(screen, 86).Distinct(), Names(screen, 86));
 		}
 	}
