@@ -822,8 +822,10 @@ public class NotificationScreen : MonoBehaviour
 				else if(lastsign > 0) commandString = message.Substring(1, lastsign-1);
 			}
 			
-			if(commandString != null){//if has command
-				cmd = ParseCommand(message, commandString);
+			if(commandString != null) cmd = ParseCommand(message, commandString);
+			// A <br> needs no </br>. Any other tag without its end is taken as plain text.
+			if(cmd == null && commandString == "br") cmd = new string[]{"", "", message.Substring(message.IndexOf(">")+1)};
+			if(commandString != null && cmd != null){//if has command
 				// A br tag only consumes its markup and adds no piece.
 				if(commandString == "br"){
 					message = cmd[2];

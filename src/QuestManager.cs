@@ -718,6 +718,7 @@ public class QuestManager : MonoBehaviour
 			{
 				activeQuests.Remove(quest);
 				finishedQuests.Insert(0, quest);
+				completedQuests.Add(quest);
 				UpdateQuestStatus(quest);
 			}
 			else

@@ -23,9 +23,9 @@ public static class GameServer
 	}
 
 	// JSON POST bodies come without a Content-Type, so the raw body is parsed here. Calls are served one at a time.
-	public static void Post(WebApplication app, ServerState s, string path, Func<JsonElement, HttpContext, IResult> handler)
+	public static RouteHandlerBuilder Post(WebApplication app, ServerState s, string path, Func<JsonElement, HttpContext, IResult> handler)
 	{
-		app.MapPost(path, async (HttpContext ctx) =>
+		return app.MapPost(path, async (HttpContext ctx) =>
 		{
 			string text = await new StreamReader(ctx.Request.Body).ReadToEndAsync();
 			JsonElement body = text.Trim().Length > 0 ? JsonDocument.Parse(text).RootElement : default;
@@ -34,9 +34,9 @@ public static class GameServer
 	}
 
 	// As Post, for calls made with a session key: an unknown key gets the server's "User Id Not Found".
-	public static void PostUser(WebApplication app, ServerState s, string path, Func<JsonElement, User, HttpContext, IResult> handler)
+	public static RouteHandlerBuilder PostUser(WebApplication app, ServerState s, string path, Func<JsonElement, User, HttpContext, IResult> handler)
 	{
-		Post(app, s, path, (b, ctx) =>
+		return Post(app, s, path, (b, ctx) =>
 		{
 			User me = s.UserBySession(Str(b, "sessionKey"));
 			return me == null ? Fail("User Id Not Found") : handler(b, me, ctx);
