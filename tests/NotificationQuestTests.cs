@@ -55,11 +55,11 @@ public class NotificationQuestTests
 	[Fact]
 	public void TheMailListShowsTheNewestNotificationsOfTheLastSevenDaysAndCachesThem()
 	{
-		using (Harness h = new Harness(s => s.Notifications.Add(new Notification { NotificationID = 1510, UserID = 1, ActionTime = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 8 * 86400, Message = "Too old" })))
+		using (Harness h = new Harness(s => s.Notifications.Add(new Notification { NotificationID = 1510, UserID = 1, ActionTime = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 8 * 86400, Message = "Outdated" })))
 		{
 			string screen = Mail(h);
 			Assert.True(screen.IndexOf("\"Someone \"") < screen.IndexOf("\"The Lighthouse Keeper\""));	// newest first
-			Assert.DoesNotContain("Too old", screen);
+			Assert.DoesNotContain("\"Outdated\"", screen);
 			Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "notificationsCache_1")));
 		}
 	}
