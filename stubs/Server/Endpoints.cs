@@ -19,6 +19,7 @@ public static partial class Endpoints
 		MapShare(app, s);
 		MapProfile(app, s);
 		MapMyBooks(app, s);
+		MapMail(app, s);
 	}
 
 	static void MapLogin(WebApplication app, ServerState s)

@@ -156,6 +156,7 @@ public partial class ServerState
 		SeedStoreHub(s, now);
 		SeedProfile(s, now);
 		SeedMyBooks(s, now);
+		SeedMail(s, now);
 		return s;
 	}
 }
