@@ -1882,7 +1882,7 @@ public class BookInfoScreen : MonoBehaviour {
 							iReplyComment = key;
 							if( comment["idParent"]!=null ) {
 								float idParent = int.Parse(comment["idParent"].ToString());
-								iReplyCommentParent = idParent;
+								iReplyCommentParent = idParent!=0 ? idParent : -1;
 							}
 							
 							if( replyString==string.Empty )

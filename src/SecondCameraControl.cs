@@ -94,6 +94,7 @@ public class SecondCameraControl : UnityEngine.MonoBehaviour
 
             UnityEngine.Texture2D cover = AppManager.instance.DataManager().GetBookCover(bookID, CoverType.Front);
             System.Collections.Hashtable bookData = AppManager.instance.DataManager().GetBookData(bookID);
+            this.isFixedRotation = true;
             if ((bookData != null) && bookData.ContainsKey("cover"))
                 this.isFixedRotation = !Boo.Lang.Runtime.RuntimeServices.ToBool(bookData["cover"]);
 

@@ -8,6 +8,8 @@ namespace Server;
 public static class Art
 {
 	public static readonly byte[] Png = MakePng(2, 2);
+	// Stored without compression: the book viewer takes a large cover under 5 KB for "no image".
+	public static readonly byte[] LargePng = MakePng(48, 64, CompressionLevel.NoCompression);
 
 	// The cover container CacheManager unpacks: gzip of three 4-byte big-endian sizes [front, side, spine], then the three images.
 	public static byte[] CoverGZip()
@@ -22,10 +24,10 @@ public static class Art
 		return zipped.ToArray();
 	}
 
-	static byte[] MakePng(int w, int h)
+	static byte[] MakePng(int w, int h, CompressionLevel level = CompressionLevel.Optimal)
 	{
 		var pixels = new MemoryStream();
-		using (var z = new ZLibStream(pixels, CompressionLevel.Optimal, true))
+		using (var z = new ZLibStream(pixels, level, true))
 			for (int y = 0; y < h; y++)
 			{
 				z.WriteByte(0);	// filter: none

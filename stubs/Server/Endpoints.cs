@@ -13,6 +13,7 @@ public static partial class Endpoints
 		MapBooks(app, s);
 		MapUsers(app, s);
 		MapNotificationsAndQuests(app, s);
+		MapBookInfo(app, s);
 	}
 
 	static void MapLogin(WebApplication app, ServerState s)
@@ -145,7 +146,7 @@ public static partial class Endpoints
 		});
 
 		// Each book's thumbnail URL points here (BookJson).
-		app.MapGet("/thumbnails/{bookID:int}.png", (int bookID) => s.Books.ContainsKey(bookID) ? Binary(Art.Png, "image/png") : Fail("Book Not Found"));
+		app.MapGet("/thumbnails/{bookID:int}.png", (int bookID) => s.Books.ContainsKey(bookID) ? Binary(Art.LargePng, "image/png") : Fail("Book Not Found"));
 	}
 
 	static void MapUsers(WebApplication app, ServerState s)

@@ -114,7 +114,7 @@ namespace UnityEngine
 		static readonly Stack<Vector2> offsets = new Stack<Vector2>();
 		static Vector2 offset;
 		static string focusKey, typed = "";
-		static int backspaces, controlIndex;
+		static int backspaces, controlIndex, focusFrame = -1;
 
 		/// <summary>Text typed by the host: it goes to the focused field, or to an open device keyboard.</summary>
 		public static void Type(string s) { if (iPhoneKeyboard.visible) iPhoneKeyboard.Type(s); else typed += s; }
@@ -180,7 +180,12 @@ namespace UnityEngine
 			text = text ?? "";
 			string key = kind + ":" + (controlIndex++);
 			Rect s = Screen(r);
-			if (enabled && Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Began) { if (s.Contains(Pointer)) focusKey = key; else if (focusKey == key) focusKey = null; }
+			// As in Unity, the first field drawn under the press takes it (fields drawn later over it get a used event).
+			if (enabled && Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Began)
+			{
+				if (s.Contains(Pointer) && focusFrame != Time.frameCount) { focusKey = key; focusFrame = Time.frameCount; }
+				else if (!s.Contains(Pointer) && focusKey == key) focusKey = null;
+			}
 			if (focusKey == key && (typed.Length > 0 || backspaces > 0))
 			{
 				string before = text;

@@ -1,0 +1,137 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The book info window: a book opened on a shelf, its review, likes, comments and the device's review.</summary>
+public class BookInfoTests
+{
+	const string Bests = "My All-Time Bests", Summer = "Summer Reading";
+
+	/// <summary>As reader in his store: taps the shelf, then its book ("A Field Guide to Clouds" on Bests, "Salt and Thyme" on Summer).</summary>
+	static string OpenBook(Harness h, string shelf)
+	{
+		h.EnterStore("reader@example.com");
+		return h.Do("pick Template1(Clone)/" + shelf, "click 500 400", "wait 60", "pick Template1(Clone)/" + shelf + "/Book(Clone)", "click 500 400");
+	}
+
+	[Fact]
+	public void ABookShowsItsDetailsAndLargeCoverAndCloseGoesBackToTheShelf()
+	{
+		using (Harness h = new Harness())
+		{
+			string screen = OpenBook(h, Bests);
+			Assert.Contains("\"A Field Guide to Clouds\"", screen);
+			Assert.Contains("\"Ines Hart / EXAMPLE PRESS\"", screen);
+			Assert.Contains(Harness.Shown("\"Published in 2010-05-01\n320 pages\nISBN 9780000000003\""), screen);
+			Assert.Contains("\nLargeCover  layer 0", h.App.SceneText());	// no 3D cover: the large thumbnail shows
+
+			screen = h.Do("click bookdetail_close");
+			Assert.DoesNotContain("A Field Guide to Clouds", screen);
+			Assert.Equal(SceneMode.BookshelfView, SceneManager.instance.GetCurrentMode());
+			Assert.Contains("\nLargeCover (inactive)", h.App.SceneText());
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	[Fact]
+	public void TheSideTagsShowTheOwnersAndTheReferencedReviews()
+	{
+		using (Harness h = new Harness())
+		{
+			string screen = OpenBook(h, Summer);
+			Assert.Contains("\"" + ST.Review_NoReviewTitle + "\"", screen);
+			Assert.Contains("label    895,195  100x47  \"Shopkeeper\"", screen);
+
+			screen = h.Do("click 945 217");
+			Assert.Contains("\"Cook it twice\"", screen);
+			Assert.Contains("\"The soups alone are worth it.\"", screen);
+			Assert.Equal(4, screen.Split('\n').Count(l => l.Contains("bookdetail_star_active")));
+			Assert.Contains("button   500,185  50x50", screen);	// the reviewer's picture
+		}
+	}
+
+	[Fact]
+	public void ALikeCountsOnceAndASecondGetsTheAlreadyLikedToast()
+	{
+		using (Harness h = new Harness())
+		{
+			Assert.Contains("label    540,575  18x30  \"1\"", OpenBook(h, Bests));
+			string screen = h.Do("click 520 590");
+			Assert.Contains("label    540,575  18x30  \"2\"", screen);
+			Assert.Contains(1, h.State.Reviews.Single(r => r.ReviewID == 1000).Likers);
+
+			screen = h.Do("click 520 590");
+			Assert.Contains("\"" + ST.Book_AlreadyLiked + "\"", screen);
+			Assert.Equal(2, h.State.Reviews.Single(r => r.ReviewID == 1000).Likers.Count);
+		}
+	}
+
+	[Fact]
+	public void ACommentIsPostedEditedAndDeleted()
+	{
+		using (Harness h = new Harness())
+		{
+			OpenBook(h, Bests);
+			string screen = h.Do("click Comments (3)");
+			Assert.Contains("\"Now I want to read it.\"", screen);
+			Assert.Contains("\"You should!\"", screen);
+
+			screen = h.Do("click 600 535", "type Lovely clouds", "click Post");
+			Assert.Contains("\"Comments (4)\"", screen);
+			Assert.Contains("\"Lovely clouds\"", screen);
+			var mine = h.State.Comments.Single(c => c.Message == "Lovely clouds");
+			Assert.Equal(1, mine.UserID);
+
+			// Edit is the newest comment's (drawn last); the field then holds its text, and the lower button edits
+			screen = h.Do("click Edit", "click 600 535", "type  indeed", "click Edit");
+			Assert.Equal("Lovely clouds indeed", mine.Message);
+			Assert.Contains("\"Lovely clouds indeed\"", screen);
+
+			screen = h.Do("click Delete");
+			Assert.Contains("\"" + ST.Review_DeleteCommentConfirm + "\"", screen);
+			screen = h.Do("click OK");
+			Assert.DoesNotContain(h.State.Comments, c => c.ReviewMessageID == mine.ReviewMessageID);
+			Assert.DoesNotContain("Lovely clouds", screen);
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	[Fact]
+	public void AReplyToATopLevelCommentIsPostedUnderIt()
+	{
+		using (Harness h = new Harness())
+		{
+			OpenBook(h, Bests);
+			// Reply on Shopkeeper's comment, then its own field and Post
+			string screen = h.Do("click Comments (3)", "click 625 365");
+			Assert.Contains("\"@Shopkeeper \"", screen);
+			screen = h.Do("click 700 385", "type Soon!", "click 825 425");
+			Assert.Empty(Engine.Errors);
+			var reply = h.State.Comments.Single(c => c.Message == "@Shopkeeper Soon!");
+			Assert.Equal(1000, reply.ParentID);
+			Assert.Contains("\"Comments (4)\"", screen);
+		}
+	}
+
+	[Fact]
+	public void AReviewWrittenInTheDevicesComposeViewIsPublishedAndTheShelfGetsItsIcon()
+	{
+		using (Harness h = new Harness())
+		{
+			OpenBook(h, Summer);
+			Assert.Contains("Summer Reading/Review5 (inactive)", h.App.SceneText());
+			string screen = h.Do("click Write Review");
+			Assert.Contains("device   com.zalroto.bookand.ComposeReview.SetTitle(\"Salt and Thyme\")", screen);
+			Assert.Contains("device   com.zalroto.bookand.AndroidBridge.openComposeView(1024, 768)", screen);
+
+			h.Do("static com.zalroto.bookand.ComposeReview _rating 4.0", "static com.zalroto.bookand.ComposeReview _reviewTitle Salt, then more salt",
+				"static com.zalroto.bookand.ComposeReview _reviewBody A kitchen memoir with heart.");
+			screen = h.Do("send GUI OnAndroidReviewSave publish");
+			var review = h.State.Reviews.Single(r => r.BookID == 5 && r.UserID == 1);
+			Assert.Equal("Salt, then more salt", review.Title);
+			Assert.Equal(4, review.Rating);
+			Assert.Contains("\"A kitchen memoir with heart.\"", screen);
+			Assert.Contains("\nTemplate1(Clone)/Summer Reading/Review5  layer", h.App.SceneText());
+		}
+	}
+}
