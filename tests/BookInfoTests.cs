@@ -134,4 +134,144 @@ public class BookInfoTests
 			Assert.Contains("\nTemplate1(Clone)/Summer Reading/Review5  layer", h.App.SceneText());
 		}
 	}
+
+	/// <summary>From reader's "A Field Guide to Clouds": More Reviews, Shopkeeper's row, Visit; then his "Ninety Days of Rain".</summary>
+	static string VisitShopkeeperAndOpenHisBook(Harness h)
+	{
+		OpenBook(h, Bests);
+		h.Do("click bookdetail_morereviews", "click 500 120");
+		Visit(h);
+		return h.Do("pick Template1(Clone)/Staff Picks", "click 500 400", "wait 60", "pick Template1(Clone)/Staff Picks/Book(Clone)", "click 500 400");
+	}
+
+	/// <summary>The summary's Visit, then frames until shopkeeper's store stands and its intro is past.</summary>
+	static void Visit(Harness h)
+	{
+		h.Do("click Visit");
+		for (int i = 0; i < 30 && GameObject.Find("Template1(Clone)/Staff Picks") == null; i++) h.Do("wait 10");
+		h.Do("wait 150");
+	}
+
+	[Fact]
+	public void MoreReviewsListsOtherReadersReviewsAndTheSummaryVisitsTheReviewersStore()
+	{
+		using (Harness h = new Harness())
+		{
+			OpenBook(h, Bests);
+			string screen = h.Do("click bookdetail_morereviews");
+			Assert.Contains("\"More Reviews\"", screen);
+			Assert.Contains("\"Cirrus and friends\"", screen);
+			Assert.Contains("\"by Shopkeeper\"", screen);
+
+			screen = h.Do("click 500 120");
+			Assert.Contains("\"A field guide that reads like a novel.\"", screen);
+			Assert.Contains("\"Visit Shopkeeper's Store\"", screen);
+			Visit(h);
+			Assert.Equal(2, AppManager.instance.GetCurrentStoreID());
+			Assert.Contains("Template1(Clone)/Staff Picks  layer 8", h.App.SceneText());
+		}
+	}
+
+	[Fact]
+	public void AVisitorPicksABookIntoACollectionForCoins()
+	{
+		using (Harness h = new Harness())
+		{
+			string screen = VisitShopkeeperAndOpenHisBook(h);
+			Assert.Contains("\"Damp but lovely\"", screen);
+			screen = h.Do("click bookdetail_pick");
+			Assert.Contains("\"-3\"", screen);
+			screen = h.Do("click Summer Reading", "click OK");
+			Assert.Contains("\"" + ST.Book_AddToMyListSuccess + "\"", screen);
+			Assert.Equal(107, h.State.Users[1].Money);
+			int copy = h.State.Users[1].Books.Last();
+			Assert.Equal("Ninety Days of Rain", h.State.Books[copy].Title);
+			Assert.EndsWith(":" + copy, h.State.Selections[2].Books);
+			Assert.DoesNotContain("bookdetail_pick", h.Do("click OK"));
+		}
+	}
+
+	[Fact]
+	public void APickWithoutEnoughCoinsShowsTheNoMoneyPopup()
+	{
+		using (Harness h = new Harness(s => s.CostPickBook = 500))
+		{
+			VisitShopkeeperAndOpenHisBook(h);
+			string screen = h.Do("click bookdetail_pick", "click OK");
+			Assert.Contains("\"" + ST.Book_AddToMyListNoMoney + "\"", screen);
+			Assert.Equal(110, h.State.Users[1].Money);
+			Assert.Equal(6, h.State.Users[1].Books.Count);
+		}
+	}
+
+	[Fact]
+	public void AVisitorReferencesAReviewAfterPickingTheBookFirst()
+	{
+		using (Harness h = new Harness())
+		{
+			VisitShopkeeperAndOpenHisBook(h);
+			string screen = h.Do("click bookdetail_ref");
+			Assert.Contains(Harness.Shown(ST.Book_AddToMyList), screen);
+			screen = h.Do("click Yes", "click OK", "click OK");
+			Assert.Contains("\"" + ST.Review_ReferenceSuccess + "\"", screen);
+			Assert.Contains((1, 1002), h.State.References);
+			Assert.Equal(110 - 3 - 2, h.State.Users[1].Money);
+		}
+	}
+
+	[Fact]
+	public void TheOtherSourceAndReadLinkButtonsOpenTheDevicesPages()
+	{
+		using (Harness h = new Harness())
+		{
+			OpenBook(h, Bests);
+			string screen = h.Do("click book_detail_side_google");
+			Assert.Contains("openWebView(0, 0, 1024, 768, \"http://books.google.com/books?id=seed3\")", screen);
+			screen = h.Do("click bookdetail_readLink");
+			Assert.Contains("launchWebViewActivity(\"http://ebooks.example/read/3\", \"http://ebooks.example/read/3\")", screen);
+			// the activity reports the page it closed on, and the link opens there next time
+			screen = h.Do("send GUI OnAndroidWebActivityClosed http://ebooks.example/read/3?page=42", "click bookdetail_readLink");
+			Assert.Contains("launchWebViewActivity(\"http://ebooks.example/read/3?page=42\", \"http://ebooks.example/read/3\")", screen);
+		}
+	}
+
+	[Fact]
+	public void ACommentersPictureOpensTheSmallProfile()
+	{
+		using (Harness h = new Harness())
+		{
+			OpenBook(h, Bests);
+			string screen = h.Do("click Comments (3)", "click 535 307");
+			Assert.Contains("\"Shopkeeper\"", screen);
+			Assert.Contains("\"Staff picks.\"", screen);	// his store's description
+			Assert.Contains("\"Visit Store\"", screen);
+		}
+	}
+
+	[Fact]
+	public void TheBookViewerSpinsStopsOnATapTurnsOnADragAndZoomsOnAPinch()
+	{
+		using (Harness h = new Harness(s => s.Books[3].Cover = true))
+		{
+			OpenBook(h, Bests);
+			Camera camera = SceneManager.instance.secondCamera;
+			Transform book = GameObject.Find("BigBook(Clone)").transform;
+			float angle = book.eulerAngles.y;
+			h.Do("wait 10");
+			Assert.NotEqual(angle, book.eulerAngles.y);	// spins by itself
+
+			h.Do("click 250 400");
+			angle = book.eulerAngles.y;
+			h.Do("wait 10");
+			Assert.Equal(angle, book.eulerAngles.y);	// a tap stops it
+
+			h.Do("drag 150 400 350 400");
+			Assert.NotEqual(angle, book.eulerAngles.y);
+
+			float fov = camera.fieldOfView;
+			h.Do("pinch 250 400 100 300");
+			Assert.True(camera.fieldOfView < fov);
+			Assert.Empty(Engine.Errors);
+		}
+	}
 }
