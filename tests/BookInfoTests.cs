@@ -132,6 +132,12 @@ public class BookInfoTests
 			Assert.Equal(4, review.Rating);
 			Assert.Contains("\"A kitchen memoir with heart.\"", screen);
 			Assert.Contains("\nTemplate1(Clone)/Summer Reading/Review5  layer", h.App.SceneText());
+
+			// the book has a review now: the next publish edits it
+			Assert.Contains("SetReviewData(\"Salt, then more salt\", \"A kitchen memoir with heart.\", \"4\")", h.Do("click bookdetail_review"));
+			screen = h.Do("static com.zalroto.bookand.ComposeReview _reviewTitle Salt, revised", "send GUI OnAndroidReviewSave publish");
+			Assert.Equal("Salt, revised", h.State.Reviews.Single(r => r.BookID == 5 && r.UserID == 1).Title);
+			Assert.Contains("\"Salt, revised\"", screen);
 		}
 	}
 
@@ -251,9 +257,13 @@ public class BookInfoTests
 	[Fact]
 	public void TheBookViewerSpinsStopsOnATapTurnsOnADragAndZoomsOnAPinch()
 	{
-		using (Harness h = new Harness(s => s.Books[3].Cover = true))
+		using (Harness h = new Harness())
 		{
-			OpenBook(h, Bests);
+			// "The Lighthouse Keeper" has a 3D cover; here it is opened from the My Books tray
+			h.EnterStore("reader@example.com");
+			string screen = h.Do("click Hide Tips", "click mybooks_selection_MyBooksButton", "click 680 680");
+			Assert.Contains("\"The Lighthouse Keeper\"", screen);
+			Assert.DoesNotContain("Published in", screen);
 			Camera camera = SceneManager.instance.secondCamera;
 			Transform book = GameObject.Find("BigBook(Clone)").transform;
 			float angle = book.eulerAngles.y;
@@ -271,6 +281,7 @@ public class BookInfoTests
 			float fov = camera.fieldOfView;
 			h.Do("pinch 250 400 100 300");
 			Assert.True(camera.fieldOfView < fov);
+			Assert.Contains("\"Published in 2010-05-01", h.Do("click bookdetail_info"));	// the info balloon on demand
 			Assert.Empty(Engine.Errors);
 		}
 	}
