@@ -17,7 +17,7 @@ public static partial class Endpoints
 			var d = BookJson(s, book, ctx.Request, me);
 			d["result"] = "Success";
 			d["haveSameBook"] = s.HasTitle(me, book);
-			d["isbn13"] = "978" + new string(book.Source.Where(char.IsDigit).ToArray()).PadLeft(10, '0');	// copies share it
+			d["isbn13"] = "978" + new string((book.Source ?? "").Where(char.IsDigit).ToArray()).PadLeft(10, '0');	// copies share it
 			if (s.ReadLinks.TryGetValue(book.BookID, out string link)) d["bookReadLink"] = link;
 			User owner = s.BookOwner(book.BookID, me);
 			if (owner == null) return Ok(d);
@@ -25,7 +25,7 @@ public static partial class Endpoints
 			d["screenname"] = owner.Screenname;
 			d["picUpdated"] = owner.PicUpdated;
 			d["refReviews"] = s.References.Where(r => r.UserID == owner.UserID).Select(r => s.Reviews.First(x => x.ReviewID == r.ReviewID))
-				.Where(r => r.UserID != owner.UserID && s.Books[r.BookID].Source == book.Source)
+				.Where(r => r.UserID != owner.UserID && ServerState.SameTitle(s.Books[r.BookID], book))
 				.Select(r => new { reviewID = r.ReviewID, screenname = s.Users[r.UserID].Screenname, haveReference = s.References.Contains((me.UserID, r.ReviewID)) }).ToList();
 			Review rv = s.Reviews.FirstOrDefault(r => r.BookID == book.BookID && r.UserID == owner.UserID);
 			if (rv != null)
@@ -73,7 +73,7 @@ public static partial class Endpoints
 			if (!s.Books.TryGetValue(Int(b, "bookID"), out Book book)) return Fail("Book Not Found");
 			int max = Math.Max(1, Int(b, "maxInPage")), page = Math.Max(1, Int(b, "page"));
 			var ignore = List(b, "ignoreList");
-			var rows = s.Reviews.Where(r => s.Books[r.BookID].Source == book.Source && !ignore.Contains(r.ReviewID.ToString()) && r.UserID != s.BookOwner(book.BookID, me)?.UserID)
+			var rows = s.Reviews.Where(r => ServerState.SameTitle(s.Books[r.BookID], book) && !ignore.Contains(r.ReviewID.ToString()) && r.UserID != s.BookOwner(book.BookID, me)?.UserID)
 				.OrderByDescending(r => r.ReviewID).Skip((page - 1) * max).Take(max)
 				.Select(r => new { reviewID = r.ReviewID, bookID = r.BookID, userID = r.UserID, screenname = s.Users[r.UserID].Screenname, title = r.Title, rating = r.Rating, review = r.Body });
 			return Ok(new { result = "Success", reviews = rows.ToList() });

@@ -27,7 +27,9 @@ public partial class ServerState
 		viewer.Books.Contains(bookID) ? viewer : Users.Values.OrderBy(u => u.UserID).FirstOrDefault(u => u.Books.Contains(bookID));
 
 	// Copies of one title (a pick makes a copy) share its source.
-	public bool HasTitle(User u, Book b) => u.Books.Any(id => Books.TryGetValue(id, out Book x) && x.Source == b.Source);
+	public static bool SameTitle(Book a, Book b) => a.BookID == b.BookID || a.Source != null && a.Source == b.Source;
+
+	public bool HasTitle(User u, Book b) => u.Books.Any(id => Books.TryGetValue(id, out Book x) && SameTitle(x, b));
 
 	static void SeedBookInfo(ServerState s, long now)
 	{
