@@ -94,7 +94,7 @@ public class NotificationQuestTests
 		{
 			Mail(h);
 			string screen = Link(h, "The Cartographer's Daughter");
-			Assert.Contains("Maps, secrets and a daughter who reads both. Loved it.", screen);
+			Assert.Contains("A father, a daughter and a coastline nobody charted.", screen);
 			Assert.Contains("\"Reply to comment 7\"", screen);
 			Assert.Contains("\"Comment 4\"", screen);
 			Assert.DoesNotContain("\"Comment 3\"", screen);

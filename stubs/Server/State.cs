@@ -157,6 +157,7 @@ public partial class ServerState
 		SeedProfile(s, now);
 		SeedMyBooks(s, now);
 		SeedMail(s, now);
+		SeedBookInfo(s, now);
 		return s;
 	}
 }
