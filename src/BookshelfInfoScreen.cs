@@ -1371,19 +1371,18 @@ public class BookshelfInfoScreen : MonoBehaviour
 						float texWidth = thumbnail.width;
 						float texHeight = thumbnail.height;
 
-						// Fits the thumbnail into 75x100. Example: 150x100 becomes 75x50. 150x200
-						// becomes 75x150 after the width step, then 37.5x100 after the height
-						// step, because the height test uses the original height.
+						// Fits the thumbnail into 75x100. Example: 150x100 becomes 75x50, 150x200
+						// becomes 75x100 and 150x300 becomes 50x100.
 						if (thumbnail.width > 75)
 						{
 							texWidth = 75;
 							texHeight = (texWidth / thumbnail.width) * thumbnail.height;
 						}
 
-						if (thumbnail.height > 100)
+						if (texHeight > 100)
 						{
 							texHeight = 100;
-							texWidth = (texHeight / thumbnail.height) * texWidth;
+							texWidth = (texHeight / thumbnail.height) * thumbnail.width;
 						}
 
 						if (texWidth > 0 && texHeight > 0)
@@ -1570,17 +1569,17 @@ public class BookshelfInfoScreen : MonoBehaviour
 				float texWidth = tex.width;
 				float texHeight = tex.height;
 
-				// Same fit as the list, but into 90x120. Example: 180x120 becomes 90x80.
+				// Same fit as the list, but into 90x120. Example: 180x120 becomes 90x60.
 				if (tex.width > 90)
 				{
 					texWidth = 90;
 					texHeight = (texWidth / tex.width) * tex.height;
 				}
 
-				if (tex.height > 120)
+				if (texHeight > 120)
 				{
 					texHeight = 120;
-					texWidth = (texHeight / tex.height) * texWidth;
+					texWidth = (texHeight / tex.height) * tex.width;
 				}
 
 				if (texWidth > 0 && texHeight > 0)

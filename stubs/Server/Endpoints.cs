@@ -13,6 +13,7 @@ public static partial class Endpoints
 		MapBooks(app, s);
 		MapUsers(app, s);
 		MapNotificationsAndQuests(app, s);
+		MapShelfInfo(app, s);
 	}
 
 	static void MapLogin(WebApplication app, ServerState s)
