@@ -1,4 +1,5 @@
 using System.Linq;
+using Server;
 using UnityEngine;
 using Xunit;
 
@@ -44,6 +45,110 @@ public class ShelfInfoTests
 			h.Do("click 984 25", "click Logout", "click OK");
 			h.EnterStore("reader@example.com");
 			Assert.Contains("label    362,-2  300x45  \"Summer Beach Reads\"", OpenShelfInfo(h, "Summer Beach Reads"));
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	[Fact]
+	public void TheOwnerCreatesACollectionFromTheMyBooksConfigMenuAndTheTrayShowsIt()
+	{
+		using (Harness h = new Harness())
+		{
+			h.EnterStore("reader@example.com");
+			// the tray, its collection config menu, then its add item
+			string screen = h.Do("click mybooks_selection_MyBooksButton", "wait 30", "click 355 550", "click 430 409", "wait 30");
+			Assert.Contains("\"Create\"", screen);
+			h.Do("click 622 168", "type Rainy Day Books", "click 622 360", "type Grey skies", "click Create");
+
+			Selection created = h.State.Selections.Values.Single(x => x.Title == "Rainy Day Books");
+			Assert.Equal(1, created.UserID);
+			Assert.Equal("Grey skies", created.Description);
+			screen = h.Do("wait 30");
+			Assert.Contains("label    25,533  260x34  \"Rainy Day Books\"", screen);	// the tray's collection list, on the new one
+			Assert.DoesNotContain("\"Create\"", screen);
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	[Fact]
+	public void TheOwnerAssignsAnotherCollectionToTheSelectedShelf()
+	{
+		using (Harness h = new Harness(s => s.Selections[1104] = new Selection { SelectionID = 1104, UserID = 1, Title = "Rainy Day Books", Books = "0:8" }))
+		{
+			h.EnterStore("reader@example.com");
+			OpenShelfInfo(h, "Summer Reading");
+			string screen = h.Do("click 622 225");	// selection_assign
+			Assert.Contains(ST.Bookshelf_AssignSelection, screen);
+			screen = h.Do("click Rainy Day Books", "click OK", "wait 30");
+
+			Assert.Equal(1104, h.State.Objects[2].Value);
+			Assert.Contains("label    362,-2  300x45  \"Rainy Day Books\"", screen);
+			Assert.Contains("field    510,148  224x40  \"Rainy Day Books\"", screen);
+			Assert.Contains("Template1(Clone)/Rainy Day Books/Book(Clone)", h.App.SceneText());
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	[Fact]
+	public void TheOwnerBoastsOnceAndTheSecondBoastWithinTheDayIsRefused()
+	{
+		using (Harness h = new Harness())
+		{
+			h.EnterStore("reader@example.com");
+			OpenShelfInfo(h, "Summer Reading");
+			string screen = h.Do("click 682 570");	// Boast
+			Assert.Contains(Harness.Shown(ST.BoastTitle), screen);
+			screen = h.Do("click 512 386", "type Come see my summer shelf!", "click 577 451", "wait 10");
+
+			Assert.Equal("Come see my summer shelf!", h.State.Boasts.Single(x => x.ObjectID == 2).Message);
+			Assert.Contains("box      20,65  220x100  \"Come see my summer shelf!\"", screen);	// the shelf's boast text
+			Assert.Contains("Template1(Clone)/Summer Reading/boastParticle(Clone)", h.App.SceneText());
+			// no second boast within the day: the countdown takes the button's place
+			Assert.Contains(" hour(s) left\"", screen);
+			Assert.DoesNotContain("\"Boast\"", screen);
+			Assert.DoesNotContain(Harness.Shown(ST.BoastTitle), h.Do("click 682 570"));
+			Assert.Single(h.State.Boasts);
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	[Fact]
+	public void TheOwnerAcceptsOneSuggestionAndDeclinesTheOther()
+	{
+		using (Harness h = new Harness())
+		{
+			h.EnterStore("reader@example.com");
+			string screen = OpenShelfInfo(h, "Summer Reading");
+			Assert.Contains("box      787,70  40x30  \"2\"", screen);	// the tab's count
+			screen = h.Do("click 807 130", "wait 20");	// the suggestions tab: the list
+			Assert.Contains("\"The Cartographer's Daughter\"", screen);
+			Assert.Contains("\"Suggested By Shopkeeper\"", screen);
+			Assert.Contains("\"Ninety Days of Rain\"", screen);
+
+			// a row opens the suggestion; Accept adds the book to My Books and to the collection
+			screen = h.Do("click A perfect beach read.", "wait 20");
+			Assert.Contains("label    447,560  150x45  \"Accept\"", screen);
+			Assert.Contains("\"The Cartographer's Daughter\"", screen);
+			Assert.Contains("by Lev Amsel", screen);
+			Assert.Contains(ST.Book_AddSuggestedBook, h.Do("click Accept"));
+			Assert.Contains(ST.Book_AddToMyListSuccess, h.Do("click Yes"));
+			screen = h.Do("click OK", "wait 20");
+			User reader = h.State.Users[1];
+			int added = reader.Books.Single(id => h.State.Books[id].Title == "The Cartographer's Daughter");
+			Assert.Equal("0:4,1:5,2:" + added, h.State.Selections[2].Books);
+			Assert.Equal(110 - h.State.CostPickBook, reader.Money);
+			Assert.Equal(new[] { 1101 }, h.State.Suggestions.Select(x => x.SuggestionID));
+			Assert.DoesNotContain("\"The Cartographer's Daughter\"", screen);
+			Assert.Contains("box      970,70  40x30  \"1\"", screen);
+
+			// Decline removes the other one
+			h.Do("click Rainy days need books too.", "wait 20");
+			Assert.Contains(ST.Book_RemoveSuggestion, h.Do("click Decline"));
+			screen = h.Do("click Yes", "wait 20");
+			Assert.Empty(h.State.Suggestions);
+			Assert.DoesNotContain(reader.Books, id => h.State.Books[id].Title == "Ninety Days of Rain");
+			Assert.DoesNotContain("\"Ninety Days of Rain\"", screen);
+			Assert.Contains("box      970,70  40x30  \"0\"", screen);
 			Assert.Empty(Engine.Errors);
 		}
 	}

@@ -90,12 +90,12 @@ public class StoreTests
 			h.FramesUntil("StoreView");
 			h.App.RunUntilIdle();
 			Assert.Equal(2, h.State.Stores[1].StoreTmpID);
-			Assert.Contains("Template2(Clone)/Summer Reading  layer 8", h.App.SceneText());
+			Assert.Contains("Template2(Clone)/My All-Time Bests  layer 8", h.App.SceneText());
 
 			h.Do("wait 150", "click 984 25", "click Change Store", "click 914 130");
 			h.FramesUntil("StoreView");
 			h.App.RunUntilIdle();
-			Assert.Contains("Template2(Clone)/Summer Reading  layer 8", h.App.SceneText());
+			Assert.Contains("Template2(Clone)/My All-Time Bests  layer 8", h.App.SceneText());
 		}
 	}
 }

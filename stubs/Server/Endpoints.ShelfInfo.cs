@@ -7,29 +7,7 @@ public static partial class Endpoints
 {
 	static void MapShelfInfo(WebApplication app, ServerState s)
 	{
-		// UPDATE with title/description/tag edits the details, UPDATE with books sets the books; DELETE removes the collection.
-		PostUser(app, s, "/renvirio/selection/action", (b, me, ctx) =>
-		{
-			if (!s.Selections.TryGetValue(Int(b, "selectionID"), out Selection sel) || sel.UserID != me.UserID) return Fail("Selection Not Found");
-			if (Str(b, "action") == "DELETE")
-			{
-				s.Selections.Remove(sel.SelectionID);
-				return Ok(new { result = "Delete success" });
-			}
-			if (Has(b, "title")) sel.Title = Str(b, "title") ?? "";
-			if (Has(b, "description")) sel.Description = Str(b, "description") ?? "";
-			if (Has(b, "tag")) sel.Tag = Str(b, "tag") ?? "";
-			if (Has(b, "books")) sel.Books = Str(b, "books") ?? "";
-			return Ok(new { result = "Update success" });
-		});
-
-		PostUser(app, s, "/renvirio/selection/create", (b, me, ctx) =>
-		{
-			var sel = new Selection { SelectionID = s.NewID(), UserID = me.UserID, Title = Str(b, "title") ?? "", Description = Str(b, "description") ?? "", Tag = Str(b, "tag") ?? "", Books = Str(b, "books") ?? "" };
-			s.Selections[sel.SelectionID] = sel;
-			return Ok(new { result = "Create success", selectionID = sel.SelectionID, title = sel.Title, description = sel.Description, tag = sel.Tag, books = sel.Books,
-				likes = 0, likedByMe = false, suggestCount = 0, isDefault = false });
-		});
+		MapShelfInfoShared(app, s);
 
 		// result 0 with the new count; 1 when this user liked it before.
 		PostUser(app, s, "/renvirio/selection/addlike", (b, me, ctx) =>
@@ -50,23 +28,6 @@ public static partial class Endpoints
 			var boast = new Boast { ObjectID = o.ObjectID, StartTime = now, Message = Str(b, "boastMessage") ?? "" };
 			s.Boasts.Add(boast);
 			return Ok(new { result = "0", boast = new { objectID = boast.ObjectID, startTime = boast.StartTime, boastMessage = boast.Message } });
-		});
-
-		// Picks a book into My Books for the pick price; the reply carries the book.
-		PostUser(app, s, "/renvirio/book/addtomine", (b, me, ctx) =>
-		{
-			if (!s.Books.TryGetValue(Int(b, "bookID"), out Book book)) return Fail("Book Not Found");
-			if (me.Books.Contains(book.BookID)) return Ok(new { result = "Book already in your list" });
-			if (me.Money < s.CostPickBook) return Ok(new { result = "not enough money", money = me.Money });
-			me.Money -= s.CostPickBook;
-			me.Books.Add(book.BookID);
-			var d = BookJson(s, book, ctx.Request, me);
-			d["result"] = "Add book success";
-			d["money"] = me.Money;
-			d["userID"] = me.UserID;
-			d["screenname"] = me.Screenname;
-			d["picUpdated"] = me.PicUpdated;
-			return Ok(d);
 		});
 
 		// The visitor's own suggestions to a collection.
@@ -102,6 +63,59 @@ public static partial class Endpoints
 			if (x == null || s.Selections.GetValueOrDefault(x.SelectionID)?.UserID != me.UserID) return Ok(new { result = 2 });
 			s.Suggestions.Remove(x);
 			return Ok(new { result = 0 });
+		});
+	}
+
+	// Endpoints that other areas' jobs call too (My Books, book info): one copy is kept when the areas meet.
+	static void MapShelfInfoShared(WebApplication app, ServerState s)
+	{
+		// UPDATE with title/description/tag edits the details, UPDATE with books sets the books; DELETE removes the collection.
+		PostUser(app, s, "/renvirio/selection/action", (b, me, ctx) =>
+		{
+			if (!s.Selections.TryGetValue(Int(b, "selectionID"), out Selection sel) || sel.UserID != me.UserID) return Fail("Selection Not Found");
+			if (Str(b, "action") == "DELETE")
+			{
+				s.Selections.Remove(sel.SelectionID);
+				return Ok(new { result = "Delete success" });
+			}
+			if (Has(b, "title")) sel.Title = Str(b, "title") ?? "";
+			if (Has(b, "description")) sel.Description = Str(b, "description") ?? "";
+			if (Has(b, "tag")) sel.Tag = Str(b, "tag") ?? "";
+			if (Has(b, "books")) sel.Books = Str(b, "books") ?? "";
+			return Ok(new { result = "Update success" });
+		});
+
+		PostUser(app, s, "/renvirio/selection/create", (b, me, ctx) =>
+		{
+			var sel = new Selection { SelectionID = s.NewID(), UserID = me.UserID, Title = Str(b, "title") ?? "", Description = Str(b, "description") ?? "", Tag = Str(b, "tag") ?? "", Books = Str(b, "books") ?? "" };
+			s.Selections[sel.SelectionID] = sel;
+			return Ok(new { result = "Create success", selectionID = sel.SelectionID, title = sel.Title, description = sel.Description, tag = sel.Tag, books = sel.Books,
+				likes = 0, likedByMe = false, suggestCount = 0, isDefault = false });
+		});
+
+		// Picks a book into My Books for the pick price; the reply carries the book.
+		PostUser(app, s, "/renvirio/book/addtomine", (b, me, ctx) =>
+		{
+			if (!s.Books.TryGetValue(Int(b, "bookID"), out Book book)) return Fail("Book Not Found");
+			if (me.Books.Contains(book.BookID)) return Ok(new { result = "Book already in your list" });
+			if (me.Money < s.CostPickBook) return Ok(new { result = "not enough money", money = me.Money });
+			me.Money -= s.CostPickBook;
+			me.Books.Add(book.BookID);
+			var d = BookJson(s, book, ctx.Request, me);
+			d["result"] = "Add book success";
+			d["money"] = me.Money;
+			d["userID"] = me.UserID;
+			d["screenname"] = me.Screenname;
+			d["picUpdated"] = me.PicUpdated;
+			return Ok(d);
+		});
+
+		PostUser(app, s, "/renvirio/book/getinfo", (b, me, ctx) =>
+		{
+			if (!s.Books.TryGetValue(Int(b, "bookID"), out Book book)) return Fail("Book Not Found");
+			var d = BookJson(s, book, ctx.Request, me);
+			d["result"] = "Success";
+			return Ok(d);
 		});
 	}
 }

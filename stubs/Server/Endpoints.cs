@@ -231,9 +231,11 @@ public static partial class Endpoints
 	public static Dictionary<string, object> ObjectJson(ServerState s, StoreObject o)
 	{
 		Template t = s.Templates[o.TmpID];
+		// objectType 1 marks the store's default shelf (StoreProperty): the bookshelf holding the owner's default collection
+		bool other = t.ObjectType == 1 && !(s.Selections.TryGetValue(o.Value, out Selection main) && main.IsDefault);
 		var d = new Dictionary<string, object>
 		{
-			["objectID"] = o.ObjectID, ["objectTmpID"] = o.TmpID, ["objectTmpName"] = t.Name, ["objectType"] = t.ObjectType,
+			["objectID"] = o.ObjectID, ["objectTmpID"] = o.TmpID, ["objectTmpName"] = t.Name, ["objectType"] = other ? 2 : t.ObjectType,
 			["objectPosition"] = o.Position, ["objectAngle"] = o.Angle, ["objectValue"] = o.Value,
 		};
 		if (s.Selections.TryGetValue(o.Value, out Selection sel)) d["attachedSelection"] = SelectionJson(sel);
