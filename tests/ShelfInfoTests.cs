@@ -14,14 +14,21 @@ public class ShelfInfoTests
 		return h.Do("click topmenu_info", "wait 30");
 	}
 
-	/// <summary>Reader in shopkeeper's store: MainScreen's own GoToAnotherStore, as a profile's Visit button sends it.</summary>
-	static void VisitShopkeeper(Harness h)
+	/// <summary>MainScreen's own GoToAnotherStore, as a profile's Visit button sends it.</summary>
+	static void GoToStore(Harness h, string storeID, string owner)
 	{
-		h.EnterStore("reader@example.com");
-		GameObject.Find("GUI").SendMessage("GoToAnotherStore", new string[] { "2", "Shopkeeper" });
+		GameObject.Find("GUI").SendMessage("GoToAnotherStore", new string[] { storeID, owner });
 		h.FramesUntil("LoadingView");
 		h.FramesUntil("StoreView");
 		h.Do("wait 150");
+	}
+
+	/// <summary>Reader in shopkeeper's store, the info of shopkeeper's "Mystery Mondays" open.</summary>
+	static string VisitMysteryMondays(Harness h)
+	{
+		h.EnterStore("reader@example.com");
+		GoToStore(h, "2", "Shopkeeper");
+		return OpenShelfInfo(h, "Mystery Mondays");
 	}
 
 	[Fact]
@@ -149,6 +156,72 @@ public class ShelfInfoTests
 			Assert.DoesNotContain(reader.Books, id => h.State.Books[id].Title == "Ninety Days of Rain");
 			Assert.DoesNotContain("\"Ninety Days of Rain\"", screen);
 			Assert.Contains("box      970,70  40x30  \"0\"", screen);
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	[Fact]
+	public void AVisitorLikesACollectionAndASecondLikeIsAnsweredAsAlready()
+	{
+		using (Harness h = new Harness())
+		{
+			Assert.Contains("label    617,550  150x40  \"Like\"", VisitMysteryMondays(h));
+			string screen = h.Do("click Like");
+			Assert.Contains("label    507,550  30x30  \"1\"", screen);
+			Assert.Contains("label    617,550  150x40  \"Liked\"", screen);
+			Assert.Equal(1, h.State.Selections[1102].Likes);
+
+			// back home and again to shopkeeper's store: the collection comes from the server anew
+			h.Do("click Close");
+			GoToStore(h, "1", "Reader");
+			GoToStore(h, "2", "Shopkeeper");
+			OpenShelfInfo(h, "Mystery Mondays");
+			Assert.Contains(ST.Selection_LikeAlreadyExist, h.Do("click Like"));
+			Assert.Equal(1, h.State.Selections[1102].Likes);
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	[Fact]
+	public void AVisitorSuggestsABookFromMyBooksWithAMemo()
+	{
+		using (Harness h = new Harness())
+		{
+			VisitMysteryMondays(h);
+			Assert.Contains(Harness.Shown(ST.Bookshelf_DragSuggestBook), h.Do("click 807 130", "wait 30"));	// the blue suggest tab
+			// a hold-drag from My Books (opened below) onto the window's drop place
+			Assert.Contains("box      720,385  230x20  \"Letters from the Valley\"", h.Do("drag 80 680 660 440 hold", "wait 10"));
+			string screen = h.Do("click 785 260", "type You will love the ending.", "click Suggest", "wait 10");
+			Suggestion made = h.State.Suggestions.Single(x => x.UserID == 1);
+			Assert.Equal(new[] { 1102, 8 }, new[] { made.SelectionID, made.BookID });
+			Assert.Equal("You will love the ending.", made.Description);
+			Assert.Contains("\"Suggested\"", screen);
+
+			// opened again, the tab shows the visitor's earlier suggestion
+			Assert.DoesNotContain("One mystery a week.", h.Do("click 875 582", "wait 20", "click Close"));
+			h.Do("click topmenu_info", "wait 20");
+			screen = h.Do("click 807 130", "wait 30");
+			Assert.Contains("box      720,385  230x20  \"Letters from the Valley\"", screen);
+			Assert.Contains("box      620,160  330x200  \"You will love the ending.\"", screen);
+			Assert.Contains("\"Suggested\"", screen);
+			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	[Fact]
+	public void ATallSuggestedCoverKeepsItsShapeInTheListAndTheDetail()
+	{
+		using (Harness h = new Harness())
+		{
+			// the suggested book 6 has a 150x200 front cover in the app's cache
+			string covers = System.IO.Path.Combine(Application.persistentDataPath, "covers");
+			System.IO.Directory.CreateDirectory(covers);
+			System.IO.File.WriteAllBytes(System.IO.Path.Combine(covers, "6Front.1"), new Texture2D(150, 200).EncodeToPNG());
+			h.EnterStore("reader@example.com");
+			OpenShelfInfo(h, "Summer Reading");
+
+			Assert.Matches("texture  \\d+,\\d+  75x100  ", h.Do("click 807 130", "wait 20"));	// not 37x100
+			Assert.Matches("texture  \\d+,\\d+  90x120  ", h.Do("click A perfect beach read.", "wait 20"));	// not 54x120
 			Assert.Empty(Engine.Errors);
 		}
 	}
