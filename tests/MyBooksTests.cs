@@ -219,11 +219,11 @@ public class MyBooksTests
 		using (Harness h = new Harness())
 		{
 			h.EnterStore("reader@example.com");
-			OpenShelf(h, "My All-Time Bests");
-			h.Do(Tray, Dropdown, "pick Template1(Clone)/My All-Time Bests", "drag 200 420 500 300 hold", "pick");
-			Assert.Equal(1200, h.State.Objects[1].Value);
+			OpenShelf(h, "Summer Reading");
+			h.Do(Tray, Dropdown, "pick Template1(Clone)/Summer Reading", "drag 200 420 500 300 hold", "pick");
+			Assert.Equal(1200, h.State.Objects[2].Value);
 			Assert.Contains("\"Poetry Pile\"", h.App.Screen());
-			Assert.DoesNotContain("Template1(Clone)/My All-Time Bests  ", h.App.SceneText());
+			Assert.DoesNotContain("Template1(Clone)/Summer Reading  ", h.App.SceneText());
 		}
 	}
 

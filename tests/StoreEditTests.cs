@@ -25,8 +25,8 @@ public class StoreEditTests
 	[Fact]
 	public void EditModeShowsTheGridAndTheOwnedItemsTrayWithItsCategoriesAndScrolling()
 	{
-		// besides the chair: a bookshelf, a sofa and a second wall frame
-		using (Harness h = InEditMode(s => { s.Owned(1)["BSF003"] = 1; s.Owned(1)["SOF001"] = 1; s.Owned(1)["FRM001"] = 2; }))
+		// besides the chair: a bookshelf (besides the placed second one), a sofa and a second wall frame
+		using (Harness h = InEditMode(s => { s.Owned(1)["BSF003"] = 2; s.Owned(1)["SOF001"] = 1; s.Owned(1)["FRM001"] = 2; }))
 		{
 			Assert.Contains("GridPlane(Clone)  layer 0", h.App.SceneText());
 			Assert.Equal(SceneMode.Edit, SceneManager.instance.GetCurrentMode());

@@ -158,6 +158,7 @@ public partial class ServerState
 		SeedMyBooks(s, now);
 		SeedMail(s, now);
 		SeedBookInfo(s, now);
+		SeedShelfInfo(s, now);
 		return s;
 	}
 }
