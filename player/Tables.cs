@@ -13,6 +13,7 @@ public static class Tables
 		Engine.RegisterScene("MainMenu", () => new GameObject("AppManager").AddComponent<AppManager>());
 		Engine.RegisterScene("LoadingView", () => new GameObject("LoadingViewController").AddComponent<LoadingViewController>());
 		Engine.RegisterScene("StoreView", StoreView);
+		Engine.RegisterScene("BookSearchView", BookSearchView);
 
 		Engine.RegisterPrefab("MainController", () => Obj("MainController", 0, typeof(Camera), typeof(CharacterController), typeof(CameraControl)));
 		// the four store layouts of the store selection, with the sizes it gives them
@@ -115,6 +116,41 @@ public static class Tables
 		scene.addOKTexture = Art("slot_add_ok");
 		scene.addNoTexture = Art("slot_add_no");
 		scene.addSwitchTexture = Art("slot_add_switch");
+	}
+
+	/// <summary>The book search scene: three shelves of nine books, 2 units apart on x (the current page, the previous at +x,
+	/// the next at -x), and the main camera facing -z with BookSearchControl.</summary>
+	static void BookSearchView()
+	{
+		float[] at = { 0, 2, -2 };
+		GameObject[] shelves = new GameObject[3];
+		for (int s = 0; s < 3; s++)
+		{
+			shelves[s] = Obj("Bookshelf" + s, 0, typeof(BookSearchShelf));
+			shelves[s].transform.position = new Vector3(at[s], 0, 0);
+			GameObject[] books = new GameObject[9];
+			for (int i = 0; i < 9; i++)
+			{
+				GameObject g = books[i] = Solid("Book" + i, Books, new Vector3(0.25f, 0.35f, 0.05f), typeof(BookSearchBook), typeof(ButtonOnObject));
+				BookSearchBook book = g.GetComponent<BookSearchBook>();
+				book.FrontObject = Child(g, "Front", typeof(MeshRenderer));
+				book.BackObject = Child(g, "Back", typeof(MeshRenderer));
+				book.InfoPlate = Child(g, "InfoPlate", typeof(MeshRenderer));
+				book.InfoPlate.transform.localScale = new Vector3(0.6f, 0.7f, 0.01f);
+				GameObject pick = Solid("BookPickButton", Books, Vector3.one, typeof(ButtonOnObject));
+				pick.transform.parent = g.transform;
+				pick.transform.localScale = new Vector3(0.15f, 1, 0.15f);
+				Child(g, "ebookIcon", typeof(MeshRenderer));
+				g.transform.parent = shelves[s].transform;
+				g.transform.localPosition = new Vector3(0.66f * (1 - i % 3), 0.9f * (1 - i / 3), 0);
+			}
+			shelves[s].GetComponent<BookSearchShelf>().Books = books;
+		}
+		GameObject camera = Obj("MainCamera", 0, typeof(Camera), typeof(BookSearchControl));
+		camera.tag = "MainCamera";
+		camera.transform.position = new Vector3(0, 0, 3);
+		camera.transform.rotation = Quaternion.Euler(0, 180, 0);
+		camera.GetComponent<BookSearchControl>().Bookshelves = shelves;
 	}
 
 	static GameObject Obj(string name, int layer, params Type[] components)

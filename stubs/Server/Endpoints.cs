@@ -14,6 +14,7 @@ public static partial class Endpoints
 		MapUsers(app, s);
 		MapNotificationsAndQuests(app, s);
 		MapReading(app, s);
+		MapBookSearch(app, s);
 	}
 
 	static void MapLogin(WebApplication app, ServerState s)

@@ -148,6 +148,7 @@ public partial class ServerState
 		s.Quests.Add(new QuestStatus { UserID = 1, QuestID = 1, Status = 1, ObjectiveStatus = 1 });
 		s.Quests.Add(new QuestStatus { UserID = 3, QuestID = 1, Status = 0 });
 		SeedReading(s, now);
+		SeedBookSearch(s, now);
 		return s;
 	}
 }
