@@ -114,17 +114,18 @@ public class BookSearchTests
 		using (Harness h = new Harness())
 		{
 			OpenSearch(h);
-			Assert.Contains("device   com.zalroto.bookand.AndroidBridge.openImportView(1024, 768)", h.Do("click Import"));
-			Assert.Contains("OnImportBookResult(1, True, \"GOOG:gb1702\", \"The Glass Meridian\", \"" + h.Url + "/booksearch/covers/1702.png?zoom=1&source=gbs_api\", \"9790000001702\")",
+			// with the Naver engine chosen
+			Assert.Contains("device   com.zalroto.bookand.AndroidBridge.openImportView(1024, 768)", h.Do(Naver, "click Import"));
+			Assert.Contains("OnImportBookResult(1, True, \"NAVR:nv1702\", \"The Glass Meridian\", \"" + h.Url + "/booksearch/covers/1702.png?type=m1\", \"9790000001702\")",
 				h.Do("send MainCamera RequestAddBookWithIsbn 1:9790000001702"));
 			Assert.Contains("OnImportBookResult(2, False, \"\", \"This Book was not found\", \"\", \"by your search engine.\")",
 				h.Do("send MainCamera RequestAddBookWithIsbn 2:9790000001799"));
-			Assert.Contains("OnImportBookResult(3, False, \"GOOG:seed1\", \"This Book is already in\"", h.Do("send MainCamera RequestAddBookWithIsbn 3:9790000001713"));
+			Assert.Contains("OnImportBookResult(3, False, \"NAVR:nv1713\", \"This Book is already in\"", h.Do("send MainCamera RequestAddBookWithIsbn 3:9790000001713"));
 
-			h.Do("send MainCamera AddBookToList GOOG:gb1702");
+			h.Do("send MainCamera AddBookToList NAVR:nv1702");
 			Assert.Contains("device   com.zalroto.bookand.AndroidBridge.OnImportBookFinished()", h.Do("send MainCamera WaitForAddBookRequests 1"));
 			h.Do("send MainCamera OnBookImportComplete done");
-			Assert.Contains(h.State.Users[1].Books, id => h.State.Books[id].Source == "GOOG:gb1702");
+			Assert.Contains(h.State.Users[1].Books, id => h.State.Books[id].Source == "NAVR:nv1702");
 			Assert.Equal(2, AppManager.instance.NetworkManager().MAX_CONNECTIONS);
 			Assert.Empty(Engine.Errors);
 		}
