@@ -43,6 +43,16 @@ public static class Tables
 			Child(g, "TitlePlane", typeof(MeshRenderer)).transform.localScale = new Vector3(1, 1, 0.25f);
 			return g;
 		});
+		// a bookshelf whose slots hold several books
+		Engine.RegisterPrefab("BSF012", () =>
+		{
+			GameObject g = Solid("BSF012", Items, new Vector3(1.6f, 2, 0.4f), typeof(BookshelfProperty));
+			BookshelfProperty shelf = g.GetComponent<BookshelfProperty>();
+			shelf.sizeInGrid = new Vector2(4, 1);
+			shelf.bAllowMultipleBooks = true;
+			Child(g, "TitlePlane", typeof(MeshRenderer)).transform.localScale = new Vector3(1, 1, 0.25f);
+			return g;
+		});
 		Engine.RegisterPrefab("FRM001", () =>
 		{
 			GameObject g = Solid("FRM001", Items, new Vector3(0.8f, 0.6f, 0.05f), typeof(RenvirioObjectProperty), typeof(WallObjectProperty));
@@ -50,6 +60,15 @@ public static class Tables
 			g.GetComponent<WallObjectProperty>().title = "Wall Frame";
 			return g;
 		});
+		// the shop's other items: objects of a grid footprint (width x depth cells of 0.4)
+		foreach (string[] item in new[] { new[] { "CHR001", "1" }, new[] { "SOF001", "2" } })
+			Engine.RegisterPrefab(item[0], () =>
+			{
+				int width = int.Parse(item[1]);
+				GameObject g = Solid(item[0], Items, new Vector3(0.4f * width, 0.8f, 0.4f), typeof(RenvirioObjectProperty));
+				g.GetComponent<RenvirioObjectProperty>().sizeInGrid = new Vector2(width, 1);
+				return g;
+			});
 		Engine.RegisterPrefab("Items/Book", () =>
 		{
 			GameObject g = Solid("Book", Books, new Vector3(0.24f, 0.03f, 0.3f), typeof(BookProperty));

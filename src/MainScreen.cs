@@ -288,6 +288,8 @@ public class MainScreen : MonoBehaviour
 			isMyStore = false;
 		}
 		if(AppManager.instance.IsGuestUser()) topMenu[3].color.a = 0;
+		// A store created in this install (AppManager.OnCreateStore) starts the welcome flow once.
+		isWelcome = isMyStore && PlayerPrefs.HasKey("NewStore_" + AppManager.instance.GetCurrentStoreID());
 		
 		// resize the topMenu to make full screen
 		topMenu[0].width = Screen.width;
@@ -3091,7 +3093,7 @@ public class MainScreen : MonoBehaviour
 			if(selections != null) selTable = (Hashtable)selections[selectionId.ToString()];
 			
 			// You cannot delete default shelf
-			if((selTable != null && !selTable.ContainsKey("isDefault")) || object.Equals(selTable["isDefault"], false))
+			if(selTable != null && (!selTable.ContainsKey("isDefault") || object.Equals(selTable["isDefault"], false)))
 			{
 				myBooksSelectionConfigMenu[8].color.a = 1f;
 				if(EventManager.Button(EventId.MyBooks_DeleteSelection, myBooksSelectionConfigMenu[8].GetRect(0, addHeight, 0, 0), ""))

@@ -794,7 +794,11 @@ public class StoreHubScreen : MonoBehaviour
 				}
 			}
 		}
-		storeListGUI[0].OnListUpdated(updated);
+		// Only the popular pages count: the featured set is no page of its own.
+		if (response.id != "Featured")
+		{
+			storeListGUI[0].OnListUpdated(updated);
+		}
 	}
 
 	public virtual void OnGetGetFeaturedStoreListForGuest(NetworkManager.APIResponse response)
@@ -1044,6 +1048,13 @@ public class StoreHubScreen : MonoBehaviour
 			profileScreen.SetStoreInfo(store);
 			profileScreen.enabled = true;
 		}
+	}
+
+	// A guestbook writer's picture in the profile (ProfileScreen.DrawGuestBubble) opens their store's profile here.
+	public virtual void OpenStoreProfileWithStoreID(string storeID)
+	{
+		profileScreen.SetStoreID(storeID);
+		profileScreen.enabled = true;
 	}
 
 	public virtual void OnOpenBookSummary(string bookID)

@@ -90,7 +90,10 @@ public class BookSearchTests
 			Assert.Equal("StoreView", Application.loadedLevelName);
 			string scene = h.App.SceneText();
 			Assert.Equal(3, Regex.Matches(scene, "^Template1\\(Clone\\)/Summer Reading/Book\\(Clone\\)  ", RegexOptions.Multiline).Count);
-			Assert.Contains("box      765,728  100x40  \"The Quiet Orchard\"", h.Do("click OK", "wait 60", "click quest_popup_close", "click 924 668"));
+			// the tray, showing that collection
+			h.Do("click OK", "wait 60", "click quest_popup_close", "click 924 668", "click 170 550");
+			string[] tray = Regex.Matches(h.Do("click Summer Reading"), "^box +[-0-9]+,728 +100x40 +\"(.*)\"\r?$", RegexOptions.Multiline).Select(m => m.Groups[1].Value).ToArray();
+			Assert.Equal(new[] { "Night Train North", "Salt and Thyme", "The Quiet Orchard" }, tray);
 			Assert.Empty(Engine.Errors);
 		}
 	}

@@ -44,14 +44,6 @@ public static partial class Endpoints
 		app.MapGet("/booksearch/covers/{num:int}.png", (int num) => s.Catalogue.Any(x => x.Num == num) ? Binary(Art.Png, "image/png") : Fail("Book Not Found"));
 
 		PostUser(app, s, "/renvirio/book/addgooglebook", (b, me, ctx) => AddFound(s, me, ctx, s.Catalogue.FirstOrDefault(x => x.GoogleID == Str(b, "googleID")), "GOOG:" + Str(b, "googleID")));
-		// A found book put into a collection: UPDATE of the collection's books (the same path My Books serves).
-		PostUser(app, s, "/renvirio/selection/action", (b, me, ctx) =>
-		{
-			if (!s.Selections.TryGetValue(Int(b, "selectionID"), out Selection sel) || sel.UserID != me.UserID) return Fail("Selection Not Found");
-			sel.Books = Str(b, "books") ?? sel.Books;
-			return Ok(new { result = "selection update success" });
-		});
-
 		PostUser(app, s, "/renvirio/book/addnaverbook", (b, me, ctx) => AddFound(s, me, ctx, s.Catalogue.FirstOrDefault(x => x.NaverID == Str(b, "naverID")), "NAVR:" + Str(b, "naverID")));
 	}
 

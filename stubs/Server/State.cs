@@ -15,7 +15,9 @@ public class Store
 {
 	public int StoreID, UserID, EnvTmpID, StoreTmpID, NumVisitors;
 	public string StoreName, Description = "", Interests = "", Tag = "";
-	public bool IsPrivate;
+	public bool IsPrivate, Featured;
+	public int Language = 1;	// 1 English, 2 Korean
+	public long LastActive;		// unix seconds of the last change (most active first)
 }
 
 public class StoreObject
@@ -89,6 +91,8 @@ public partial class ServerState
 	public List<Notification> Notifications = new();
 	public List<QuestStatus> Quests = new();
 	public List<Boast> Boasts = new();
+	public Dictionary<string, byte[]> Screenshots = new();
+	public List<Dictionary<string, string>> FeedPosts = new();
 
 	public int NewID() => NextID++;
 
@@ -148,6 +152,10 @@ public partial class ServerState
 		s.Quests.Add(new QuestStatus { UserID = 1, QuestID = 1, Status = 1, ObjectiveStatus = 1 });
 		s.Quests.Add(new QuestStatus { UserID = 3, QuestID = 1, Status = 0 });
 		SeedReading(s, now);
+		SeedStoreEdit(s, now);
+		SeedStoreHub(s, now);
+		SeedProfile(s, now);
+		SeedMyBooks(s, now);
 		SeedBookSearch(s, now);
 		return s;
 	}

@@ -72,7 +72,7 @@ namespace UnityEngine
 		class Finger
 		{
 			public bool wasDown, has;
-			public Vector2 last;
+			public Vector2 last, start;
 			public Touch touch;
 			public void Begin(int id, bool down, Vector2 at)
 			{
@@ -81,6 +81,7 @@ namespace UnityEngine
 				touch.fingerId = id;
 				touch.deltaPosition = wasDown ? at - last : Vector2.zero;
 				touch.position = at;
+				if (!wasDown) start = at;
 				touch.deltaTime = Time.deltaTime;
 				touch.phase = !wasDown ? TouchPhase.Began : !down ? TouchPhase.Ended : touch.deltaPosition.sqrMagnitude > 0 ? TouchPhase.Moved : TouchPhase.Stationary;
 			}
@@ -101,6 +102,8 @@ namespace UnityEngine
 		}
 		internal static void EndFrame() { fingers[0].End(pointerDown, pointerPosition); fingers[1].End(secondDown, secondPosition); }
 
+		/// <summary>Where the pointer went down (screen space): a GUI button fires only for a press that began on it, as in Unity.</summary>
+		internal static Vector2 pressStart { get { return fingers[0].start; } }
 		static Touch[] Current() { return fingers.Where(f => f.has).Select(f => f.touch).ToArray(); }
 		public static int touchCount { get { return Current().Length; } }
 		public static Touch GetTouch(int i) { Touch[] t = Current(); if (i < 0 || i >= t.Length) throw new ArgumentException("Index out of bounds."); return t[i]; }
@@ -162,7 +165,23 @@ namespace UnityEngine
 			Collider c = picked.GetComponent<Collider>();
 			return c != null && c.enabled && (mask & (1 << picked.layer)) != 0 ? c : null;
 		}
-		static RaycastHit Make(Ray ray, Collider c) { return new RaycastHit { collider = c, point = c.transform.position, distance = Vector3.Distance(ray.origin, c.transform.position), normal = -ray.direction }; }
+		static RaycastHit Make(Ray ray, Collider c) { Vector3 p = Entry(ray, c); return new RaycastHit { collider = c, point = p, distance = Vector3.Distance(ray.origin, p), normal = -ray.direction }; }
+		// Where the ray enters the collider's box (so a point on the floor follows the pointer); its position if the ray passes beside it.
+		static Vector3 Entry(Ray ray, Collider c)
+		{
+			Bounds b = c.bounds;
+			float[] o = { ray.origin.x, ray.origin.y, ray.origin.z }, d = { ray.direction.x, ray.direction.y, ray.direction.z };
+			float[] lo = { b.min.x, b.min.y, b.min.z }, hi = { b.max.x, b.max.y, b.max.z };
+			float near = float.NegativeInfinity, far = float.PositiveInfinity;
+			for (int i = 0; i < 3; i++)
+			{
+				if (Math.Abs(d[i]) < 1e-7f) { if (o[i] < lo[i] || o[i] > hi[i]) return c.transform.position; continue; }
+				float t1 = (lo[i] - o[i]) / d[i], t2 = (hi[i] - o[i]) / d[i];
+				near = Math.Max(near, Math.Min(t1, t2));
+				far = Math.Min(far, Math.Max(t1, t2));
+			}
+			return near <= far && far >= 0 ? ray.origin + ray.direction * Math.Max(near, 0) : c.transform.position;
+		}
 		public static bool Raycast(Ray ray, out RaycastHit hit) { return Raycast(ray, out hit, Mathf.Infinity, DefaultRaycastLayers); }
 		public static bool Raycast(Ray ray, out RaycastHit hit, float distance) { return Raycast(ray, out hit, distance, DefaultRaycastLayers); }
 		public static bool Raycast(Ray ray, out RaycastHit hit, float distance, int mask)
