@@ -55,6 +55,7 @@ public class BookSearchTests
 			// each cover came through WWW from the stand-in's thumbnail and faded in
 			Assert.True(BookSearchControl.instance.coverPool.ContainsKey("GOOG:gb1701"));
 			Assert.Equal(1, GameObject.Find("Bookshelf0/Book0/Front").renderer.material.color.a);
+			Assert.NotNull(GameObject.Find("Bookshelf0/Book1/ebookIcon"));	// a readable book
 
 			screen = h.Do(NextPage);
 			Assert.Equal(new[] { "After the Long Thaw", "The Hollow Beacon", "The Lighthouse Keeper" }, Titles(screen));
