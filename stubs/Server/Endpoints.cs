@@ -21,6 +21,7 @@ public static partial class Endpoints
 		MapMyBooks(app, s);
 		MapBookInfo(app, s);
 		MapShelfInfo(app, s);
+		MapBookSearch(app, s);
 	}
 
 	static void MapLogin(WebApplication app, ServerState s)

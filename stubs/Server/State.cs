@@ -159,6 +159,7 @@ public partial class ServerState
 		SeedMail(s, now);
 		SeedBookInfo(s, now);
 		SeedShelfInfo(s, now);
+		SeedBookSearch(s, now);
 		return s;
 	}
 }
