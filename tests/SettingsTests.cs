@@ -82,7 +82,12 @@ public class SettingsTests
 			h.FramesUntil("StoreView");
 			Assert.Contains(Harness.Shown(ST.Welcome_NewStore), h.Do("wait 150"));
 			Assert.Contains("Please Name Your Bookstore", h.Do("click Next"));
-			Assert.Contains(Harness.Shown(ST.Welcome_NewStore2), h.Do("click Close"));
+			h.Do("click 300 165", "type  Annex");	// the store's name
+			string screen = h.Do("click Close");
+			Assert.Contains(Harness.Shown(ST.Welcome_NewStore2), screen);
+			string name = h.State.Stores[h.State.Users[3].StoreID].StoreName;
+			Assert.EndsWith(" Annex", name);
+			Assert.Contains("300x45  \"" + name + "\"", screen);	// the top bar
 			h.Do("click Close", "click OK");
 			Assert.Contains("\"Got It!\"", h.Do("wait 30"));
 			h.Do("click Got It!", "click quest_popup_close", "click OK");	// and the new quest's popup with its tip
@@ -92,7 +97,7 @@ public class SettingsTests
 			h.FramesUntil("MainMenu");
 			h.LogIn("newbie@example.com");
 			h.FramesUntil("StoreView");
-			string screen = h.Do("wait 150");
+			screen = h.Do("wait 150");
 			Assert.DoesNotContain(Harness.Shown(ST.Welcome_NewStore), screen);
 			Assert.DoesNotContain("Got It!", screen);
 		}

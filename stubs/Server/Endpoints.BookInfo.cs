@@ -156,7 +156,6 @@ public static partial class Endpoints
 			return Ok(d);
 		});
 
-		// UPDATE of a selection's books (a picked book put in a collection).
 		PostUser(app, s, "/renvirio/reference/addref", (b, me, ctx) =>
 		{
 			Review r = s.Reviews.FirstOrDefault(x => x.ReviewID == Int(b, "reviewID"));
