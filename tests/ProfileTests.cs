@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The store profile: view, follow, visit, edit with the picture, the guestbook and the sales report (issue 14).</summary>
+/// <summary>The store profile: view, follow, visit, edit with the picture, the guestbook and the sales report.</summary>
 public class ProfileTests
 {
 	// The top bar's title opens the current store's profile (birds-eye).

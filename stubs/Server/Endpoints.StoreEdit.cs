@@ -1,4 +1,4 @@
-// Part of the game server stand-in: the item shop, the owned items and placing an item in a store (issue 13).
+// Part of the game server stand-in: the item shop, the owned items and placing an item in a store.
 using static Server.GameServer;
 
 namespace Server;

@@ -1,4 +1,4 @@
-// Part of the game server stand-in's data: book suggestions and likes on collections, and their seed (issue 11).
+// Part of the game server stand-in's data: book suggestions and likes on collections, and their seed.
 namespace Server;
 
 public class Suggestion

@@ -1,4 +1,4 @@
-// Part of the game server stand-in's data: the item shop, the items each user owns, and their seed (issue 13).
+// Part of the game server stand-in's data: the item shop, the items each user owns, and their seed.
 namespace Server;
 
 public class ShopItem
