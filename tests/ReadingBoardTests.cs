@@ -50,6 +50,18 @@ public class ReadingBoardTests
 	}
 
 	[Fact]
+	public void ADragScrollsTheComments()
+	{
+		using (Harness h = new Harness(s => { for (int i = 0; i < 4; i++) s.ReadingSessions[0].Comments.Add(new Server.ReadingComment { UserID = 4, Comment = "More " + i, Time = System.DateTime.UtcNow }); }))
+		{
+			Assert.Contains("box      260,220  664x48  \"Description\"", OpenBoard(h, "reader@example.com"));
+			string screen = h.Do("drag 600 600 600 450");
+			Assert.Matches("box      260,(-?\\d+)  664x48  \"Description\"", screen);
+			Assert.DoesNotContain("box      260,220  664x48  \"Description\"", screen);
+		}
+	}
+
+	[Fact]
 	public void AStoreWithoutASessionSaysSo()
 	{
 		using (Harness h = new Harness())
