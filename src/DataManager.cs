@@ -322,6 +322,7 @@ public class DataManager : MonoBehaviour
 			if( currentStore["userID"].ToString() == AppManager.instance.GetUserID().ToString() )
 			{
 				selections.Clear();
+				processBooksArray = null;	// my books come with GetMyBooks; no queue is left for the next store
 
 				_requestCount++;
 				AppManager.instance.NetworkManager().GetMySelectionList(

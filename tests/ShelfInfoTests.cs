@@ -188,12 +188,16 @@ public class ShelfInfoTests
 		using (Harness h = new Harness())
 		{
 			VisitMysteryMondays(h);
-			Assert.Contains(Harness.Shown(ST.Bookshelf_DragSuggestBook), h.Do("click 807 130", "wait 30"));	// the blue suggest tab
-			// a hold-drag from My Books (opened below) onto the window's drop place
-			Assert.Contains("box      720,385  230x20  \"Letters from the Valley\"", h.Do("drag 80 680 660 440 hold", "wait 10"));
-			string screen = h.Do("click 785 260", "type You will love the ending.", "click Suggest", "wait 10");
+			string screen = h.Do("click 807 130", "wait 30");	// the blue suggest tab
+			Assert.Contains(Harness.Shown(ST.Bookshelf_DragSuggestBook), screen);
+			// My Books (opened below) lists the visitor's books on their own shelves too, not only the unshelved one
+			Assert.Contains("box      45,728  100x40  \"A Field Guide to Clouds\"", screen);
+			Assert.Contains("box      165,728  100x40  \"Letters from the Valley\"", screen);
+			// a hold-drag of the shelved book onto the window's drop place
+			Assert.Contains("box      720,385  230x20  \"A Field Guide to Clouds\"", h.Do("drag 80 680 660 440 hold", "wait 10"));
+			screen = h.Do("click 785 260", "type You will love the ending.", "click Suggest", "wait 10");
 			Suggestion made = h.State.Suggestions.Single(x => x.UserID == 1);
-			Assert.Equal(new[] { 1102, 8 }, new[] { made.SelectionID, made.BookID });
+			Assert.Equal(new[] { 1102, 3 }, new[] { made.SelectionID, made.BookID });
 			Assert.Equal("You will love the ending.", made.Description);
 			Assert.Contains("\"Suggested\"", screen);
 
@@ -201,7 +205,7 @@ public class ShelfInfoTests
 			Assert.DoesNotContain("One mystery a week.", h.Do("click 875 582", "wait 20", "click Close"));
 			h.Do("click topmenu_info", "wait 20");
 			screen = h.Do("click 807 130", "wait 30");
-			Assert.Contains("box      720,385  230x20  \"Letters from the Valley\"", screen);
+			Assert.Contains("box      720,385  230x20  \"A Field Guide to Clouds\"", screen);
 			Assert.Contains("box      620,160  330x200  \"You will love the ending.\"", screen);
 			Assert.Contains("\"Suggested\"", screen);
 			Assert.Empty(Engine.Errors);
