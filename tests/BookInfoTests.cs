@@ -82,12 +82,12 @@ public class BookInfoTests
 			var mine = h.State.Comments.Single(c => c.Message == "Lovely clouds");
 			Assert.Equal(1, mine.UserID);
 
-			// Edit is the newest comment's (drawn last); the field then holds its text, and the lower button edits
-			screen = h.Do("click Edit", "click 600 535", "type  indeed", "click Edit");
+			// the newest comment is listed first: its Edit; the field then holds its text, and the lower button edits
+			screen = h.Do("click 770 257", "click 700 535", "type  indeed", "click Edit");
 			Assert.Equal("Lovely clouds indeed", mine.Message);
 			Assert.Contains("\"Lovely clouds indeed\"", screen);
 
-			screen = h.Do("click Delete");
+			screen = h.Do("click 820 257");	// its Delete
 			Assert.Contains("\"" + ST.Review_DeleteCommentConfirm + "\"", screen);
 			screen = h.Do("click OK");
 			Assert.DoesNotContain(h.State.Comments, c => c.ReviewMessageID == mine.ReviewMessageID);

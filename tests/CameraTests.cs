@@ -83,6 +83,7 @@ public class CameraTests
 		using (Harness h = new Harness())
 		{
 			Assert.InRange(TapOn(h, Title), 1, 2);
+			Assert.Contains("\n" + Shelf + "/Review3  layer", h.App.SceneText());	// the owner's review of a book on it shows its icon from the store's load
 			Assert.Empty(Engine.Errors);
 		}
 	}

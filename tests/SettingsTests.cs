@@ -62,7 +62,8 @@ public class SettingsTests
 		using (Harness h = new Harness())
 		{
 			Assert.Contains("\"Hide Tips\"", h.EnterStore("reader@example.com"));
-			h.Do("click 343 619", "click Hide Tips");	// untick "show tips", then hide
+			h.Do("click 360 636", "click Hide Tips");	// untick "show tips" (the box's centre), then hide
+			Assert.Equal("False", PlayerPrefs.GetString("IsShowTutorial", ""));	// the choice a later start reads
 			h.Do(Settings, Logout, "click OK");
 			h.FramesUntil("MainMenu");
 			h.LogIn("reader@example.com");

@@ -161,7 +161,7 @@ public class ShelfInfoTests
 	}
 
 	[Fact]
-	public void AVisitorLikesACollectionAndASecondLikeIsAnsweredAsAlready()
+	public void AVisitorLikesACollectionOnceAndASecondVisitShowsItLiked()
 	{
 		using (Harness h = new Harness())
 		{
@@ -175,8 +175,8 @@ public class ShelfInfoTests
 			h.Do("click Close");
 			GoToStore(h, "1", "Reader");
 			GoToStore(h, "2", "Shopkeeper");
-			OpenShelfInfo(h, "Mystery Mondays");
-			Assert.Contains(ST.Selection_LikeAlreadyExist, h.Do("click Like"));
+			Assert.Contains("label    617,550  150x40  \"Liked\"", OpenShelfInfo(h, "Mystery Mondays"));
+			h.Do("click Like");	// "Liked" is not a button
 			Assert.Equal(1, h.State.Selections[1102].Likes);
 			Assert.Empty(Engine.Errors);
 		}

@@ -30,7 +30,7 @@ public static partial class Endpoints
 			var sel = new Selection { SelectionID = s.NewID(), UserID = me.UserID, Title = Str(b, "title") ?? "", Description = Str(b, "description") ?? "", Tag = Str(b, "tag") ?? "", Books = Str(b, "books") ?? "" };
 			s.Selections[sel.SelectionID] = sel;
 			if (s.Objects.TryGetValue(Int(b, "objectID"), out StoreObject o) && s.Stores.GetValueOrDefault(o.StoreID)?.UserID == me.UserID) o.Value = sel.SelectionID;
-			var reply = System.Text.Json.JsonSerializer.SerializeToNode(SelectionJson(sel))!.AsObject();
+			var reply = System.Text.Json.JsonSerializer.SerializeToNode(SelectionJson(s, sel, me))!.AsObject();
 			reply["result"] = "selection create success";
 			return Ok(reply);
 		});

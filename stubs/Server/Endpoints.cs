@@ -78,7 +78,7 @@ public static partial class Endpoints
 		});
 
 		PostUser(app, s, "/renvirio/store/getinfodetail", (b, me, ctx) =>
-			s.Stores.TryGetValue(Int(b, "storeID"), out Store store) ? Ok(StoreInfo(s, store)) : Fail("Store Not Found"));
+			s.Stores.TryGetValue(Int(b, "storeID"), out Store store) ? Ok(StoreInfo(s, store, me)) : Fail("Store Not Found"));
 
 		PostUser(app, s, "/renvirio/store/getbasicstoresdata", (b, me, ctx) =>
 			Ok(new { result = "Success", stores = List(b, "stores").Select(id => s.Stores.GetValueOrDefault(int.TryParse(id, out int i) ? i : 0)).Where(x => x != null).Select(x => StoreRow(s, x)), members = new object[0] }));
@@ -110,7 +110,7 @@ public static partial class Endpoints
 		});
 
 		PostUser(app, s, "/renvirio/user/getselections", (b, me, ctx) =>
-			Ok(new { result = "Success", selections = s.Selections.Values.Where(x => x.UserID == me.UserID).Select(SelectionJson) }));
+			Ok(new { result = "Success", selections = s.Selections.Values.Where(x => x.UserID == me.UserID).Select(x => SelectionJson(s, x, me)) }));
 
 		PostUser(app, s, "/renvirio/favorite/getmyfavorite", (b, me, ctx) =>
 		{
@@ -119,10 +119,14 @@ public static partial class Endpoints
 				members = stores.Select(x => new { userID = x.UserID, level = 1, primaryStoreName = x.StoreName, screenname = s.Users[x.UserID].Screenname }) });
 		});
 
-		// Boasts on the user's store objects.
+		// Boasts on the user's store objects. The app asks for them only while it loads that user's store, so a
+		// visitor's call counts a visit.
 		PostUser(app, s, "/renvirio/boast/getuserboasts", (b, me, ctx) =>
-			Ok(new { result = "Success", boasts = s.Boasts.Where(x => s.Objects.TryGetValue(x.ObjectID, out var o) && s.Stores.GetValueOrDefault(o.StoreID)?.UserID == Int(b, "userID"))
-				.Select(x => new { objectID = x.ObjectID, startTime = x.StartTime, boastMessage = x.Message }) }));
+		{
+			if (me.UserID != Int(b, "userID") && s.Stores.TryGetValue(s.Users.GetValueOrDefault(Int(b, "userID"))?.StoreID ?? 0, out Store visited)) visited.NumVisitors++;
+			return Ok(new { result = "Success", boasts = s.Boasts.Where(x => s.Objects.TryGetValue(x.ObjectID, out var o) && s.Stores.GetValueOrDefault(o.StoreID)?.UserID == Int(b, "userID"))
+				.Select(x => new { objectID = x.ObjectID, startTime = x.StartTime, boastMessage = x.Message }) });
+		});
 	}
 
 	static void MapBooks(WebApplication app, ServerState s)
@@ -204,8 +208,9 @@ public static partial class Endpoints
 			Ok(new { result = "Success", money = me.Money, notificationInfo = s.Notifications.Where(x => x.UserID == me.UserID && x.NotificationID > Int(b, "lastNotificationID"))
 				.Select(x => new { notificationID = x.NotificationID, actionTime = x.ActionTime, message = x.Message }) }));
 
+		// Each quest of the app's table (QuestManager: 1-10) with its reward; one not yet started has status 0.
 		PostUser(app, s, "/renvirio/queststatus/getmyqueststatus", (b, me, ctx) =>
-			Ok(new { result = 0, quests = s.Quests.Where(x => x.UserID == me.UserID)
+			Ok(new { result = 0, quests = Enumerable.Range(1, 10).Select(id => s.Quests.FirstOrDefault(x => x.UserID == me.UserID && x.QuestID == id) ?? new QuestStatus { QuestID = id })
 				.Select(x => new { questID = x.QuestID, questStatus = new { status = x.Status, objectiveStatus = x.ObjectiveStatus }, reward = x.Reward }) }));
 
 		PostUser(app, s, "/renvirio/queststatus/updatemyqueststatus", (b, me, ctx) =>
@@ -220,23 +225,30 @@ public static partial class Endpoints
 
 	// Reply shapes (server_contract.md: BOOK, SELECTION, STOREOBJ, STOREINFO, STORE, USER).
 
-	public static Dictionary<string, object> BookJson(ServerState s, Book x, HttpRequest req, User viewer) => new()
+	public static Dictionary<string, object> BookJson(ServerState s, Book x, HttpRequest req, User viewer)
 	{
-		["bookID"] = x.BookID, ["title"] = x.Title, ["author"] = x.Author, ["publisher"] = x.Publisher, ["pubdate"] = x.Pubdate,
-		["totalpage"] = x.TotalPage, ["format"] = x.Format, ["source"] = x.Source,
-		["thumbnail"] = $"{req.Scheme}://{req.Host}/thumbnails/{x.BookID}.png",
-		["cover"] = x.Cover, ["coverVersion"] = x.CoverVersion,
-		["dimension"] = new { width = x.Width, height = x.Height, thickness = x.Thickness },
-		["haveSameBook"] = viewer.Books.Contains(x.BookID),
-	};
+		var d = new Dictionary<string, object>
+		{
+			["bookID"] = x.BookID, ["title"] = x.Title, ["author"] = x.Author, ["publisher"] = x.Publisher, ["pubdate"] = x.Pubdate,
+			["totalpage"] = x.TotalPage, ["format"] = x.Format, ["source"] = x.Source,
+			["thumbnail"] = $"{req.Scheme}://{req.Host}/thumbnails/{x.BookID}.png",
+			["cover"] = x.Cover, ["coverVersion"] = x.CoverVersion,
+			["dimension"] = new { width = x.Width, height = x.Height, thickness = x.Thickness },
+			["haveSameBook"] = viewer.Books.Contains(x.BookID),
+		};
+		// The owner's review and rating of the book (the shelves' review icons read them)
+		Review rv = s.Reviews.FirstOrDefault(r => r.BookID == x.BookID && r.UserID == s.BookOwner(x.BookID, viewer)?.UserID);
+		if (rv != null) { d["reviewID"] = rv.ReviewID; d["rating"] = rv.Rating; }
+		return d;
+	}
 
-	public static object SelectionJson(Selection x) => new
+	public static object SelectionJson(ServerState s, Selection x, User viewer) => new
 	{
 		selectionID = x.SelectionID, title = x.Title, description = x.Description, tag = x.Tag, books = x.Books,
-		likes = x.Likes, likedByMe = false, suggestCount = 0, isDefault = x.IsDefault,
+		likes = x.Likes, likedByMe = s.SelectionLikes.Contains((x.SelectionID, viewer.UserID)), suggestCount = 0, isDefault = x.IsDefault,
 	};
 
-	public static Dictionary<string, object> ObjectJson(ServerState s, StoreObject o)
+	public static Dictionary<string, object> ObjectJson(ServerState s, StoreObject o, User viewer)
 	{
 		Template t = s.Templates[o.TmpID];
 		// objectType 1 marks the store's default shelf (StoreProperty): the bookshelf holding the owner's default collection
@@ -246,11 +258,11 @@ public static partial class Endpoints
 			["objectID"] = o.ObjectID, ["objectTmpID"] = o.TmpID, ["objectTmpName"] = t.Name, ["objectType"] = other ? 2 : t.ObjectType,
 			["objectPosition"] = o.Position, ["objectAngle"] = o.Angle, ["objectValue"] = o.Value,
 		};
-		if (s.Selections.TryGetValue(o.Value, out Selection sel)) d["attachedSelection"] = SelectionJson(sel);
+		if (s.Selections.TryGetValue(o.Value, out Selection sel)) d["attachedSelection"] = SelectionJson(s, sel, viewer);
 		return d;
 	}
 
-	public static object StoreInfo(ServerState s, Store x)
+	public static object StoreInfo(ServerState s, Store x, User viewer)
 	{
 		User owner = s.Users[x.UserID];
 		var objects = s.ObjectsIn(x.StoreID);
@@ -258,7 +270,7 @@ public static partial class Endpoints
 		return new
 		{
 			storeID = x.StoreID, userID = x.UserID, storeName = x.StoreName, envTmpID = x.EnvTmpID, storeTmpID = x.StoreTmpID,
-			storeObjectsCount = objects.Count, storeObjectsInfo = objects.Select(o => ObjectJson(s, o)),
+			storeObjectsCount = objects.Count, storeObjectsInfo = objects.Select(o => ObjectJson(s, o, viewer)),
 			screenname = owner.Screenname, storeDescripion = x.Description, interests = x.Interests, tag = x.Tag, isPrivate = x.IsPrivate,
 			picUpdated = owner.PicUpdated, numVisitors = x.NumVisitors, numFollowers = s.Followers(x.StoreID),
 			numDisplayBooks = shown.Sum(y => ServerState.BookCount(y.Books)), numDisplaySelections = shown.Count,

@@ -17,6 +17,7 @@ public static class GameServer
 		builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
 		var app = builder.Build();
 		var state = ServerState.Seed();
+		state.MinVersion = app.Configuration["minVersion"] ?? state.MinVersion;	// e.g. --minVersion 9.9
 		State = state;
 		Endpoints.Map(app, state);
 		return app;

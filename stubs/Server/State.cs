@@ -79,7 +79,7 @@ public partial class ServerState
 	public const string GuestSessionKey = "GUEST_SESSION_KEY_PLACEHOLDER";
 	public string MinVersion = "1.8";
 	public int CostSearchAddBook = 5, CostPickBook = 3, CostAddReference = 2;
-	public int NextID = 100;
+	public int NextID = 10000;	// above every id the seed fixes, so new ones sort after seeded ones
 
 	public Dictionary<string, int> Sessions = new();
 	public Dictionary<int, User> Users = new();
@@ -151,6 +151,7 @@ public partial class ServerState
 
 		s.Quests.Add(new QuestStatus { UserID = 1, QuestID = 1, Status = 1, ObjectiveStatus = 1 });
 		s.Quests.Add(new QuestStatus { UserID = 3, QuestID = 1, Status = 0 });
+		s.Quests.Add(new QuestStatus { UserID = 4, QuestID = 1, Status = 1 });	// shopkeeper has taken the first quest: none is offered at his login
 		SeedReading(s, now);
 		SeedStoreEdit(s, now);
 		SeedStoreHub(s, now);
