@@ -30,7 +30,7 @@ public static partial class Endpoints
 			Review rv = s.Reviews.FirstOrDefault(r => r.BookID == book.BookID && r.UserID == owner.UserID);
 			if (rv != null)
 			{
-				d["reviewID"] = rv.ReviewID; d["reviewTitle"] = rv.Title; d["review"] = rv.Body; d["rating"] = rv.Rating;
+				d["reviewTitle"] = rv.Title; d["review"] = rv.Body;	// reviewID and rating come with BookJson
 				d["likes"] = rv.Likers.Count; d["hasReview"] = true;
 				d["haveReference"] = owner == me || s.References.Contains((me.UserID, rv.ReviewID));
 			}
