@@ -65,7 +65,8 @@ public class AppManager : UnityEngine.MonoBehaviour
         }
 
         guest_session = guest_session_android;
-        if (GetAndroidBridge().Call<bool>("IsNookDevice") == tempIsNokDevice)
+        if (UnityEngine.Application.platform == UnityEngine.RuntimePlatform.Android &&
+            GetAndroidBridge().Call<bool>("IsNookDevice") == tempIsNokDevice)
             UnityEngine.Screen.sleepTimeout = GetAndroidBridge().Call<int>("GetSystemScreenTimeout");
 
         this._touchManager = (TouchManager)(object)this.gameObject.AddComponent("TouchManager");
@@ -324,7 +325,8 @@ public class AppManager : UnityEngine.MonoBehaviour
         {
             _dataManager.UpdateMoney(0);
 
-            if (GetAndroidBridge().Call<bool>("IsNookDevice") == tempIsNokDevice)
+            if (UnityEngine.Application.platform == UnityEngine.RuntimePlatform.Android &&
+                GetAndroidBridge().Call<bool>("IsNookDevice") == tempIsNokDevice)
                 UnityEngine.Screen.sleepTimeout = GetAndroidBridge().Call<int>("GetSystemScreenTimeout");
         }
     }
