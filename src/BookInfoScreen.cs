@@ -149,6 +149,11 @@ public class BookInfoScreen : MonoBehaviour {
 		return Boo.Lang.Runtime.RuntimeServices.ToBool( value );
 	}
 	
+	public static float SubKey( float key, int subIndex ) {
+		int bits = System.BitConverter.ToInt32( System.BitConverter.GetBytes( key ), 0 );
+		return System.BitConverter.ToSingle( System.BitConverter.GetBytes( bits-subIndex ), 0 );
+	}
+	
 	private void ShowGoogleBooks() {
 		if( bookData!=null ) {
 			string gbookID = string.Empty;
@@ -1263,7 +1268,10 @@ public class BookInfoScreen : MonoBehaviour {
 		
 		if( bInTouchDrag && AppManager.instance.TouchManager().GetCurrentTouchCount()==1 ) {
 			Vector2 pos = AppManager.instance.TouchManager().GetCurrentTouchPos();
-			pos.x -= ((int)Screen.width-1024)/2;
+			float offsetX = ((int)Screen.width-1024)/2;
+			if( offsetX<0 )
+				offsetX = Screen.width-1024;
+			pos.x -= offsetX;
 			float dy = prevTouchPos.y-pos.y;
 			
 			if( lastTouchEventId==touchId && reviewRect.Contains( pos ) ) {
@@ -1582,7 +1590,7 @@ public class BookInfoScreen : MonoBehaviour {
 						replyComments.Add( newComment );
 						parentComment["replies"] = replyComments;
 					
-						float key = parentId-0.0001f*replyComments.length;
+						float key = SubKey( parentId, replyComments.length );
 						
 						newComment["AddAnimation"] = 2f;
 						reviewComments[key] = newComment;
@@ -1632,7 +1640,7 @@ public class BookInfoScreen : MonoBehaviour {
 					foreach( Hashtable subReviewComment in (IEnumerable)reviewComment["replies"] ) {
 						
 						if( subReviewComment.ContainsKey("reviewMessageID") ) {
-						float subId = key-0.0001f*subIndex;
+						float subId = SubKey( key, subIndex );
 						subIndex++;
 						reviewComments[subId] = subReviewComment;
 						subReviewComment["idParent"] = reviewMessageId;
@@ -2055,7 +2063,10 @@ public class BookInfoScreen : MonoBehaviour {
 		
 		if( commentTouchId==-1 ) {
 			Rect commentTouchRect = commentRect;
-			commentTouchRect.x += ((int)Screen.width-1024)/2;
+			float offsetX = ((int)Screen.width-1024)/2;
+			if( offsetX<0 )
+				offsetX = Screen.width-1024;
+			commentTouchRect.x += offsetX;
 			commentTouchRect.height += 70;
 			TouchEventConsumer touch = new TouchEventConsumer( 
 				commentTouchRect, gameObject

@@ -114,6 +114,21 @@ public class BookInfoTests
 	}
 
 	[Fact]
+	public void AReplyToANewCommentKeepsTheCommentAboveIt()
+	{
+		using (Harness h = new Harness())
+		{
+			OpenBook(h, Bests);
+			// the new comment's id is in the ten thousands, where a key 0.0001 below it rounds back to it
+			h.Do("click Comments (3)", "click 600 535", "type Lovely clouds", "click Post");
+			string screen = h.Do("click 625 257", "click 700 277", "type Thanks", "click 825 317");
+			Assert.Contains("\"Comments (5)\"", screen);
+			Assert.Contains("\"Lovely clouds\"", screen);
+			Assert.Contains("\"@Reader Thanks\"", screen);
+		}
+	}
+
+	[Fact]
 	public void AReviewWrittenInTheDevicesComposeViewIsPublishedAndTheShelfGetsItsIcon()
 	{
 		using (Harness h = new Harness())
