@@ -211,7 +211,7 @@ public class BookProperty : MonoBehaviour {
 	}
 	
 	public virtual void TriggerOpeningAnimation() {
-		var cam = SceneManager.instance.GetMainCamera();
+		cam = SceneManager.instance.GetMainCamera();
 		
 		originalPos = transform.position;
 		originalRot = transform.eulerAngles;
