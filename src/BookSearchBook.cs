@@ -112,9 +112,12 @@ public class BookSearchBook : MonoBehaviour
             }
 
             www.Dispose();
+
+            if (_data != data)
+                yield break;
         }
 
-        // A missing thumbnail or stale download falls back to one placeholder cover, built once
+        // A missing thumbnail or unusable download falls back to one placeholder cover, built once
         // and shared under the key "voidBook".
         if (cover == null)
         {
@@ -180,10 +183,13 @@ public class BookSearchBook : MonoBehaviour
             float num3 = label.CalcHeight(new GUIContent(strTitle), x);
 
             // Each pass halves the title and adds " ... " until it fits within the box height
-            // minus 50; a very narrow box can keep shrinking it to just the ellipsis.
+            // minus 50; in a very narrow box it stops once halving no longer shortens it.
             while (num3 > (num2 - 50))
             {
-                strTitle = strTitle.Substring(0, strTitle.Length/2) + " ... ";
+                string shorter = strTitle.Substring(0, strTitle.Length/2) + " ... ";
+                if (shorter.Length >= strTitle.Length)
+                    break;
+                strTitle = shorter;
                 num3 = label.CalcHeight(new GUIContent(strTitle), x);
             }
             titleRect = new Rect(a.x, Screen.height - a.y, x, num2);
