@@ -132,8 +132,9 @@ public class BookSearchControl
     {
         instance = this;
 
-        // The screen needs exactly three shelves. Otherwise the component removes itself.
-        if (Bookshelves.Length != 3)
+        // The screen needs three shelves, or six when editions are shown. Otherwise the component
+        // removes itself.
+        if (Bookshelves.Length != 3 && Bookshelves.Length != 6)
             Destroy(this);
 
         targetPosition = transform.position.x;
@@ -655,6 +656,9 @@ public class BookSearchControl
     
     public virtual void StartEditionSearch( string isbn )
     {
+        if (Bookshelves.Length < 6)
+            return;
+
         // Edition results go into the second set of shelves. The search shelves are swapped back
         // when the back button leaves view 2.
         maxPage = 0;
@@ -897,7 +901,7 @@ public class BookSearchControl
     {
         if (viewMode == 2)
         {
-            ParseGoogleData(response.result as Hashtable);
+            currentData = ParseGoogleData(response.result as Hashtable);
             Bookshelves[0].SendMessage("OnBookDataChanged", currentData);
         }
     }
