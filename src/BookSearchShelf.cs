@@ -222,9 +222,9 @@ public class BookSearchShelf : MonoBehaviour
         if(this.bInTouchDrag && AppManager.instance.TouchManager().GetCurrentTouchCount() == 1)
         {
             Vector2 distance = AppManager.instance.TouchManager().GetCurrentTouchPos();
-            // Converts to group coordinates horizontally only; the vertical group offset is not
-            // removed.
+            // Converts to group coordinates, removing both the horizontal and vertical group offset.
             distance.x -= (Screen.width - 1024) / 2;
+            distance.y -= (Screen.height - 768) / 2;
             // Finger moving up gives a positive offset, which scrolls the list down.
             float offsetY = this.prevTouchPos.y - distance.y;
             
@@ -246,6 +246,7 @@ public class BookSearchShelf : MonoBehaviour
         {
             this.bInTouchDrag = true;
             this.prevTouchPos = param.touchPos1;
+            this.prevTouchPos.y -= (Screen.height - 768) / 2;
         }
         else if(this.bInTouchDrag) this.bInTouchDrag = false;
     }
