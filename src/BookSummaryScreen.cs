@@ -587,7 +587,7 @@ public class BookSummaryScreen : MonoBehaviour
 		{
 			// Same cull as the review: once the scroll offset passes calcHeight plus 180, drawing
 			// stops but the returned height is unchanged.
-			if(RuntimeServices.EqualityOperator(suggestionInfo[ "calcHeight" ] , null) || calcHeight + 180 > commentScroll.y )
+			if( suggestionInfo != null && (RuntimeServices.EqualityOperator(suggestionInfo[ "calcHeight" ] , null) || calcHeight + 180 > commentScroll.y) )
 			{
 				Texture2D bookThumb = AppManager.instance.DataManager().GetBookThumbnail(commentsBookID);
 				
@@ -656,13 +656,12 @@ public class BookSummaryScreen : MonoBehaviour
 					}
 					revText = ST.Bookshelf_ISuggestBook + "\n" + revText;
 					
-					// This checks bookData for "calcHeight" but stores "reviewHeight", while the
-					// culling above reads suggestionInfo, so the height measured here is kept only
-					// in the local variable for this frame.
-					if ( !bookData.ContainsKey("calcHeight") )
+					// The measured height is cached in suggestionInfo, where the culling above
+					// reads it on later frames.
+					if ( !suggestionInfo.ContainsKey("calcHeight") )
 					{
 						calcHeight = GUI.skin.box.CalcHeight(new GUIContent(revText), commentRect.width - 32);
-						bookData["reviewHeight"] = calcHeight;
+						suggestionInfo["calcHeight"] = calcHeight;
 					}
 					DrawCommentBubble(new Vector2(60, 0), new Rect(8, drawOffset, commentRect.width - 16, 210), 0);
 					GUI.color = new Color(0, 0, 0, commentAlpha);
