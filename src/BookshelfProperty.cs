@@ -150,10 +150,13 @@ public class BookshelfProperty : RenvirioObjectProperty {
 						// When sorting, each new slot number is remapped to the next consecutive
 						// index (0, 1, 2, ...), so gaps close up. Books sharing a slot must come
 						// in consecutive entries, since a repeat of an earlier slot number after a
-						// different one is not remapped again.
-						if ( isSort == true && lastEntry != slot ) {
-							lastEntry = slot;
-							slot = currentEntry++;
+						// different one joins the latest slot.
+						if ( isSort == true ) {
+							if ( lastEntry != slot ) {
+								lastEntry = slot;
+								currentEntry++;
+							}
+							slot = currentEntry - 1;
 						}
 												
 						// Books aimed at a slot past the shelf's slot count, or at an already
@@ -719,7 +722,7 @@ public class BookshelfProperty : RenvirioObjectProperty {
 		               		
 		               		// Cover books in slot type 0 are turned 25 degrees about their own
 		               		// centre when facing straight on.
-		               		if (object.Equals(data["cover"], true) && UnityBuiltins.parseInt(aSlot["slot_type"].ToString()) == 0)
+		               		if (object.Equals(data["cover"], true) && aSlot["slot_type"] != null && UnityBuiltins.parseInt(aSlot["slot_type"].ToString()) == 0)
 								if (itemObj.transform.localEulerAngles.x == 0)
 									itemObj.transform.RotateAround(itemObj.transform.collider.bounds.center, Vector3.up, -25);
 							
@@ -1079,6 +1082,7 @@ public class BookshelfProperty : RenvirioObjectProperty {
 			DestroyAllItems();
 			attachedSelectionId = -1;
 			attachedSelection = null;
+			leftOverBooks = null;
 			
 			SetObjectName(ST.Store_SelectionTitleEmpty);
 		}

@@ -97,6 +97,18 @@ public class ShelfInfoTests
 	}
 
 	[Fact]
+	public void AnAssignedCollectionIsRenumberedWithBooksSharingASlotKeptTogether()
+	{
+		using (Harness h = new Harness(s => s.Selections[1104] = new Selection { SelectionID = 1104, UserID = 1, Title = "Rainy Day Books", Books = "2:1201,2:1202,5:8" }))
+		{
+			h.EnterStore("reader@example.com");
+			OpenShelfInfo(h, "Summer Reading");
+			h.Do("click 622 225", "click Rainy Day Books", "click OK", "wait 30");
+			Assert.Equal(new[] { "0:1201", "0:1202", "1:8" }, h.State.Selections[1104].Books.Split(',').OrderBy(x => x));
+		}
+	}
+
+	[Fact]
 	public void TheOwnerBoastsOnceAndTheSecondBoastWithinTheDayIsRefused()
 	{
 		using (Harness h = new Harness())
