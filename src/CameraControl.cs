@@ -886,8 +886,7 @@ public class CameraControl : UnityEngine.MonoBehaviour
             _moveDirection.Normalize();
             // Speed is 0.1 units per second for each pixel moved in the frame, applied after the
             // direction is normalized.
-            _moveDirection.y *= (UnityEngine.Mathf.Abs(deltaTouchY)*0.1f);
-            _moveDirection.x *= (UnityEngine.Mathf.Abs(deltaTouchX)*0.1f);
+            _moveDirection *= (UnityEngine.Mathf.Max(UnityEngine.Mathf.Abs(deltaTouchX), UnityEngine.Mathf.Abs(deltaTouchY))*0.1f);
             _moveDirection *= UnityEngine.Time.deltaTime;
             // direction keeps its last value until a sideways step of more than 20 pixels changes
             // it.
