@@ -2179,7 +2179,8 @@ public class DataManager : MonoBehaviour
 			if( AppManager.isDebugBuild == true ) { Debug.Log(ID); }
 			
 			AssetBundle target = _loadedAssets[ID] as AssetBundle;
-			target.Unload( true );
+			if( target != null )
+				target.Unload( true );
 		}
 
 		cacheManager.clearLoadedCovers();
