@@ -608,14 +608,16 @@ public class GUIManager : MonoBehaviour
 			PlayerPrefs.DeleteKey("sessionKey");
 			AppManager.instance.LoadScene( Scenes.MainMenu );
 			
-			// Logout clears only the session and network bits, so a pending generic message keeps
-			// the popup showing.
+			// Logout clears the session, network and generic bits, so the popup closes.
 			systemMessageFlag &= ~(0x1);
 			systemMessageFlag &= ~(0x2);
+			systemMessageFlag &= ~(0x4);
 			ShowSystemErrorMessage();
 			break;
 		case "OK":
 			ShowGenericPopupMessage( false, null );
+			if( (systemMessageFlag & 0x1) != 0 ) ShowSessionErrorMessage( true );
+			else if( (systemMessageFlag & 0x2) != 0 ) ShowNetworkErrorMessage( true );
 			break;
 		}
 	}
