@@ -939,7 +939,7 @@ public class MainScreen : MonoBehaviour
 		{
 			editScreen.enabled = true;
 		}
-		else if(!IsScreenOpen() && showBookOptions == false && !favStoreScreen.enabled)
+		else if(!IsScreenOpen() && showBookOptions == false && (favStoreScreen == null || !favStoreScreen.enabled))
 		{
 			GUI.BeginGroup(new Rect(0, myBooksOffsetY, Screen.width, Screen.height));
 			DrawMyBooks();
