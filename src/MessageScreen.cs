@@ -27,7 +27,7 @@ public class MessageScreen : MonoBehaviour
 	System.Collections.Generic.Dictionary<int, string>		timeCalculate = new System.Collections.Generic.Dictionary<int, string>();
 	
 	//touch controll
-	int         touchEventId;
+	int         touchEventId = -1;
 	Vector2     prevTouchPos;
 	bool        bInTouchDrag;
 
@@ -597,6 +597,8 @@ public class MessageScreen : MonoBehaviour
 		
 			// The total is reduced so the loaded count stays comparable with it for paging.
 			--totalMessageCount;
+		}else{
+			isDeleteMessage = false;
 		}
 	}
 	
