@@ -1775,7 +1775,7 @@ public class ProfileScreen : MonoBehaviour
 
 			
             
-            if (!noMoreNextPage && !isGetNextPage && listScroll.y + listRect.height >= listHeight)
+            if (!noMoreNextPage && !isGetNextPage && !isEndList && listScroll.y + listRect.height >= listHeight)
             {
                 isGetNextPage = true;
                 AppManager.instance.NetworkManager().GetGuestbookList(int.Parse(storeInfo["storeID"].ToString()), ++guest_page, 10, new ResponseCallback(this.OnGetGuestbookList), new ResponseCallback(this.OnGetGuestbookListFail), this.gameObject);
