@@ -77,12 +77,14 @@ public class ReadMessageScreen : MonoBehaviour
 		if(AppManager.instance.GUIManager().Button(button_send))
 		{			
 			IsReplyPressed = true;
+			isClose = true;
 		}
 		
 		GUI.Label(button_cancel,"Delete");
 		if(AppManager.instance.GUIManager().Button(button_cancel))
 		{			
 			IsDeletePressed = true;
+			isClose = true;
 		}
 		
 		GUI.color = Color.white;
