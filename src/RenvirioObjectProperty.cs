@@ -154,12 +154,12 @@ public class RenvirioObjectProperty : MonoBehaviour
 				ySize = (int) sizeInGrid.x;
 				break;
 		}
-		// Set before the bounds test, so a footprint outside the store returns early with isValid
-		// and the tint left as they were.
+		// Set before the bounds test, so a footprint outside the store is marked invalid and the
+		// occupancy scan is skipped.
 		flag = true;
 		if (newXGrid < 0 || newXGrid + xSize > storeProp.storeSize.x || newYGrid < 0 || newYGrid + ySize > storeProp.storeSize.y)
-			return ;
-		for (int i = newXGrid; i < newXGrid + xSize; i++)
+			flag = false;
+		for (int i = newXGrid; flag && i < newXGrid + xSize; i++)
 		{
 			UnityScript.Lang.Array arr = currentMap[i] as UnityScript.Lang.Array;
 			for (int j = newYGrid; j < newYGrid + ySize; j++)
