@@ -509,7 +509,7 @@ public class StoreEditScreen : MonoBehaviour
 
 			// The store object is only sent to the server after every template and slot download
 			// started in AddObjectToStore has finished. isLoadComplete makes sure it is sent once.
-			if(AppManager.instance.DataManager().GetPendingRequestCount() == 0 && !isLoadComplete)
+			if(AppManager.instance.DataManager().GetPendingRequestCount() == 0 && !isLoadComplete && !isAddObjectFail)
 			{
 				isLoadComplete = true;
 				AppManager.instance.NetworkManager().AddStoreObject((String) addObjectData["objectTmpID"], 
