@@ -31,19 +31,20 @@ public class StoreProperty : MonoBehaviour {
   {
     objectList = new Array();
 
+    isFirstShelf = true;
     Array t_data = AppManager.instance.DataManager().GetObjectArray();
 
     if (t_data == null)
       Debug.Log("invalid ");
 
     // Each stored entry is instantiated in order and recorded in objectList.
+    if (t_data != null)
     foreach (Hashtable obj in t_data)
     {
       InstantiateObject(obj);
     }
 
     roof = GameObject.Find("RoofStructure");
-    isFirstShelf = true;
   }
 
   public void Update()
