@@ -1339,10 +1339,10 @@ public class NotificationScreen : MonoBehaviour
 						foreach(Hashtable reply in (IEnumerable)item["replies"]){
 							if(reply.ContainsKey("reviewMessageID")){
 								// Each reply is keyed just below its parent's ID (for example,
-								// message 42 gives replies 41.9999 and 41.9998). After the
+								// message 42 gives replies at the next two lower floats). After the
 								// ascending sort and the reverse walk in DrawBookComments, the
 								// parent comes first and its replies follow in order.
-								float tempFloat = msgFloat - 0.0001f * replyNo++;
+								float tempFloat = BookInfoScreen.SubKey(msgFloat, replyNo++);
 								reviewComments[tempFloat] = reply;
 								reply["idParent"] = msgNum;
 							}
