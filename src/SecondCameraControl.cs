@@ -42,12 +42,9 @@ public class SecondCameraControl : UnityEngine.MonoBehaviour
         this.currentBook = (UnityEngine.GameObject)UnityEngine.Object.Instantiate(UnityEngine.Resources.Load("Items/BigBook"));
 
         {
-            int value = 180;
             UnityEngine.Vector3 euler_temp = currentBook.transform.eulerAngles;
-            float temp;
-            euler_temp.y = temp = value;
-            UnityEngine.Vector3 temp0;
-            currentBook.transform.eulerAngles = (temp0 = euler_temp);
+            euler_temp.y = 180;
+            currentBook.transform.eulerAngles = euler_temp;
         }
 
         System.Collections.Hashtable bookDimension = AppManager.instance.DataManager().GetBookDimension(bookID);
@@ -77,12 +74,9 @@ public class SecondCameraControl : UnityEngine.MonoBehaviour
 
             this.currentBook = (UnityEngine.GameObject)UnityEngine.Object.Instantiate(UnityEngine.Resources.Load("Items/Book"));
             {
-                int temp1 = 180;
                 UnityEngine.Vector3 euler_temp0 = currentBook.transform.eulerAngles;
-                float temp2;
-                euler_temp0.y = temp2 = temp1;
-                UnityEngine.Vector3 temp3;
-                currentBook.transform.eulerAngles = (temp3 = euler_temp0);
+                euler_temp0.y = 180;
+                currentBook.transform.eulerAngles = euler_temp0;
             }
             currentBook.transform.localScale = BookshelfProperty.GetAdjustedScale(bookDimension);
             currentBook.transform.position = new UnityEngine.Vector3(
@@ -214,28 +208,22 @@ public class SecondCameraControl : UnityEngine.MonoBehaviour
                 {
                     float value = (coverPlane.transform.localPosition.z - 0.01f);
                     UnityEngine.Vector3 position_temp = coverPlane.transform.localPosition;
-                    float temp;
-                    position_temp.z = temp = value;
-                    UnityEngine.Vector3 temp0;
-                    coverPlane.transform.localPosition = (temp0 = position_temp);
+                    position_temp.z = value;
+                    coverPlane.transform.localPosition = position_temp;
                 }
 
                 {
                     float value0 = currentBook.transform.localScale.x * 0.24f;
                     UnityEngine.Vector3 localScale_temp = coverPlane.transform.localScale;
-                    float temp1;
-                    localScale_temp.x = temp1 = value0;
-                    UnityEngine.Vector3 temp2;
-                    coverPlane.transform.localScale = (temp2 = localScale_temp);
+                    localScale_temp.x = value0;
+                    coverPlane.transform.localScale = localScale_temp;
                 }
 
                 {
                     float value1 = currentBook.transform.localScale.z * 0.3f;
                     UnityEngine.Vector3 localScale_temp0 = coverPlane.transform.localScale;
-                    float temp3;
-                    localScale_temp0.y = temp3 = value1;
-                    UnityEngine.Vector3 temp4;
-                    coverPlane.transform.localScale = (temp4 = localScale_temp0);
+                    localScale_temp0.y = value1;
+                    coverPlane.transform.localScale = localScale_temp0;
                 }
             }
         }
@@ -274,10 +262,8 @@ public class SecondCameraControl : UnityEngine.MonoBehaviour
                 this.currentBook.SetActiveRecursively(true);
                 float value = tempBook.transform.eulerAngles.y;
                 UnityEngine.Vector3 euler_temp = this.currentBook.transform.eulerAngles;
-                float temp0;
-                euler_temp.y = temp0 = value;
-                UnityEngine.Vector3 temp1;
-                this.currentBook.transform.eulerAngles = (temp1 = euler_temp);
+                euler_temp.y = value;
+                this.currentBook.transform.eulerAngles = euler_temp;
                 this.currentBook.transform.localPosition = tempBook.transform.localPosition;
 
                 prevFullTexture = texture;
@@ -386,20 +372,16 @@ public class SecondCameraControl : UnityEngine.MonoBehaviour
                 {
                     float value = UnityEngine.Mathf.Max(-marginOffset, UnityEngine.Mathf.Min(this.transform.position.x, marginOffset));
                     UnityEngine.Vector3 position_temp = this.transform.position;
-                    float temp;
-                    position_temp.x = temp = value;
-                    UnityEngine.Vector3 temp0;
-                    this.transform.position = (temp0 = position_temp);
+                    position_temp.x = value;
+                    this.transform.position = position_temp;
                 }
                 marginOffset = 0.08f * (35 - thisCamera.fov) / 25;
                 
                 {
                     float value0 = UnityEngine.Mathf.Max(-marginOffset, UnityEngine.Mathf.Min(this.transform.position.y, marginOffset));
                     UnityEngine.Vector3 position_temp0 = this.transform.position;
-                    float temp1;
-                    position_temp0.y = temp1 = value0;
-                    UnityEngine.Vector3 temp2;
-                    this.transform.position = (temp2 = position_temp0);
+                    position_temp0.y = value0;
+                    this.transform.position = position_temp0;
                 }
 
             }
@@ -410,18 +392,14 @@ public class SecondCameraControl : UnityEngine.MonoBehaviour
                 {
                     float value = this.transform.position.x + (prevPos.x - pos.x) * 0.02f * UnityEngine.Time.deltaTime;
                     UnityEngine.Vector3 position_temp = this.transform.position;
-                    float temp;
-                    position_temp.x = temp = value;
-                    UnityEngine.Vector3 temp0;
-                    this.transform.position = (temp0 = position_temp);
+                    position_temp.x = value;
+                    this.transform.position = position_temp;
                 }
                 {
                     float value0 = this.transform.position.y + (prevPos.y - pos.y) * 0.02f * UnityEngine.Time.deltaTime;
                     UnityEngine.Vector3 position_temp0 = this.transform.position;
-                    float temp1;
-                    position_temp0.y = temp1 = value0;
-                    UnityEngine.Vector3 temp2;
-                    this.transform.position = (temp2 = position_temp0);
+                    position_temp0.y = value0;
+                    this.transform.position = position_temp0;
                 }
 
                 float marginOffset = 0;
@@ -430,20 +408,16 @@ public class SecondCameraControl : UnityEngine.MonoBehaviour
                 {
                     float value1 = UnityEngine.Mathf.Max(-marginOffset, UnityEngine.Mathf.Min(this.transform.position.x, marginOffset));
                     UnityEngine.Vector3 position_temp1 = this.transform.position;
-                    float temp3;
-                    position_temp1.x = temp3 = value1;
-                    UnityEngine.Vector3 temp4;
-                    this.transform.position = (temp4 = position_temp1);
+                    position_temp1.x = value1;
+                    this.transform.position = position_temp1;
                 }
                 marginOffset = 0.08f * (35 - thisCamera.fov) / 25;
 
                 {
                     float value2 = UnityEngine.Mathf.Max(-marginOffset, UnityEngine.Mathf.Min(this.transform.position.y, marginOffset));
                     UnityEngine.Vector3 position_temp2 = this.transform.position;
-                    float temp5;
-                    position_temp2.y = temp5 = value2;
-                    UnityEngine.Vector3 temp6;
-                    this.transform.position = (temp6 = position_temp2);
+                    position_temp2.y = value2;
+                    this.transform.position = position_temp2;
                 }
 
                 prevPos = pos;
