@@ -52,14 +52,12 @@ public class BookSearchBook : MonoBehaviour
         pickButton.gameObject.SetActiveRecursively(false);
 
         // Both covers start fully transparent so FixedUpdate can fade them in.
-        int x = 0;
         Color color = FrontObject.renderer.material.color;
-        color.a = x;
+        color.a = 0;
         FrontObject.renderer.material.color = color;
 
-        int num = 0;
         Color color2 = BackObject.renderer.material.color;
-        color2.a = num;
+        color2.a = 0;
         BackObject.renderer.material.color = color2;
     }
 
@@ -78,13 +76,12 @@ public class BookSearchBook : MonoBehaviour
 
         guiAlpha = 1.0f;
 
-        float x = pickButtonScale;
+        float scale = pickButtonScale;
         Vector3 localScale = pickButton.localScale;
-        localScale.z = x;
+        localScale.z = scale;
         pickButton.localScale = localScale;
-        float num = x;
         Vector3 localScale2 = pickButton.localScale;
-        localScale2.x = num;
+        localScale2.x = scale;
         pickButton.localScale = localScale2;
 
         Texture2D cover = null;
@@ -135,14 +132,12 @@ public class BookSearchBook : MonoBehaviour
         BackObject.renderer.enabled = true;
 
         // The alpha goes back to zero on every new data so each new cover fades in again.
-        int s = 0;
         Color color = FrontObject.renderer.material.color;
-        color.a = s;
+        color.a = 0;
         FrontObject.renderer.material.color = color;
 
-        int y = 0;
         Color color2 = BackObject.renderer.material.color;
-        color2.a = y;
+        color2.a = 0;
         BackObject.renderer.material.color = color2;
 
         FrontObject.renderer.material.mainTexture = cover;
@@ -162,8 +157,8 @@ public class BookSearchBook : MonoBehaviour
         {
             Vector3 center = InfoPlate.renderer.bounds.center;
             Vector3 extents = InfoPlate.renderer.bounds.extents;
-            Vector3 a = Camera.main.WorldToScreenPoint(center + new Vector3(0, extents.y));
-            Vector3 vector2 = Camera.main.WorldToScreenPoint(center + new Vector3(extents.x, 0));
+            Vector3 topPoint = Camera.main.WorldToScreenPoint(center + new Vector3(0, extents.y));
+            Vector3 sidePoint = Camera.main.WorldToScreenPoint(center + new Vector3(extents.x, 0));
 
             GUIStyle label = AppManager.instance.GUIManager().Style2.label;
 
@@ -175,27 +170,27 @@ public class BookSearchBook : MonoBehaviour
             label.wordWrap = true;
             label.alignment = TextAnchor.UpperLeft;
 
-            float x = a.x - vector2.x;
+            float width = topPoint.x - sidePoint.x;
             // The title box is the plate's projected size plus 60 pixels of height.
-            float num2 = (a.y - vector2.y) + 60;
+            float boxHeight = (topPoint.y - sidePoint.y) + 60;
             strTitle = _data.title;
 
-            float num3 = label.CalcHeight(new GUIContent(strTitle), x);
+            float titleHeight = label.CalcHeight(new GUIContent(strTitle), width);
 
             // Each pass halves the title and adds " ... " until it fits within the box height
             // minus 50; in a very narrow box it stops once halving no longer shortens it.
-            while (num3 > (num2 - 50))
+            while (titleHeight > (boxHeight - 50))
             {
                 string shorter = strTitle.Substring(0, strTitle.Length/2) + " ... ";
                 if (shorter.Length >= strTitle.Length)
                     break;
                 strTitle = shorter;
-                num3 = label.CalcHeight(new GUIContent(strTitle), x);
+                titleHeight = label.CalcHeight(new GUIContent(strTitle), width);
             }
-            titleRect = new Rect(a.x, Screen.height - a.y, x, num2);
+            titleRect = new Rect(topPoint.x, Screen.height - topPoint.y, width, boxHeight);
             // The body box is the title box with its top pushed down by the title's height, so
             // author and publisher sit below the title.
-            bodyRect = new RectOffset(0, 0, (int) -num3, 0).Add(titleRect);
+            bodyRect = new RectOffset(0, 0, (int) -titleHeight, 0).Add(titleRect);
             enabled = true;
 
             label.wordWrap = wordWrap;
@@ -250,13 +245,12 @@ public class BookSearchBook : MonoBehaviour
             if (pickButton.renderer.material.mainTexture == pickButtonTexture)
                 pickButton.renderer.material.mainTexture = (Texture2D) Resources.Load("check_green", typeof (Texture2D));
 
-            float x = pickButtonScale*1.5f;
+            float scale = pickButtonScale*1.5f;
             Vector3 localScale = pickButton.localScale;
-            localScale.z = x;
+            localScale.z = scale;
             pickButton.localScale = localScale;
-            float num = x;
             Vector3 localScale2 = pickButton.localScale;
-            localScale2.x = num;
+            localScale2.x = scale;
             pickButton.localScale = localScale2;
             guiAlpha = 0.35f;
         }
@@ -266,14 +260,12 @@ public class BookSearchBook : MonoBehaviour
         {
             // Fade rate is 2 per second, so a cover goes from transparent to opaque in about 0.5
             // s; the back cover follows the front's new alpha.
-            float a = Mathf.Min(1, FrontObject.renderer.material.color.a + (Time.deltaTime*2));
             Color color = FrontObject.renderer.material.color;
-            color.a = a;
+            color.a = Mathf.Min(1, FrontObject.renderer.material.color.a + (Time.deltaTime*2));
             FrontObject.renderer.material.color = color;
 
-            float num = Mathf.Min(1, FrontObject.renderer.material.color.a + (Time.deltaTime*2));
             Color color2 = BackObject.renderer.material.color;
-            color2.a = num;
+            color2.a = Mathf.Min(1, FrontObject.renderer.material.color.a + (Time.deltaTime*2));
             BackObject.renderer.material.color = color2;
         }
     }
@@ -305,55 +297,45 @@ public class BookSearchBook : MonoBehaviour
     /// </summary>
     public virtual void ToggleButtons(string currentBook)
     {
-        bool flag = true;
-
-        if (_data != null && _data.haveSameBook == flag)
+        if (_data != null && _data.haveSameBook == true)
             return;
 
-        bool flag2 = (_data != null) && (currentBook == gameObject.name);
+        bool show = (_data != null) && (currentBook == gameObject.name);
 
-        if (flag2 && !pickButton.gameObject.active)
-            flag2 = true;
+        if (show && !pickButton.gameObject.active)
+            show = true;
         else
-            flag2 = false;
+            show = false;
 
-        bool flag3 = flag2;
-
-        pickButton.gameObject.SetActiveRecursively(flag3);
+        pickButton.gameObject.SetActiveRecursively(show);
         ebookIcon.gameObject.active = hasEbook;
         // Shelved books return above, so this dark 0.25 branch is not reached through them.
-        if (flag3 && _data != null && _data.haveSameBook == flag)
+        if (show && _data != null && _data.haveSameBook == true)
         {
-            float x = 0.25f;
             Color color = pickButton.renderer.material.color;
-            color.r = x;
+            color.r = 0.25f;
             pickButton.renderer.material.color = color;
 
-            float num2 = 0.25f;
             Color color2 = pickButton.renderer.material.color;
-            color2.g = num2;
+            color2.g = 0.25f;
             pickButton.renderer.material.color = color2;
 
-            float num3 = 0.25f;
             Color color3 = pickButton.renderer.material.color;
-            color3.b = num3;
+            color3.b = 0.25f;
             pickButton.renderer.material.color = color3;
         }
         else
         {
-            float num4 = 0.5f;
             Color color4 = pickButton.renderer.material.color;
-            color4.r = num4;
+            color4.r = 0.5f;
             pickButton.renderer.material.color = color4;
 
-            float num5 = 0.5f;
             Color color5 = pickButton.renderer.material.color;
-            color5.g = num5;
+            color5.g = 0.5f;
             pickButton.renderer.material.color = color5;
 
-            float num6 = 0.5f;
             Color color6 = pickButton.renderer.material.color;
-            color6.b = num6;
+            color6.b = 0.5f;
             pickButton.renderer.material.color = color6;
         }
     }
