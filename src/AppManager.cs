@@ -69,12 +69,12 @@ public class AppManager : UnityEngine.MonoBehaviour
             GetAndroidBridge().Call<bool>("IsNookDevice") == tempIsNokDevice)
             UnityEngine.Screen.sleepTimeout = GetAndroidBridge().Call<int>("GetSystemScreenTimeout");
 
-        this._touchManager = (TouchManager)(object)this.gameObject.AddComponent("TouchManager");
-        this._networkManager = (NetworkManager)(object)this.gameObject.AddComponent("NetworkManager");
-        this._dataManager = (DataManager)(object)this.gameObject.AddComponent("DataManager");
-        this._guiManager = (GUIManager)(object)this.gameObject.AddComponent("GUIManager");
-        this._questManager = (QuestManager)(object)this.gameObject.AddComponent("QuestManager");
-        this._eventManager = (EventManager)(object)this.gameObject.AddComponent("EventManager");
+        this._touchManager = (TouchManager)this.gameObject.AddComponent("TouchManager");
+        this._networkManager = (NetworkManager)this.gameObject.AddComponent("NetworkManager");
+        this._dataManager = (DataManager)this.gameObject.AddComponent("DataManager");
+        this._guiManager = (GUIManager)this.gameObject.AddComponent("GUIManager");
+        this._questManager = (QuestManager)this.gameObject.AddComponent("QuestManager");
+        this._eventManager = (EventManager)this.gameObject.AddComponent("EventManager");
         UnityEngine.Object.DontDestroyOnLoad(this);
         OnMainMenu();
 

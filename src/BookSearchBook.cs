@@ -286,7 +286,7 @@ public class BookSearchBook : MonoBehaviour
         if (type == "BookPickButton" && _data != null && !_data.haveSameBook)
             if (pickButton.renderer.material.color.r == 0.5f)
             {
-                gameObject.SendMessageUpwards("OnUserAddGoogleBook", (object) _data);
+                gameObject.SendMessageUpwards("OnUserAddGoogleBook", _data);
                 pickButton.gameObject.SetActiveRecursively(false);
             }
     }
