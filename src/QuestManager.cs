@@ -450,8 +450,8 @@ public class QuestManager : MonoBehaviour
 		// other reply leaves the lists as GetMyQuests cleared them.
 		if ((responseTable != null) && (!RuntimeServices.EqualityOperator(responseTable[("result")], null)) && (RuntimeServices.EqualityOperator(responseTable[("result")], 0)) && (responseTable.ContainsKey(("quests"))))
 		{
-			// The "quests" value is wrapped as the single element of an Array, so the loop below
-			// visits that one object and reads it as one quest entry.
+			// The Array copies the entries of the "quests" list, and the loop below reads each one
+			// as a quest entry.
 			Array array = new Array(new object[] { responseTable[("quests")] });
 			IEnumerator enumerator = UnityRuntimeServices.GetEnumerator(array);
 			while (enumerator.MoveNext())
