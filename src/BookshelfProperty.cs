@@ -735,11 +735,11 @@ public class BookshelfProperty : RenvirioObjectProperty {
 		               		Hashtable star = AppManager.instance.DataManager().GetBookDimension(data["bookID"].ToString());
 		               		itemObj.transform.localScale = GetAdjustedScale(star) / 4;
 		               		
-		               		bool flag = true;
+		               		bool isUpright = true;
 		               		
 		               		// Only the last book of the slot may lean. It tilts 15 degrees (sin
 		               		// 0.258819, cos 0.965925) and is kept only if the slot width still
-		               		// covers pushamt * 4; otherwise flag stays true and it stands upright
+		               		// covers pushamt * 4; otherwise isUpright stays true and it stands upright
 		               		// like the rest.
 		               		if ((itemList.Count + 1) == (newItems.Count + currentItemSize)) {
 		               			float sin = 0.258819f;
@@ -756,7 +756,7 @@ public class BookshelfProperty : RenvirioObjectProperty {
 						             					UnityBuiltins.parseFloat(aSlot["posy"].ToString()),
 						             					UnityBuiltins.parseFloat(aSlot["posz"].ToString()) + 0.03f * itemObj.transform.localScale.z * sin);
 											
-									flag = false;
+									isUpright = false;
 		               			}
 		               		}
 		               		
@@ -775,7 +775,7 @@ public class BookshelfProperty : RenvirioObjectProperty {
 		               		
 		               		*/
 		               		
-		               		if (flag) {
+		               		if (isUpright) {
 			               		pushOver += 0.03f * itemObj.transform.localScale.y;
 			               		
 			               		itemObj.transform.localEulerAngles = (Vector3)aSlot["faceangle"] + new Vector3(0, 0, 270);

@@ -60,7 +60,7 @@ public class QuestObjective
 		}
 		if (RuntimeServices.EqualityOperator(bSequential, false))
 		{
-			bool flag = true;
+			bool allMet = true;
 			int i = 0;
 			EventId[] clearConditions = ClearConditions;
 			for (int j = clearConditions.Length; i < j; i = i + 1)
@@ -71,10 +71,10 @@ public class QuestObjective
 				}
 				if (RuntimeServices.EqualityOperator(conditionTable[clearConditions[i]], false))
 				{
-					flag = false;
+					allMet = false;
 				}
 			}
-			IsComplete = flag;
+			IsComplete = allMet;
 		}
 		else if (Comparer<EventId>.Default.Compare(ClearConditions[eventIndex],currentEvent)==0)
 		{

@@ -115,7 +115,7 @@ public class RenvirioObjectProperty : MonoBehaviour
 	
 	public virtual void  CheckValidity()
 	{
-		bool flag = false;
+		bool isFree = false;
 		// Snaps yaw to a quarter turn: adding 45 before dividing by 90 rounds to the nearest one,
 		// so 44 degrees gives 0 and 46 gives 1. The modulo folds 315 degrees and up back to 0.
 		int angle = (int) ((transform.eulerAngles.y + 45) / 90);
@@ -156,10 +156,10 @@ public class RenvirioObjectProperty : MonoBehaviour
 		}
 		// Set before the bounds test, so a footprint outside the store is marked invalid and the
 		// occupancy scan is skipped.
-		flag = true;
+		isFree = true;
 		if (newXGrid < 0 || newXGrid + xSize > storeProp.storeSize.x || newYGrid < 0 || newYGrid + ySize > storeProp.storeSize.y)
-			flag = false;
-		for (int i = newXGrid; flag && i < newXGrid + xSize; i++)
+			isFree = false;
+		for (int i = newXGrid; isFree && i < newXGrid + xSize; i++)
 		{
 			UnityScript.Lang.Array arr = currentMap[i] as UnityScript.Lang.Array;
 			for (int j = newYGrid; j < newYGrid + ySize; j++)
@@ -168,11 +168,11 @@ public class RenvirioObjectProperty : MonoBehaviour
 				// be excluded by GetObjectMap, or it would always collide with itself.
 				if (Equals(arr[j], true))
 				{
-					flag = false;
+					isFree = false;
 					break;
 				}
 			}
-			if (flag == false)
+			if (isFree == false)
 			{
 				break;
 			}
@@ -181,8 +181,8 @@ public class RenvirioObjectProperty : MonoBehaviour
 		// ExitEditMode reduces the array back to the first slot.
 		UnityScript.Lang.Array currentMaterials = new UnityScript.Lang.Array();
 		currentMaterials.Add(renderer.material);
-		isValid = flag;
-		if (flag == true)
+		isValid = isFree;
+		if (isFree == true)
 			currentMaterials.Add(SceneManager.objectMaterials[0]);
 		else
 			currentMaterials.Add(SceneManager.objectMaterials[1]);
