@@ -35,8 +35,6 @@ public class AppManager : UnityEngine.MonoBehaviour
 
     public virtual void Awake()  
     {
-        bool tempIsNokDevice = true;
-
         if (instance == null)
         {
             instance = this;
@@ -66,7 +64,7 @@ public class AppManager : UnityEngine.MonoBehaviour
 
         guest_session = guest_session_android;
         if (UnityEngine.Application.platform == UnityEngine.RuntimePlatform.Android &&
-            GetAndroidBridge().Call<bool>("IsNookDevice") == tempIsNokDevice)
+            GetAndroidBridge().Call<bool>("IsNookDevice"))
             UnityEngine.Screen.sleepTimeout = GetAndroidBridge().Call<int>("GetSystemScreenTimeout");
 
         this._touchManager = (TouchManager)this.gameObject.AddComponent("TouchManager");
@@ -319,14 +317,12 @@ public class AppManager : UnityEngine.MonoBehaviour
 
     public virtual void OnApplicationPause(bool pause)
     {
-        bool tempIsNokDevice = true;
-
         if (_dataManager && !pause)
         {
             _dataManager.UpdateMoney(0);
 
             if (UnityEngine.Application.platform == UnityEngine.RuntimePlatform.Android &&
-                GetAndroidBridge().Call<bool>("IsNookDevice") == tempIsNokDevice)
+                GetAndroidBridge().Call<bool>("IsNookDevice"))
                 UnityEngine.Screen.sleepTimeout = GetAndroidBridge().Call<int>("GetSystemScreenTimeout");
         }
     }
