@@ -80,7 +80,7 @@ public class ShelfInfoTests
 	[Fact]
 	public void TheOwnerAssignsAnotherCollectionToTheSelectedShelf()
 	{
-		using (Harness h = new Harness(s => s.Selections[1104] = new Selection { SelectionID = 1104, UserID = 1, Title = "Rainy Day Books", Books = "0:8" }))
+		using (Harness h = new Harness(s => s.Selections[1104] = new Selection { SelectionID = 1104, UserID = 1, Title = "Rainy Day Books", Books = "2:1201,2:1202,5:8" }))
 		{
 			h.EnterStore("reader@example.com");
 			OpenShelfInfo(h, "Summer Reading");
@@ -92,19 +92,9 @@ public class ShelfInfoTests
 			Assert.Contains("label    362,-2  300x45  \"Rainy Day Books\"", screen);
 			Assert.Contains("field    510,148  224x40  \"Rainy Day Books\"", screen);
 			Assert.Contains("Template1(Clone)/Rainy Day Books/Book(Clone)", h.App.SceneText());
-			Assert.Empty(Engine.Errors);
-		}
-	}
-
-	[Fact]
-	public void AnAssignedCollectionIsRenumberedWithBooksSharingASlotKeptTogether()
-	{
-		using (Harness h = new Harness(s => s.Selections[1104] = new Selection { SelectionID = 1104, UserID = 1, Title = "Rainy Day Books", Books = "2:1201,2:1202,5:8" }))
-		{
-			h.EnterStore("reader@example.com");
-			OpenShelfInfo(h, "Summer Reading");
-			h.Do("click 622 225", "click Rainy Day Books", "click OK", "wait 30");
+			// the shelf renumbers the slots from 0 and keeps books that share one together
 			Assert.Equal(new[] { "0:1201", "0:1202", "1:8" }, h.State.Selections[1104].Books.Split(',').OrderBy(x => x));
+			Assert.Empty(Engine.Errors);
 		}
 	}
 
