@@ -149,6 +149,7 @@ public class BookInfoScreen : MonoBehaviour {
 		return Boo.Lang.Runtime.RuntimeServices.ToBool( value );
 	}
 	
+	// The subIndex-th float below a positive key, so replies sort just under their parent at any id.
 	public static float SubKey( float key, int subIndex ) {
 		int bits = System.BitConverter.ToInt32( System.BitConverter.GetBytes( key ), 0 );
 		return System.BitConverter.ToSingle( System.BitConverter.GetBytes( bits-subIndex ), 0 );
