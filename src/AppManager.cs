@@ -281,6 +281,7 @@ public class AppManager : UnityEngine.MonoBehaviour
         _currentStoreID = -1;
         _userID = -1;
         _myStoreID = -1;
+        _networkManager._sessionKey = string.Empty;
     }
     public virtual void OnResumeValidateSession()
     {
