@@ -1048,6 +1048,8 @@ public class CacheManager
 
 			if(_notifications.ContainsKey("lastNotificationID"))
 				lastNotificationID = Convert.ToInt32(_notifications["lastNotificationID"]);
+			else
+				lastNotificationID = 0;
 
 			if(_notifications["notifications"] == null)
 				_notifications["notifications"] = new Hashtable();

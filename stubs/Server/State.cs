@@ -148,6 +148,7 @@ public partial class ServerState
 
 		s.Notifications.Add(new Notification { NotificationID = 1, UserID = 1, ActionTime = now - 7200, Message = "Welcome! You received <coin>10</coin> coins." });
 		s.Notifications.Add(new Notification { NotificationID = 2, UserID = 1, ActionTime = now - 3600, Message = "<user userID=\"4\" picUpdated=\"0\">Shopkeeper</user> added your store to favorites." });
+		s.Notifications.Add(new Notification { NotificationID = 3, UserID = 4, ActionTime = now - 3000, Message = "<user userID=\"1\" picUpdated=\"1\">Reader</user> added your store to favorites." });
 
 		s.Quests.Add(new QuestStatus { UserID = 1, QuestID = 1, Status = 1, ObjectiveStatus = 1 });
 		s.Quests.Add(new QuestStatus { UserID = 3, QuestID = 1, Status = 0 });
