@@ -645,8 +645,9 @@ public class QuestManager : MonoBehaviour
 		{
 			object current = enumerator.Current;
 			QuestData childQuest = ((QuestData)current);
-			// Children are added to activeQuests without checking whether they are already there.
-			activeQuests.Add(childQuest);
+			// A child not yet active is added, unless it is offered and waits to be accepted.
+			if (!activeQuests.Contains(childQuest) && !newQuests.Contains(childQuest))
+				activeQuests.Add(childQuest);
 			UnityRuntimeServices.Update(enumerator, childQuest);
 		}
 
