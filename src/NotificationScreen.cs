@@ -220,6 +220,7 @@ public class NotificationScreen : MonoBehaviour
 
 		notificationCache.Clear();
 		questCache.Clear();
+		questPopupRect = new Rect();
 		
 		AppManager.instance.DataManager().OnReadNotifications();
 		
