@@ -350,10 +350,10 @@ public class ST
 	public static string		quest1_description = "Welcome to BookAnd. You've just created your bookstore space. To fill up this space, you need books to display. Let's visit the library, and add some books you like to your bookstore.";
 	public static string		quest1_objective1 = "Tap on a the \"Add Book\" icon to visit the library";
 	/// <summary>
-	/// Quest objective text names UI labels, such as "My All-Time Favorites", which must match the
+	/// Quest objective text names UI labels, such as "My All-Time Bests", which must match the
 	/// labels actually shown.
 	/// </summary>
-	public static string		quest1_objective2 = "Search for a book and add it to \"My All-Time Favorites\" selection";
+	public static string		quest1_objective2 = "Search for a book and add it to \"My All-Time Bests\" selection";
 	public static string		quest1_objective3 = "Back to store";
 
 	public static string		quest2_title = "Decorate your Store";
