@@ -67,12 +67,26 @@ public class NotificationQuestTests
 	[Fact]
 	public void AUserLinkOpensThatStoresSmallProfile()
 	{
-		using (Harness h = new Harness())
+		using (Harness h = QuestFourOffered())
 		{
-			Mail(h);
+			h.EnterStore("reader@example.com");
+			h.Do(Accept, "click Hide Tips", MailButton);	// the link lies where the new quest's popup was
 			string screen = Link(h, "Shopkeeper");
 			Assert.Contains(GameObject.Find("GUI").GetComponents<ProfileScreen>(), p => p.enabled);
 			Assert.Contains("Shopkeeper's Shelf", screen);
+		}
+	}
+
+	[Fact]
+	public void AfterAUserSwitchTheNextUsersOwnNotificationsArrive()
+	{
+		using (Harness h = new Harness())
+		{
+			h.EnterStore("reader@example.com");
+			h.Do("click 984 25", "click Logout", "click OK");
+			h.FramesUntil("MainMenu");
+			h.EnterStore("shopkeeper@example.com");
+			Assert.Contains("\"favorites.\"", h.Do(MailButton));	// shopkeeper's, whose id is below reader's last
 		}
 	}
 
@@ -140,7 +154,9 @@ public class NotificationQuestTests
 			Assert.Contains(ST.quest1_title, screen);
 			Assert.DoesNotContain(ST.quest1_description, screen);
 			Assert.Contains("launchWebViewActivity(\"http://help.example/manual.html#managebookshelf\")", h.Do("click quest_popup_hint"));
-			Assert.Contains(ST.quest1_description, h.Do("click " + ST.quest1_title));	// it expands
+			screen = h.Do("click " + ST.quest1_title);
+			Assert.Contains(ST.quest1_description, screen);	// it expands
+			Assert.Contains("My All-Time Bests\" selection", screen);	// the collection a new store has
 
 			screen = h.Do("click Active");
 			Assert.Contains(ST.quest10_title, screen);
@@ -188,7 +204,8 @@ public class NotificationQuestTests
 			Assert.Equal(new object[] { 2, true, 120 }, new object[] { q.Status, q.Paid, h.State.Users[1].Money });
 			Assert.Contains(string.Format(ST.Money_Quest, 10, "the \"" + ST.quest4_title + "\" quest"), screen);
 			Assert.Contains(ST.quest5_title, h.Do("click OK"));	// the child quest is offered
-			h.Do(Accept, MailButton, "click Quests");
+			h.Do("wait 150", Accept, MailButton, "click Quests");	// accepted after the banner is gone
+			Assert.Single(Regex.Matches(h.Do("click Active"), Regex.Escape(ST.quest5_title)));	// listed once
 			Assert.Contains(ST.quest4_description, h.Do("click Completed"));
 		}
 	}

@@ -22,6 +22,10 @@ public class SettingsTests
 			screen = h.Do("wait 150");
 			Assert.Contains("field    744,300  270x50  \"\"", screen);
 			Assert.Equal("MainMenu", Application.loadedLevelName);	// no automatic login
+			int money = h.State.Users[1].Money;
+			h.State.Users[1].LastLoginReward = null;	// a new day
+			h.Do("pause", "resume");
+			Assert.Equal(money, h.State.Users[1].Money);	// no money update under the old session
 		}
 	}
 
