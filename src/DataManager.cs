@@ -1123,6 +1123,7 @@ public class DataManager : MonoBehaviour
 		Hashtable result = response.result as Hashtable;
 		
 		myFavList = result;
+		myFavList["UpdateGUI"] = true;
 		
 		if(myFavList.ContainsKey("stores")==true)
 		{
@@ -1908,8 +1909,8 @@ public class DataManager : MonoBehaviour
 	
 	public virtual Hashtable GetMyFavoriteList()
 	{
-		// An "Updated" key marks the list as stale. "UpdateGUI" tells the UI that new data is
-		// coming. isGetFavList stops a second server request while one is pending.
+		// An "Updated" key marks the list as stale. "UpdateGUI" tells the UI that new data has
+		// come (OnGetFavList). isGetFavList stops a second server request while one is pending.
 		if( myFavList == null || myFavList.ContainsKey("Updated") == true )
 		{
 			if( isGetFavList == false )
@@ -1940,7 +1941,6 @@ public class DataManager : MonoBehaviour
 				if( myFavList != null )
 				{
 					myFavList.Remove("Updated");
-					myFavList["UpdateGUI"] = true;
 				}
 				
 			}

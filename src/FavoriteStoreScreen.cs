@@ -258,6 +258,7 @@ public class FavoriteStoreScreen : MonoBehaviour
 			// Wraps favList["stores"] in an Array; the sorted indices and FilterArray index into
 			// this array.
 			myFavListArray = new Array(new object[1]{ favList["stores"] });
+			favList.Remove("UpdateGUI");
 			sortedIndexArray = GetSortedIndexArray(myFavListArray);
 			OnFilterStringUpdated();
 		}
@@ -518,7 +519,7 @@ public class FavoriteStoreScreen : MonoBehaviour
 		Hashtable favList = AppManager.instance.DataManager().GetMyFavoriteList();
 
 		// Rebuilds the list on first use or whenever the data manager marks the favourites with
-		// "UpdateGUI"; the filter text is cleared each time.
+		// "UpdateGUI" (OnSortModeChanged removes it); the filter text is cleared each time.
 		if (currentStoreArray == null || ((favList != null) && favList.ContainsKey("UpdateGUI"))) {
 
 			filterString = string.Empty;
