@@ -186,6 +186,9 @@ public class StoreHubTests
 
 			Assert.Equal(new[] { "Hana's Haiku House" }, Cards(h.Do("click 137 600", "type ha")));
 			Assert.Matches(new Regex("^label .*\"Hana's Haiku House\"$", RegexOptions.Multiline), h.Do("click 372 650"));
+			// unfollowed from its profile, the store leaves the open panel: the list is rebuilt from the server's
+			Assert.Equal(new[] { "Finn's Fables", "Gus's Graphic Shelf", "Ivo's Island Reads", "Jade's Journal Shop", "Shopkeeper's Shelf" },
+				Cards(h.Do("click 520 200", "click OK", "wait 30", "click Close", "drag 800 650 400 650")));
 		}
 	}
 
