@@ -412,7 +412,7 @@ public class StoreEditScreen : MonoBehaviour
 				}
 			}
 		}
-		else if(param.type == TouchEventType.HoldEnded)
+		else if(param.type == TouchEventType.HoldEnded && bInItemDrag)
 		{
 			bInItemDrag = false;
 			currentThumb = null;
