@@ -182,6 +182,7 @@ public class StoreEditScreen : MonoBehaviour
 						int yGrid = (int)(-hit.point.z/0.4f);
 						
 						prop.SetPosition(xGrid, yGrid);
+						prop.CheckValidity();
 						
 						// The placeholder's base scale is multiplied by its grid footprint, so a
 						// 2x3 item becomes twice as wide and three times as long. Transform y is
