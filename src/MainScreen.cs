@@ -589,7 +589,7 @@ public class MainScreen : MonoBehaviour
 		if(top_edit != null) topMenu[5] = top_edit[0];
 		
 		SceneMode currMode = SceneManager.instance.GetCurrentMode();
-		if(SceneManager.instance.selectedItem) SceneManager.instance.selectedItem.SendMessage("ExitEditMode", SendMessageOptions.DontRequireReceiver);
+		if(SceneManager.instance.selectedItem) SceneManager.instance.selectedItem.SendMessage("UndoChange", SendMessageOptions.DontRequireReceiver);
 		if(editSlotScreen) editSlotScreen.enabled = false;
 		
 		// The selection-config use of the shelf info window is closed first, so case 1 below does

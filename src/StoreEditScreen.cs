@@ -122,7 +122,7 @@ public class StoreEditScreen : MonoBehaviour
 		{
 			gameObject.SendMessage("HideTopMenu");
 			isDrawItemshop = true;
-			if(SceneManager.instance.selectedItem)	SceneManager.instance.selectedItem.SendMessage("ExitEditMode");
+			if(SceneManager.instance.selectedItem)	SceneManager.instance.selectedItem.SendMessage("UndoChange");
 		}
 		
 		HandleDropDownMenu();
