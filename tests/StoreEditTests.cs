@@ -129,17 +129,25 @@ public class StoreEditTests
 			Assert.DoesNotContain("\"x1\"", screen);
 			Assert.Contains("Template1(Clone)/Reading Chair  layer 8", h.App.SceneText());
 			Assert.Empty(Engine.Errors);
+			// slip: a hold on the tray that drags no item added the last item at the selected frame's cell and dropped the frame
+			screen = h.Do("pick Template1(Clone)/Wall Frame", "click 430 570", "pick", "hold 919 400", "wait 30");
+			Assert.DoesNotContain(ST.Edit_AddItemFail, screen);
+			Assert.Contains("Template1(Clone)/Wall Frame  layer 8", h.App.SceneText());
 		}
 	}
 
 	[Fact]
 	public void ATakenSpotIsRefusedAndAFailedAddShowsTheError()
 	{
-		using (Harness h = InEditMode())
+		// a sofa on cell (10,10), where a drop at x 820 lands (the ray passes beside the floor)
+		using (Harness h = InEditMode(s => s.Objects[5] = new StoreObject { ObjectID = 5, StoreID = 1, TmpID = "SOF001", Position = (10 << 16) + 10 }))
 		{
 			string screen = h.Do("pick floor", "drag 919 200 500 298 hold", "wait 30");
 			Assert.Null(Placed(h, "CHR001"));
 			Assert.Contains("\"x1\"", screen);
+			// slip: a placeholder made on the release frame (it never moves) was not checked
+			h.Do("drag 919 200 820 400 hold", "wait 30");
+			Assert.Null(Placed(h, "CHR001"));
 
 			h.State.Owned(1).Remove("CHR001");
 			screen = h.Do("drag 919 200 400 400 hold", "wait 30");
@@ -165,6 +173,20 @@ public class StoreEditTests
 			Assert.Equal(90, frame.Angle);
 			Assert.NotEqual((6 << 16) + 2, frame.Position);
 			Assert.DoesNotContain("edit_new_confirm", h.App.Screen());
+		}
+	}
+
+	// Slip: leaving a moved object without Done (the item shop, a top-menu button) kept its unsaved cell on screen.
+	[Fact]
+	public void AMoveLeftWithoutDoneIsUndone()
+	{
+		using (Harness h = InEditMode())
+		{
+			RenvirioObjectProperty frame = GameObject.Find("Template1(Clone)/Wall Frame").GetComponent<RenvirioObjectProperty>();
+			h.Do("pick Template1(Clone)/Wall Frame", "click 430 570", "pick floor", "drag 430 570 300 500", "click storeedit_itemshop");
+			Assert.Equal(new[] { 6, 2 }, new[] { frame.xGrid, frame.yGrid });
+			h.Do("click itemshop_close", "pick Template1(Clone)/Wall Frame", "click 430 570", "pick floor", "drag 430 570 300 500", "click topmenu_info");
+			Assert.Equal(new[] { 6, 2 }, new[] { frame.xGrid, frame.yGrid });
 		}
 	}
 
