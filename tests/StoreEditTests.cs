@@ -129,7 +129,7 @@ public class StoreEditTests
 			Assert.DoesNotContain("\"x1\"", screen);
 			Assert.Contains("Template1(Clone)/Reading Chair  layer 8", h.App.SceneText());
 			Assert.Empty(Engine.Errors);
-			// slip: a hold on the tray that drags no item added the last item at the selected frame's cell and dropped the frame
+			// a hold on the tray that drags no item leaves the selected frame alone and sends nothing
 			screen = h.Do("pick Template1(Clone)/Wall Frame", "click 430 570", "pick", "hold 919 400", "wait 30");
 			Assert.DoesNotContain(ST.Edit_AddItemFail, screen);
 			Assert.Contains("Template1(Clone)/Wall Frame  layer 8", h.App.SceneText());
@@ -145,7 +145,7 @@ public class StoreEditTests
 			string screen = h.Do("pick floor", "drag 919 200 500 298 hold", "wait 30");
 			Assert.Null(Placed(h, "CHR001"));
 			Assert.Contains("\"x1\"", screen);
-			// slip: a placeholder made on the release frame (it never moves) was not checked
+			// a placeholder made on the release frame (it never moves) is checked too
 			h.Do("drag 919 200 820 400 hold", "wait 30");
 			Assert.Null(Placed(h, "CHR001"));
 
@@ -176,7 +176,7 @@ public class StoreEditTests
 		}
 	}
 
-	// Slip: leaving a moved object without Done (the item shop, a top-menu button) kept its unsaved cell on screen.
+	// Leaving a moved object without Done (the item shop, a top-menu button) puts it back on its saved cell.
 	[Fact]
 	public void AMoveLeftWithoutDoneIsUndone()
 	{
