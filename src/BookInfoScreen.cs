@@ -1242,6 +1242,7 @@ public class BookInfoScreen : MonoBehaviour {
 			
 			UpdateStoredBookData();
 			
+			findReviewList.OnFirstPage();
 			GetListPage(new int[]{
 				2,
 				1,
