@@ -467,6 +467,7 @@ public class BookInfoScreen : MonoBehaviour {
 		mainReviewId = string.Empty;
 		
 		isConfirmRef = false;
+		isPickBookFirst = false;
 		
 		isChooseSelection = false;
 		if( selectionPickMenu )
