@@ -423,7 +423,7 @@ public class CommunityBoard : MonoBehaviour
         
         if ( param.type == TouchEventType.Swipe )
         {
-            if ( commentsRect.Contains(param.touchPos1) ) {
+            if ( commentsRect.Contains(param.touchPos1 - new Vector2((Screen.width-1024)/2, 0)) ) {
                 Vector2 touchPos    = AppManager.instance.TouchManager().GetCurrentTouchPos();
                 // A swipe sets the fling speed to three times its vertical span, clamped to ±1500
                 // px/s.
