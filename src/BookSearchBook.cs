@@ -277,6 +277,7 @@ public class BookSearchBook : MonoBehaviour
         FrontObject.renderer.enabled = false;
         BackObject.renderer.enabled = false;
         pickButton.gameObject.SetActiveRecursively(false);
+        hasEbook = false;
     }
 
     public virtual void OnButtonPressed(string type)
@@ -293,10 +294,11 @@ public class BookSearchBook : MonoBehaviour
 
     /// <summary>
     /// Shows the pick button only for the named book, and toggles it off if it is already showing;
-    /// shelved books are left alone.
+    /// shelved books only get their e-book badge.
     /// </summary>
     public virtual void ToggleButtons(string currentBook)
     {
+        ebookIcon.gameObject.active = hasEbook;
         if (_data != null && _data.haveSameBook == true)
             return;
 
@@ -308,7 +310,6 @@ public class BookSearchBook : MonoBehaviour
             show = false;
 
         pickButton.gameObject.SetActiveRecursively(show);
-        ebookIcon.gameObject.active = hasEbook;
         // Shelved books return above, so this dark 0.25 branch is not reached through them.
         if (show && _data != null && _data.haveSameBook == true)
         {
