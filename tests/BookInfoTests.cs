@@ -176,13 +176,18 @@ public class BookInfoTests
 	[Fact]
 	public void MoreReviewsListsOtherReadersReviewsAndTheSummaryVisitsTheReviewersStore()
 	{
-		using (Harness h = new Harness())
+		// five more readers' reviews of the title, older than Shopkeeper's: two pages of four
+		using (Harness h = new Harness(s => { for (int i = 0; i < 5; i++) s.Reviews.Add(new Server.Review { ReviewID = 990 + i, BookID = 3, UserID = 1600 + i, Rating = 3, Title = "Also read " + i, Body = "Fine." }); }))
 		{
 			OpenBook(h, Bests);
+			// opened a second time, the book's list starts again at page 1
+			h.Do("click bookdetail_close", "pick Template1(Clone)/" + Bests + "/Book(Clone)", "click 500 400");
 			string screen = h.Do("click bookdetail_morereviews");
 			Assert.Contains("\"More Reviews\"", screen);
 			Assert.Contains("\"Cirrus and friends\"", screen);
 			Assert.Contains("\"by Shopkeeper\"", screen);
+			Assert.Contains("\"Also read 1\"", h.Do("drag 500 600 500 100", "wait 30"));	// page 2
+			h.Do("drag 500 100 500 600", "wait 30");
 
 			screen = h.Do("click 500 120");
 			Assert.Contains("\"A field guide that reads like a novel.\"", screen);
@@ -234,7 +239,9 @@ public class BookInfoTests
 			VisitShopkeeperAndOpenHisBook(h);
 			string screen = h.Do("click bookdetail_ref");
 			Assert.Contains(Harness.Shown(ST.Book_AddToMyList), screen);
-			screen = h.Do("click Yes", "click OK", "click OK");
+			// closed instead, the book info opens again without the popup, until its own ref
+			Assert.DoesNotContain(Harness.Shown(ST.Book_AddToMyList), h.Do("click bookdetail_close", "click 500 400"));
+			screen = h.Do("click bookdetail_ref", "click Yes", "click OK", "click OK");
 			Assert.Contains("\"" + ST.Review_ReferenceSuccess + "\"", screen);
 			Assert.Contains((1, 1002), h.State.References);
 			Assert.Equal(110 - 3 - 2, h.State.Users[1].Money);

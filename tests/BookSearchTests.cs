@@ -63,6 +63,7 @@ public class BookSearchTests
 			// the reader's own book shows the green check
 			Assert.Equal("check_green", GameObject.Find("Bookshelf2/Book2/BookPickButton").renderer.material.mainTexture.name);
 			Assert.Equal("The Quiet Orchard", Titles(h.Do(PrevPage))[0]);
+			Assert.Null(GameObject.Find("Bookshelf2/Book2/ebookIcon"));	// shown again beside page 1, the reader's book has no e-book badge
 
 			h.Do("click 80 20", "click 712 170", Naver);
 			screen = SearchTitle(h, "Orchard");
@@ -70,6 +71,19 @@ public class BookSearchTests
 			Assert.Contains("[GUITexture/booksearchkiosk_searchNaver]", screen);
 			Assert.True(BookSearchControl.instance.coverPool.ContainsKey("NAVR:nv1701"));
 			Assert.Empty(Engine.Errors);
+		}
+	}
+
+	[Fact]
+	public void AShelfEmptiedOnTheWayBackShowsNoEbookBadge()
+	{
+		// seven more titles with "the": three pages; back on page 2, page 1's shelf beside it is emptied, "The Glass Meridian" and its badge gone
+		using (Harness h = new Harness(s => { for (int i = 0; i < 7; i++) s.Catalogue.Add(new Server.CatalogueBook { Num = 1720 + i, Title = "The Extra " + i, Author = "Ada Moss", Publisher = "Quillstone", Published = "2020-03-14" }); }))
+		{
+			OpenSearch(h);
+			SearchTitle(h, "the");
+			Assert.Contains("\"BookSearch > the > 2 of 3\"", h.Do(NextPage, NextPage, PrevPage));
+			Assert.Null(GameObject.Find("Bookshelf0/Book1/ebookIcon"));
 		}
 	}
 

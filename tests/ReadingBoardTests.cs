@@ -58,6 +58,15 @@ public class ReadingBoardTests
 			string screen = h.Do("drag 600 600 600 450");
 			Assert.Matches("box      260,(-?\\d+)  664x48  \"Description\"", screen);
 			Assert.DoesNotContain("box      260,220  664x48  \"Description\"", screen);
+
+			// 1280 wide, the board is drawn 128 px to the right: back at the top, a 60 px swipe on the list's right part flings it as at 1024
+			Screen.width = 1280;
+			try
+			{
+				Assert.Contains("box      388,220  664x48  \"Description\"", h.Do("drag 1000 300 1000 600", "wait 30"));
+				Assert.Contains("box      388,74  664x48  \"Description\"", h.Do("drag 1000 600 1000 540", "wait 30"));
+			}
+			finally { Screen.width = 1024; }
 		}
 	}
 
