@@ -982,8 +982,8 @@ public class BookshelfInfoScreen : MonoBehaviour
 						GUI.Label(boast.GetRect(gui_offset[0] + 12, 0, 50, 0), GetRemainingStr(remainingSec) + " left");
 						// This button has no action. It only takes clicks over the countdown so
 						// they do nothing.
-						AppManager.instance.GUIManager().Button(boast.GetRect(gui_offset[0], 0, 50, 0));
-						AppManager.instance.TouchManager().IgnoreTouchInThisFrame();
+						if (AppManager.instance.GUIManager().Button(boast.GetRect(gui_offset[0], 0, 50, 0)))
+							AppManager.instance.TouchManager().IgnoreTouchInThisFrame();
 					}
 				}
 			}
