@@ -1568,9 +1568,10 @@ public class ProfileScreen : MonoBehaviour
             Rect postRect = new Rect(drawRect.width - 95, 35 + contentHeight + extraHeight, 45, 20);
 
             GUI.color = new Color(0, 0.5f, 0, alpha);
-            // Posting is disabled for empty text and while another post is pending. The next line
-            // brings GUI.enabled back to true, not to its earlier value.
-            GUI.enabled = (replyString != string.Empty && !isPostingGuestBook);
+            // Posting is disabled for empty text and while another post is pending. GUI.enabled
+            // goes back to its earlier value afterwards.
+            bool org = GUI.enabled;
+            GUI.enabled = org && (replyString != string.Empty && !isPostingGuestBook);
             if (GUI.Button(postRect, "post"))
             {
                 // A reply to a reply is posted under the top-level parent, so nesting never goes
@@ -1583,7 +1584,7 @@ public class ProfileScreen : MonoBehaviour
 				AppManager.instance.TouchManager().IgnoreTouchInThisFrame();
                 isPostingGuestBook = true;
             }
-            GUI.enabled = true;   
+            GUI.enabled = org;   
         }
         else
         {   
