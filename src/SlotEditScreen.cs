@@ -197,7 +197,7 @@ public class SlotEditScreen : MonoBehaviour
         {
             isDragBook = true;
         }
-        else if(param.type==TouchEventType.HoldEnded)
+        else if(param.type==TouchEventType.HoldEnded || param.type==TouchEventType.Tap || param.type==TouchEventType.DragEnded)
         {
             // Removal happens only if the last drag frame ended low on the screen.
             if(isDeleteBook)
