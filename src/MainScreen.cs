@@ -2546,6 +2546,7 @@ public class MainScreen : MonoBehaviour
 	        
 			isSelectionHold = false;
 			bInBookDrag = false;
+			bBookDragFromShelf = false;
 			currentThumb = null;
 		}
 		else if(param.type == TouchEventType.Tap && bookInfoScreen && isBookTouched)
