@@ -157,11 +157,35 @@ public class MyBooksTests
 			h.EnterStore("reader@example.com");
 			OpenShelf(h, "Poetry Pile");
 			h.Do(Tray, "pick Template1(Clone)/Poetry Pile/EDIT:0", "click 500 300", "pick");
-			// the first book dropped low on the screen leaves the slot; then a hold beside the books
+			// the first book dropped low on the screen leaves the slot; then holds beside the books, after
+			// that drop, after a tap on a book and (dropped low) after a scroll that starts on a book
 			h.Do("drag 152 175 152 650 hold", "drag 700 200 800 200 hold");
+			h.Do("click 152 175", "drag 700 200 800 200 hold", "drag 152 175 300 175", "drag 700 200 700 650 hold");
 			Assert.Empty(Engine.Errors);
 			h.Do("click OK", CloseTray);
 			Assert.Equal("0:1202,0:1203", Books(h, 1200));
+		}
+	}
+
+	[Fact]
+	public void TheTrashAsksAtTheFirstDropAfterAShelfBookWasMovedToAnotherSlot()
+	{
+		using (Harness h = new Harness())
+		{
+			h.EnterStore("reader@example.com");
+			OpenShelf(h, "Summer Reading");
+			// a shelf book held, then dropped on the empty slot 2 (the slot lies under the pointer only after the hold)
+			h.Do(Tray, "pick Template1(Clone)/Summer Reading/Book(Clone)");
+			Input.pointerPosition = new Vector2(500, 468);
+			Input.pointerDown = true;
+			h.App.Frames(31);
+			h.Do("pick Template1(Clone)/Summer Reading/2");
+			Input.pointerPosition = new Vector2(520, 468);
+			h.App.Frames(2);
+			Input.pointerDown = false;
+			h.App.Frames(1);
+			string confirm = h.Do("pick", "drag " + Book(3) + " " + Trash + " hold");
+			Assert.Contains(Harness.Shown(ST.Store_DeleteBookConfirm1 + "\"Paper Gardens\""), confirm);
 		}
 	}
 

@@ -134,6 +134,8 @@ public class ProfileTests
 			Assert.DoesNotContain(h.State.Guestbook, x => x.Content == "Hello");
 
 			Assert.Contains("\"@Shopkeeper \"", h.Do("click 640 283"));	// the reply under Shopkeeper's "Visit note 10"
+			// a tap on the sales report over the next entry's reply leaves the box where it is
+			Assert.Contains("field    610,293  250x30  \"@Shopkeeper \"", h.Do("click " + ST.Profile_SalesReport, "wait 40", "click 640 445", "click 935 65", "wait 20"));
 			Assert.Contains("\"@Shopkeeper thanks\"", h.Do("click 700 308", "type thanks", "click post", "wait 30"));
 			Assert.Contains(h.State.Guestbook, x => x.UserID == 1 && x.Content == "@Shopkeeper thanks" && x.IdParent == 1410);
 		}

@@ -101,7 +101,8 @@ public class ShelfInfoTests
 	[Fact]
 	public void TheOwnerBoastsOnceAndTheSecondBoastWithinTheDayIsRefused()
 	{
-		using (Harness h = new Harness())
+		// more suggestions than the list shows
+		using (Harness h = new Harness(s => s.Suggestions.AddRange(Enumerable.Range(1, 5).Select(i => new Suggestion { SuggestionID = 1950 + i, SelectionID = 2, BookID = i, UserID = 4, Description = "More " + i }))))
 		{
 			h.EnterStore("reader@example.com");
 			OpenShelfInfo(h, "Summer Reading");
@@ -117,6 +118,9 @@ public class ShelfInfoTests
 			Assert.DoesNotContain("\"Boast\"", screen);
 			Assert.DoesNotContain(Harness.Shown(ST.BoastTitle), h.Do("click 682 570"));
 			Assert.Single(h.State.Boasts);
+			// the countdown takes no touch away: the suggestions list still scrolls
+			screen = h.Do("click 807 130", "wait 20", "drag 780 600 780 150");
+			Assert.Contains("box      690,-147  250x100  \"More 4\"", screen);
 			Assert.Empty(Engine.Errors);
 		}
 	}
