@@ -155,6 +155,14 @@ public class BookInfoScreen : MonoBehaviour {
 		return System.BitConverter.ToSingle( System.BitConverter.GetBytes( bits-subIndex ), 0 );
 	}
 	
+	// The x of the 1024-wide group the screen is drawn in: centred, or right-aligned on a narrower screen.
+	static float GroupX() {
+		float posx = (Screen.width-1024)/2;
+		if( posx<0 )
+			posx = Screen.width-1024;
+		return posx;
+	}
+	
 	private void ShowGoogleBooks() {
 		if( bookData!=null ) {
 			string gbookID = string.Empty;
@@ -549,10 +557,7 @@ public class BookInfoScreen : MonoBehaviour {
 			refButton.color.a = 0;
 		}
 		
-		float posx = (Screen.width-1024)/2;
-		if( posx<0 )
-			posx = Screen.width-1024;
-		GUI.BeginGroup( new Rect(posx, 0, 1024, 768 ) );
+		GUI.BeginGroup( new Rect(GroupX(), 0, 1024, 768 ) );
 		
 		GUI.color = new Color( 1,1,1,guiAlpha );
 		
@@ -1271,10 +1276,7 @@ public class BookInfoScreen : MonoBehaviour {
 		
 		if( bInTouchDrag && AppManager.instance.TouchManager().GetCurrentTouchCount()==1 ) {
 			Vector2 pos = AppManager.instance.TouchManager().GetCurrentTouchPos();
-			float offsetX = ((int)Screen.width-1024)/2;
-			if( offsetX<0 )
-				offsetX = Screen.width-1024;
-			pos.x -= offsetX;
+			pos.x -= GroupX();
 			float dy = prevTouchPos.y-pos.y;
 			
 			if( lastTouchEventId==touchId && reviewRect.Contains( pos ) ) {
@@ -2066,10 +2068,7 @@ public class BookInfoScreen : MonoBehaviour {
 		
 		if( commentTouchId==-1 ) {
 			Rect commentTouchRect = commentRect;
-			float offsetX = ((int)Screen.width-1024)/2;
-			if( offsetX<0 )
-				offsetX = Screen.width-1024;
-			commentTouchRect.x += offsetX;
+			commentTouchRect.x += GroupX();
 			commentTouchRect.height += 70;
 			TouchEventConsumer touch = new TouchEventConsumer( 
 				commentTouchRect, gameObject
