@@ -293,9 +293,10 @@ public class BookshelfInfoScreen : MonoBehaviour
 		if (touchId == -1)
 			return;
 
-		// A tap outside the suggestion detail body closes the detail view. The rect uses the same
-		// x shift as the group in Draw, so the hit test matches what is on screen.
-		if (param.type == TouchEventType.Tap && selectedSuggestion != null)
+		// A tap outside the suggestion detail body closes the detail view, unless an accept/decline
+		// popup or its request is open. The rect uses the same x shift as the group in Draw, so the
+		// hit test matches what is on screen.
+		if (param.type == TouchEventType.Tap && selectedSuggestion != null && iPickBook == 0)
 		{
 			if (!suggest_body.GetRect((int)((Screen.width - 1024) * 0.5f + gui_offset[3]), 0, 0, 0).Contains(param.touchPos1))
 				selectedSuggestion = null;
