@@ -143,7 +143,7 @@ public class ShelfInfoTests
 			Assert.Contains("label    447,560  150x45  \"Accept\"", screen);
 			Assert.Contains("\"The Cartographer's Daughter\"", screen);
 			Assert.Contains("by Lev Amsel", screen);
-			Assert.Contains(ST.Book_AddSuggestedBook, h.Do("click Accept"));
+			Assert.Contains(ST.Book_AddSuggestedBook, h.Do("click Accept", "click 200 300"));	// a tap beside the popup keeps the suggestion
 			Assert.Contains(ST.Book_AddToMyListSuccess, h.Do("click Yes"));
 			screen = h.Do("click OK", "wait 20");
 			User reader = h.State.Users[1];
