@@ -66,6 +66,7 @@ public class NetworkManager : MonoBehaviour  {
 
 		public virtual void Push(APIRequest request)
 		{
+			lock(_array)	// worker threads push their retries while Update pops
 			if(_array.Count == 0)
 				_array.Add(request);
 			else{
@@ -92,7 +93,7 @@ public class NetworkManager : MonoBehaviour  {
 
 		public virtual APIRequest Pop()
 		{
-			return _array.Shift() as APIRequest;
+			lock(_array) return _array.Shift() as APIRequest;
 		}
 
 		public virtual int Count()
@@ -302,7 +303,7 @@ public class NetworkManager : MonoBehaviour  {
 				foreach(string key in request.customHeader.Keys)
 					fwr.AddHeader(key, request.customHeader[key].ToString());
 
-			_nConnections++;
+			Interlocked.Increment(ref _nConnections);
 			fwr.Send();
 			response 		= new APIResponse();
 			response.id 				= request.responseID;
@@ -389,7 +390,7 @@ public class NetworkManager : MonoBehaviour  {
 		response.checkAlive			= request.checkAlive;
 		response.callbackObject 	= request.callbackObject;
 		lock(_responseQueue) _responseQueue.Enqueue(response);	// worker threads finish at the same time
-		_nConnections--;
+		Interlocked.Decrement(ref _nConnections);
 	}
 #region APIs
 
