@@ -322,11 +322,11 @@ public class NetworkManager : MonoBehaviour  {
 							response.result = "Invalid JSON string";
 							response.callback = request.callbackFail;
 						}else{
-							Monitor.Enter(AppManager.instance);
+							lock(AppManager.instance) {
 							Hashtable 		hashTable = Json.Deserialize(fwr.response.Text) as Hashtable;
 							fwr.response 	= null;
 							response.result = hashTable;
-							Monitor.Exit(AppManager.instance);
+							}
 						}
 					} else if(contentType == "image/jpeg"
 					          || contentType == "image/png"
