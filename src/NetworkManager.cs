@@ -134,7 +134,7 @@ public class NetworkManager : MonoBehaviour  {
 	public bool 	isNetwork = true;
 
 	public string		_sessionKey		= string.Empty;
-	public static string serverIP 		= "http://api.readingroom.example";
+	public static string serverIP 		= "https://api.readingroom.example";
 	public static string loginAPI 		= "/renvirio/users/login";
 	public static string createStoreAPI	= "/renvirio/store/selection";
 	public static string getStoreInfoAPI	= "/renvirio/store/getinfodetail";
