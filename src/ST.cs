@@ -425,6 +425,9 @@ public class ST
 	public static string		AddBook_NoMoney = "Not enough money to add this book.";
 	public static string		AddBook_Error = "Failed to add book. Please try again.";
 
+	public static string		ReadingSession_LoadFail = "Failed to load the reading session. Please try again later.";
+	public static string		ReadingSession_CommentFail = "Failed to post your comment. Please try again later.";
+
 	/// <summary>
 	/// Leading newline and the 80-character limit are part of the prompt layout; the limit must
 	/// match the input check.
