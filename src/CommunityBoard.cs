@@ -389,7 +389,7 @@ public class CommunityBoard : MonoBehaviour
             GUI.Label( pos, "Post" );
             GUI.color = Color.white;
             // An empty comment is never sent. The editor closes right away and the loading icon
-            // shows until the refreshed list arrives.
+            // shows until the refreshed list arrives or a request fails.
             if ( AppManager.instance.GUIManager().Button(pos) && editComment != string.Empty ) {
                 AppManager.instance.NetworkManager().AddReadingSessionComments( readingSessionID, editComment, new ResponseCallback(OnAddComment), new ResponseCallback(OnAddCommentFail) );
                 isUpdateCommentList = true;
@@ -456,6 +456,8 @@ public class CommunityBoard : MonoBehaviour
     
     public virtual void OnReadingSessionInfoFail( NetworkManager.APIResponse response )
     {
+        gameObject.SendMessage("ShowToastMessage", ST.ReadingSession_LoadFail, SendMessageOptions.DontRequireReceiver);
+        enabled = false;
     }
     
     public virtual void OnGetComments( NetworkManager.APIResponse response )
@@ -472,6 +474,7 @@ public class CommunityBoard : MonoBehaviour
     
     public virtual void OnGetCommentsFail( NetworkManager.APIResponse response )
     {
+        isUpdateCommentList = false;
     }
     
     public virtual void OnAddComment( NetworkManager.APIResponse response )
@@ -485,5 +488,7 @@ public class CommunityBoard : MonoBehaviour
     
     public virtual void OnAddCommentFail( NetworkManager.APIResponse response )
     {
+        isUpdateCommentList = false;
+        gameObject.SendMessage("ShowToastMessage", ST.ReadingSession_CommentFail, SendMessageOptions.DontRequireReceiver);
     }
 }
