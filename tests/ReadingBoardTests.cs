@@ -79,4 +79,27 @@ public class ReadingBoardTests
 			Assert.Contains("There is no reading session for this store.", screen);
 		}
 	}
+
+	[Fact]
+	public void AFailedRequestStopsTheLoadingIconAndIsTold()
+	{
+		using (Harness h = new Harness())
+		{
+			// the session info fails: the board closes with a message and loads on the next opening
+			h.EnterStore("reader@example.com");
+			var logins = h.State.Sessions.ToList();
+			h.State.Sessions.Clear();
+			Assert.Contains(ST.ReadingSession_LoadFail, h.Do("pick Template1(Clone)/ReadingBoard", "click 500 400", "wait 60"));
+			Assert.False(GameObject.Find("GUI").GetComponent<CommunityBoard>().enabled);
+			foreach (var l in logins) h.State.Sessions.Add(l.Key, l.Value);
+			Assert.Contains("\"The Lighthouse Keeper\"", h.Do("click 500 400", "wait 60"));
+
+			// the session is gone: the post and the list refresh fail, no loading icon stays, the lost post is told
+			h.State.ReadingSessions.Clear();
+			string screen = h.Do("click communityboard_write_comment", "click Leave a Comment", "type Lost words", "click Post", "wait 5");
+			Assert.Contains(ST.ReadingSession_CommentFail, screen);
+			Assert.DoesNotContain("GUITexture/loading0", screen);
+			Assert.DoesNotContain("GUITexture/loading0", h.Do("click communityboard_close", "click 500 400", "wait 60"));
+		}
+	}
 }
