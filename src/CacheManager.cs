@@ -376,11 +376,10 @@ public class CacheManager
 
 	public virtual void ThreadedCacheBookCover(string bookID, CoverType which, int version, byte[] content, Boo.Lang.ICallable callback)
 	{
-		// The request object carries all arguments to the worker thread. The callback is invoked
-		// on that thread, not on the main thread.
-		Thread processedThread = new Thread(p => CacheProcessor((CacheProcessRequest)p));
+		// The request object carries all arguments to CacheProcessor, which runs on the caller's
+		// (main) thread, as the Texture2D and Resources calls need. The callback is invoked there too.
 		CacheProcessRequest param = new CacheProcessRequest(bookID, which, version, content, callback);
-		processedThread.Start(param);
+		CacheProcessor(param);
 	}
 
 	// Coroutine for caching any covers
