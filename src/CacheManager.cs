@@ -99,6 +99,7 @@ public class CacheManager
 		if( fileStream == null || fileStream.Length == 0 )
 			return null;
 
+		if( fileStream.Length >= readBuffer.Length ) readBuffer = new byte[fileStream.Length + 1];
 		fileStream.Read(readBuffer, 0, (int)fileStream.Length);
 		readBuffer[fileStream.Length] = 0;
 		fileStream.Close();
@@ -259,6 +260,7 @@ public class CacheManager
 		if( fileStream == null || fileStream.Length == 0 )
 			return null;
 
+		if( fileStream.Length >= readBuffer.Length ) readBuffer = new byte[fileStream.Length + 1];
 		fileStream.Read(readBuffer, 0, (int)fileStream.Length);
 		readBuffer[fileStream.Length] = 0;
 		fileStream.Close();
@@ -294,6 +296,7 @@ public class CacheManager
 			if( fileStream == null || fileStream.Length == 0 )
 				return null;
 
+			if( fileStream.Length >= readBuffer.Length ) readBuffer = new byte[fileStream.Length + 1];
 			fileStream.Read(readBuffer, 0, (int)fileStream.Length);
 			readBuffer[fileStream.Length] = 0;
 			fileStream.Close();
