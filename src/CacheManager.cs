@@ -840,8 +840,8 @@ public class CacheManager
 
 	public virtual void DeleteCachedCover(string bookID, CoverType which)
 	{
-		string fullPath = GetTempPath() + "/covers/" + bookID + which;
-		if( File.Exists(fullPath) )
+		string[] cachedFiles = Directory.GetFiles(GetTempPath() + "/covers/", bookID + which + ".*");
+		foreach(string fullPath in cachedFiles)
 			File.Delete(fullPath);
 	}
 
