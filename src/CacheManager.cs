@@ -120,7 +120,7 @@ public class CacheManager
 	public virtual IEnumerator LazyLoadBookThumbnail(object bookID)
 	{
 		string coverID = bookID + CoverType.Front.ToString();
-		string path = GetTempPath() + "/covers/" + coverID;
+		string path = GetBookThumbnailFilePath(bookID.ToString());
 		WWW www = new WWW("file://" + path);
 		yield return www;
 
@@ -132,8 +132,8 @@ public class CacheManager
 	public virtual IEnumerator LazyLoadCachedCover(string bookID, Boo.Lang.ICallable fCallback)
 	{
 		string coverID = bookID + CoverType.FrontAndSide.ToString();
-		string path = GetTempPath() + "/covers/" + coverID;
-		WWW www = new WWW("file://" + path);
+		string[] cachedFiles = Directory.GetFiles(GetTempPath() + "/covers/", coverID + ".*");
+		WWW www = new WWW("file://" + (cachedFiles.Length > 0 ? cachedFiles[0] : String.Empty));
 		yield return www;
 
 		if( !_bookCovers.ContainsKey(coverID))
@@ -141,8 +141,8 @@ public class CacheManager
 		www.Dispose();
 
 		coverID = bookID + CoverType.BackAndSide.ToString();
-		path = GetTempPath() + "/covers/" + coverID;
-		www = new WWW("file://" + path);
+		cachedFiles = Directory.GetFiles(GetTempPath() + "/covers/", coverID + ".*");
+		www = new WWW("file://" + (cachedFiles.Length > 0 ? cachedFiles[0] : String.Empty));
 		yield return www;
 
 		if( !_bookCovers.ContainsKey(coverID))
