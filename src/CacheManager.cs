@@ -851,9 +851,9 @@ public class CacheManager
 		{
 			_templates.Remove(templateID);
 			string fullPath;
-			// This deletes every file whose name starts with the template ID, including other
-			// versions and related files.
-			string[] cachedFiles = Directory.GetFiles(GetPersistentPath() + "/", templateID + "*");
+			// This deletes every file named "templateID.<anything>": each version's bundle and the
+			// slots file, but no file of another template whose ID starts with this one.
+			string[] cachedFiles = Directory.GetFiles(GetPersistentPath() + "/", templateID + ".*");
 			foreach(string cachedFile in cachedFiles)
 			{
 				fullPath = cachedFile;
