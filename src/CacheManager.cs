@@ -832,10 +832,10 @@ public class CacheManager
 			UnityEngine.Object.Destroy(cover);
 		}
 
-		// The prefix match removes every cover type and version for this bookID. It also removes
-		// files of other IDs that start with the same characters.
-		string[] covers = Directory.GetFiles(GetTempPath() + "/covers/", bookID + "*");
-		foreach(string uc in covers) File.Delete(uc);
+		// Matching "bookID + type name + .*" for each type removes every cover type and version for
+		// this bookID, and no file of another ID that starts with the same characters.
+		foreach(CoverType type in Enum.GetValues(typeof(CoverType)))
+			foreach(string uc in Directory.GetFiles(GetTempPath() + "/covers/", bookID + type + ".*")) File.Delete(uc);
 	}
 
 	public virtual void DeleteCachedCover(string bookID, CoverType which)
