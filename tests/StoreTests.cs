@@ -42,6 +42,42 @@ public class StoreTests
 	}
 
 	[Fact]
+	public void ACachedCoverOf256KBOrMoreLoadsOntoItsBook()
+	{
+		using (Harness h = new Harness())
+		{
+			// book 2's cached 3D covers: 300x400 noisy PNGs, larger than 256 KB
+			Texture2D big = new Texture2D(300, 400);
+			System.Random noise = new System.Random(7);
+			for (int y = 0; y < 400; y++) for (int x = 0; x < 300; x++) big.SetPixel(x, y, new Color((float)noise.NextDouble(), (float)noise.NextDouble(), (float)noise.NextDouble()));
+			byte[] png = big.EncodeToPNG();
+			Assert.True(png.Length > 256 * 1024);
+			System.IO.File.WriteAllBytes(System.IO.Path.Combine(Application.persistentDataPath, "covers", "2FrontAndSide.0"), png);
+			System.IO.File.WriteAllBytes(System.IO.Path.Combine(Application.persistentDataPath, "covers", "2BackAndSide.0"), png);
+			h.EnterStore("reader@example.com");
+
+			Assert.Empty(Engine.Errors);
+			Assert.Equal(300, AppManager.instance.DataManager().GetBookCover("2", CoverType.FrontAndSide).width);
+		}
+	}
+
+	[Fact]
+	public void AStaleCoverOfABookIsDeletedButNotTheCoverOfABookWhoseIDItPrefixes()
+	{
+		using (Harness h = new Harness())
+		{
+			// book 1's cover is at version 1; a version 0 file is stale. Book 1001 is another book.
+			string covers = System.IO.Path.Combine(Application.persistentDataPath, "covers");
+			System.IO.File.WriteAllBytes(System.IO.Path.Combine(covers, "1Front.0"), new Texture2D(150, 200).EncodeToPNG());
+			System.IO.File.WriteAllBytes(System.IO.Path.Combine(covers, "1001Front.1"), new Texture2D(150, 200).EncodeToPNG());
+			h.EnterStore("reader@example.com");
+
+			Assert.False(System.IO.File.Exists(System.IO.Path.Combine(covers, "1Front.0")));
+			Assert.True(System.IO.File.Exists(System.IO.Path.Combine(covers, "1001Front.1")));
+		}
+	}
+
+	[Fact]
 	public void AFailedStoreLoadShowsTheErrorAndReturnsToTheMainMenu()
 	{
 		using (Harness h = new Harness())
