@@ -832,10 +832,8 @@ public class CacheManager
 			UnityEngine.Object.Destroy(cover);
 		}
 
-		// Matching "bookID + type name + .*" for each type removes every cover type and version for
-		// this bookID, and no file of another ID that starts with the same characters.
-		foreach(CoverType type in Enum.GetValues(typeof(CoverType)))
-			foreach(string uc in Directory.GetFiles(GetTempPath() + "/covers/", bookID + type + ".*")) File.Delete(uc);
+		// Each type's versioned files go, and no file of another ID that starts with the same characters.
+		foreach(CoverType type in Enum.GetValues(typeof(CoverType))) DeleteCachedCover(bookID, type);
 	}
 
 	public virtual void DeleteCachedCover(string bookID, CoverType which)
